@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace GarneNo
+{
+    // Marker component put on a unit that has revived.
+    public class MC_Revived : MonoBehaviour { }
+}
