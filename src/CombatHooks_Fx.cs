@@ -243,6 +243,12 @@ namespace GarneNo
         }
     }
 
+    // The element a strike or an ability is of; None is the plain look.
+    public enum MC_Element
+    {
+        None, Fire, Lightning, Ice, Wind, Dark, Holy, Impact, Water, Energy, Blast, Cold
+    }
+
     // For which element a strike is; each one has its own spark, its own puff, its own dirt.
     public struct MC_ElementStyle
     {

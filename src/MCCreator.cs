@@ -129,6 +129,11 @@ namespace GarneNo{
 
 
         public Faction DefaultFaction;
+        /// <summary>
+        /// The creator's shader for new materials; MCPickerColor falls back to the glow cube's
+        /// when it is not set.
+        /// </summary>
+        public Shader baseShader;
 
         public bool WelcomeOver = false;
 
@@ -647,6 +652,77 @@ namespace GarneNo{
 
 
 
+
+
+        /// <summary>
+        /// A yes/no dialog in the message box, as AreYouSure: yes or no closes it, then runs
+        /// its action (either may be null).
+        /// </summary>
+        public void Confirm(string message, Action yes, Action no) {
+
+            this.MessageBox.transform.Find("Message").GetComponent<Text>().text = message;
+
+            GameObject YesClone = MCCreatorController._instance.gInstantiate(MessageBox_btn1);
+            GameObject NoClone = MCCreatorController._instance.gInstantiate(MessageBox_btn2);
+
+            YesClone.SetActive(true);
+            NoClone.SetActive(true);
+
+            YesClone.transform.parent = MessageBox_btn1.transform.parent;
+            NoClone.transform.parent = MessageBox_btn2.transform.parent;
+
+            YesClone.transform.localPosition = Vector3.zero;
+            NoClone.transform.localPosition = Vector3.zero;
+
+            // The dialog is closed before the action runs, so the action may open another one.
+            YesClone.GetComponent<Button>().onClick.AddListener(delegate {
+
+                MessageBox_btn1.SetActive(true);
+                MessageBox_btn2.SetActive(true);
+                UnityEngine.Object.Destroy(YesClone);
+                UnityEngine.Object.Destroy(NoClone);
+                MessageBox.SetActive(false);
+
+                if (yes != null) yes();
+            });
+
+            NoClone.GetComponent<Button>().onClick.AddListener(delegate {
+
+                MessageBox_btn1.SetActive(true);
+                MessageBox_btn2.SetActive(true);
+                UnityEngine.Object.Destroy(YesClone);
+                UnityEngine.Object.Destroy(NoClone);
+                MessageBox.SetActive(false);
+
+                if (no != null) no();
+            });
+
+            MessageBox_btn1.SetActive(false);
+            MessageBox_btn2.SetActive(false);
+            this.MessageBox.SetActive(true);
+        }
+
+
+        /// <summary>Saves the edit as Done does, then opens the saved item for editing again.</summary>
+        public void SaveAndContinue() {
+
+            ModeType editMode = MCCreatorController._instance.CurrentMode;
+            MCCreatorController._instance.FinishEdit();
+            this.CreatorSwitchMode(editMode);
+        }
+
+
+        /// <summary>Drops the unsaved changes and starts the edit again from the saved item.</summary>
+        public void RevertEdit() {
+
+            ModeType editMode = MCCreatorController._instance.CurrentMode;
+            MCCreatorController._instance.CancelEdit();
+            MCCreatorController._instance.StartEdit(editMode);
+        }
+
+
+        /// <summary>Clones the item selected in the list, as the Clone button does.</summary>
+        public void CloneSelected() => this.ButtonClickClone(null);
 
 
         void ButtonClickBack(GameObject btn) {

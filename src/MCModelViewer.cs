@@ -254,7 +254,7 @@ namespace GarneNo
                     if (MC_FieldMaster._instance != null)
                     {
                         // get unit and load data
-                        string guid = MC_FieldMaster._instance.CurrentlySelectedAssetID;
+                        DatabaseID guid = MC_FieldMaster._instance.CurrentlySelectedAssetID;
                         // This looks up the selected GUID when ActiveAsset is not already a
                         // UnitBlueprint.
                         unit = MC_DatabaseMaster._instance.GetItemByGUID(MC_FieldMaster._instance.CurrentlySelectedAssetID, AssetType.UNIT) as UnitBlueprint;

@@ -670,6 +670,50 @@ namespace GarneNo{
 			FindInput.GetComponent<InputField>().text = FindInputDefaultText;
 			AssetPicker.SetActive(false);
 		}
+		/// <summary>True while the picker is shown.</summary>
+		public bool IsOpen { get { return AssetPicker != null && AssetPicker.activeSelf; } }
+		/// <summary>
+		/// True while the picker is open on a unit's clothing. slot is the clothing entry being
+		/// picked for: one past the end when adding, -1 when the field is not in a list.
+		/// </summary>
+		public bool TryOnSlot(out int slot)
+		{
+			slot = AddingToList ? CurrentListIndex
+				: CurrentField == null ? -1 : CurrentField.ListIndex >= 0 ? CurrentField.ListIndex : CurrentField.ParentListIndex;
+			return IsOpen && CurrentMode == AssetType.PROP && MCCreatorController._instance.ActiveAsset is UnitBlueprint;
+		}
+		/// <summary>The names of a mode's choices, by position (lowercased), as the search reads them.</summary>
+		public Dictionary<int, string> DictFor(AssetType mode)
+		{
+			switch(mode)
+			{
+				case AssetType.UNIT: 		return FieldDict_Units;
+				case AssetType.COMBATMOVE: 	return FieldDict_CombatMoves;
+				case AssetType.UNITBASE: 	return FieldDict_UnitBases;
+				case AssetType.FACTION: 	return FieldDict_Factions;
+				case AssetType.WEAPON: 		return FieldDict_Weapons;
+				case AssetType.PROJECTILE: 	return FieldDict_Projectiles;
+				case AssetType.FX: 			return FieldDict_FX;
+				case AssetType.PROP: 		return FieldDict_Props;
+				case AssetType.ICON: 		return FieldDict_Icons;
+				case AssetType.MATERIAL: 	return FieldDict_Materials;
+				case AssetType.SOUND: 		return FieldDict_Sounds;
+			}
+			return null;
+		}
+		// The card browser (MC_ItemBrowser) works on the picker's own state.
+		public bool BrowserAdding { get { return AddingToList; } }
+		public object BrowserOriginal { get { return OriginalValue; } }
+		/// <summary>Closing the browser without a pick: as Cancel.</summary>
+		public void BrowserCancel() { ClickCANCEL(); }
+		/// <summary>A card picked by its database index (9999: None): as a field click, then OK.</summary>
+		public void BrowserPick(int assetIndex)
+		{
+			UpdateFieldData(assetIndex, CurrentParam);
+			ClickOK();
+		}
+		/// <summary>Shows the classic list instead of the browser.</summary>
+		public void ShowClassic() { AssetPicker.SetActive(true); }
 		public void ToggleFields(bool enable)
 		{
 			AssetType curMode;

@@ -9,6 +9,45 @@ using Landfall.TABS.UnitEditor;
 
 namespace GarneNo
 {
+    /// <summary>What an action uses, as flags: the values it takes and the things it names.</summary>
+    [Flags]
+    public enum AbUse
+    {
+        Amount = 1,
+        Radius = 2,
+        Duration = 4,
+        Count = 8,
+        Unit = 16,
+        Projectile = 32
+    }
+
+    /// <summary>How an action aims.</summary>
+    public enum AbAim
+    {
+    }
+
+    /// <summary>Trigger indices into MC_AbilityCatalog.Triggers.</summary>
+    public enum AbTrig
+    {
+        BY_KEY
+    }
+
+    /// <summary>
+    /// The ability runtime on a unit, from the add-on that runs abilities: the editor's try and
+    /// arena read it, and hits and revives reach it.
+    /// </summary>
+    public interface IAbilityUnit
+    {
+        /// <summary>The one slot allowed to act (0: every slot).</summary>
+        int TryOnly { get; set; }
+        UnitBlueprint Blueprint { get; }
+        void TryFire(int slot);
+        /// <summary>How many hits the slot has landed.</summary>
+        int SlotHits(int slot);
+        void ReduceCooldowns(float seconds);
+        void Revived();
+    }
+
     public class AbAction
     {
         public string Name;

@@ -6,6 +6,12 @@ using UnityEngine;
 
 namespace GarneNo
 {
+    /// <summary>The killed-unit looks, numbered as MC_UnitLooks.DeathLooks; MC_Ed2Death plays 7 to 9.</summary>
+    public static class MC_DeathFx
+    {
+        public enum Look { Fade = 7, Dissolve = 8, Explode = 9 }
+    }
+
     /// <summary>
     /// Edge-2 killed-unit looks. Each look hides the unit's renderers and
     /// plays its own effect in their place.

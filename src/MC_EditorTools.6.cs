@@ -724,11 +724,11 @@ namespace GarneNo {
             if (group != null && group.ParamName == param) {
                 return group;
             }
-            if (e.ChildList == null || e.ElementType != UIElementType.Group) {
+            if (e.ChildList == null || e.ElementType != UI_ElementType.GROUP) {
                 return null;
             }
             foreach (MC_UIElement c in e.ChildList) {
-                if (c.ElementType == UIElementType.Group) {
+                if (c.ElementType == UI_ElementType.GROUP) {
                     MC_UIGroup r = FindGroup(c, param);
                     if (r != null) {
                         return r;

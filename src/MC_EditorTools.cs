@@ -40,9 +40,9 @@ namespace GarneNo
 
         internal const float ArenaSlowFrame = 0.07f;
 
-        internal static readonly int[] ArenaRoundChoices;
+        internal static readonly int[] ArenaRoundChoices = { 1, 5, 10 };
 
-        internal static readonly float[] ArenaSpeeds;
+        internal static readonly float[] ArenaSpeeds = { 1f, 2f, 4f };
 
         internal bool opponentSimilar;
 
@@ -117,13 +117,11 @@ namespace GarneNo
 
         internal UnityEngine.Vector2 summaryScroll;
 
-        internal static readonly System.Collections.Generic.HashSet<string> TimerTriggers;
+        internal static readonly System.Collections.Generic.HashSet<string> TimerTriggers = new System.Collections.Generic.HashSet<string> { "Every X seconds" };
 
         public static MC_EditorTools Instance;
 
         internal bool previewFx;
-
-        internal float nextFx;
 
         internal bool testRunning;
 
@@ -131,7 +129,7 @@ namespace GarneNo
 
         internal int distanceMode;
 
-        internal static readonly string[] DistanceNames;
+        internal static readonly string[] DistanceNames = { "AUTO", "CLOSE", "MID", "FAR" };
 
         internal string testResult;
 
@@ -171,7 +169,7 @@ namespace GarneNo
 
         internal GUIStyle uiSmall;
 
-        private static readonly System.Collections.Generic.Dictionary<UnityEngine.Color32, UnityEngine.Texture2D> solids;
+        private static readonly System.Collections.Generic.Dictionary<UnityEngine.Color32, UnityEngine.Texture2D> solids = new System.Collections.Generic.Dictionary<UnityEngine.Color32, UnityEngine.Texture2D>();
 
         internal const float PanelRight = 1050f;
 
@@ -180,7 +178,7 @@ namespace GarneNo
         // advanced settings live in a separate window so the main panel stays small
         internal bool abilitiesOpen = false;
 
-        internal static readonly System.Collections.Generic.List<UnityEngine.Rect> blockRects;
+        internal static readonly System.Collections.Generic.List<UnityEngine.Rect> blockRects = new System.Collections.Generic.List<UnityEngine.Rect>();
 
         internal static float blockScale;
 
@@ -198,13 +196,13 @@ namespace GarneNo
 
         internal string toolbarTip;
 
-        internal static readonly System.Collections.Generic.Dictionary<string, UnityEngine.Color> GroupColours;
+        internal static readonly System.Collections.Generic.Dictionary<string, UnityEngine.Color> GroupColours = new System.Collections.Generic.Dictionary<string, UnityEngine.Color>();
 
         internal GUIStyle groupCaption;
 
         internal GUIStyle uiButtonPrimary;
 
-        internal static readonly int[] ToolbarFonts;
+        internal static readonly int[] ToolbarFonts = { 20 };
 
         internal const float MaxToolbarLift = 160f;
 
@@ -216,7 +214,7 @@ namespace GarneNo
 
         internal GUIStyle tipStyle;
 
-        internal static readonly string[] GalleryRatings;
+        internal static readonly string[] GalleryRatings = new string[0];
 
         internal bool galleryRunning;
 
@@ -246,9 +244,9 @@ namespace GarneNo
 
         internal string galleryCategory;
 
-        internal static readonly Regex GalleryResult;
+        internal static readonly Regex GalleryResult = new Regex(@"(\d+) hit\(s\), about (\d+) damage");
 
-        internal static readonly string[][] GuidePages;
+        internal static readonly string[][] GuidePages = new string[0][];
 
         internal bool guideChecked;
 
@@ -316,7 +314,7 @@ namespace GarneNo
 
         internal const int SmallMin = 5;
 
-        internal static readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>> recentCache;
+        internal static readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>> recentCache = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>>();
 
         internal const int RecentMax = 16;
 
@@ -340,7 +338,7 @@ namespace GarneNo
 
         internal string optionTag;
 
-        internal static readonly string[] OptionTags;
+        internal static readonly string[] OptionTags = new string[0];
 
         private string[] optionDescs;
 
@@ -348,7 +346,7 @@ namespace GarneNo
 
         public const string RetiredCategory = "Retired";
 
-        internal static readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.HashSet<string>> favCache;
+        internal static readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.HashSet<string>> favCache = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.HashSet<string>>();
 
         private static UnityEngine.Texture2D starFilled;
 
@@ -362,11 +360,11 @@ namespace GarneNo
 
         internal static bool redrawRequested;
 
-        internal static readonly System.Collections.Generic.List<string> groupRedraws;
+        internal static readonly System.Collections.Generic.List<string> groupRedraws = new System.Collections.Generic.List<string>();
 
         internal bool scrollToCurrent;
 
-        private static readonly System.Collections.Generic.Dictionary<string, float> richRowHeights;
+        private static readonly System.Collections.Generic.Dictionary<string, float> richRowHeights = new System.Collections.Generic.Dictionary<string, float>();
 
         private static float richRowWidth;
 
@@ -392,7 +390,7 @@ namespace GarneNo
 
         internal int dummyMode;
 
-        internal static readonly string[] DummyNames;
+        internal static readonly string[] DummyNames = new string[0];
 
         internal string lastFieldSearch;
 
@@ -446,7 +444,7 @@ namespace GarneNo
 
         internal GUIStyle smallLabel;
 
-        internal static float costFitA;
+        internal static float costFitA = float.NaN;
 
         internal static float costFitB;
 
@@ -481,7 +479,7 @@ namespace GarneNo
 
         internal bool bulkArmed;
 
-        internal static readonly string[] BulkOps;
+        internal static readonly string[] BulkOps = { "Cost +20%", "Cost -20%", "Health +25%", "Health -20%", "Size +10%", "Size -10%", "Suggested cost", "Copy ability slot", "Copy aura", "Abilities off" };
 
         internal Vector2 historyScroll;
 
@@ -489,11 +487,11 @@ namespace GarneNo
 
         internal int wizElement = 0;
 
-        internal static readonly string[] WizRoles;
+        internal static readonly string[] WizRoles = { "Brawler", "Archer", "Caster", "Buffer", "Tank", "Assassin", "Summoner" };
 
-        internal static readonly string[] WizElements;
+        internal static readonly string[] WizElements = new string[0];
 
-        internal static readonly string[] WizTiers;
+        internal static readonly string[] WizTiers = new string[0];
 
         internal static System.Collections.Generic.Dictionary<AssetType, System.Collections.Generic.HashSet<string>> listFavs;
 
@@ -509,21 +507,21 @@ namespace GarneNo
 
         internal bool wizardOpen;
 
-        public static string Tab;
+        public static string Tab = "ALL";
 
-        internal static readonly string[] Tabs;
+        internal static readonly string[] Tabs = { "ALL", "LOOKS" };
 
-        internal static readonly System.Collections.Generic.HashSet<string> TopGroups;
+        internal static readonly System.Collections.Generic.HashSet<string> TopGroups = new System.Collections.Generic.HashSet<string>();
 
-        internal static readonly System.Collections.Generic.HashSet<string> PowerGroups;
+        internal static readonly System.Collections.Generic.HashSet<string> PowerGroups = new System.Collections.Generic.HashSet<string>();
 
-        internal static readonly System.Collections.Generic.Dictionary<string, string[]> TabTop;
+        internal static readonly System.Collections.Generic.Dictionary<string, string[]> TabTop = new System.Collections.Generic.Dictionary<string, string[]>();
 
-        internal static readonly System.Collections.Generic.Dictionary<string, string[]> TabPowers;
+        internal static readonly System.Collections.Generic.Dictionary<string, string[]> TabPowers = new System.Collections.Generic.Dictionary<string, string[]>();
 
         internal float tabsExtra;
 
-        internal static readonly int[] TabFonts;
+        internal static readonly int[] TabFonts = { 20 };
 
         internal bool focusSearchNext;
 

@@ -33,6 +33,10 @@ namespace GarneNo
             Dissolve,     // hard edged cutout, for assemblies
             Distortion,   // refraction, for shields, shockwaves, blasts
             Beam,         // for lightning and beams
+            Sprite,       // alpha blended sheet: puffs that drift rather than glow
+            Decal,        // alpha blended ground mark
+            Spark,        // additive streaks
+            Flame,        // alpha blended fire sheet
         }
 
         public static string Folder =>
@@ -253,6 +257,9 @@ namespace GarneNo
             switch (kind)
             {
                 case Kind.Smoke:
+                case Kind.Sprite:
+                case Kind.Decal:
+                case Kind.Flame:
                     return Legacy(Find("Legacy Shaders/Particles/Alpha Blended", "Particles/Alpha Blended"), Tex(tex));
                 case Kind.FadeAdd:
                 case Kind.FadeAlpha:

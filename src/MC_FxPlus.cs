@@ -771,7 +771,7 @@ namespace GarneNo
             if (MC_FxStyle.CelHere)
                 MC_CelKit.Particles.Skin(ps, 1,
                     MC_FxStyle.RampFor(colour) == MC_FxStyle.Ramp.DarkFlame
-                        ? MC_FxStyle.Ramp.DarkFlame : MC_FxStyle.Ramp.Flame);
+                        ? MC_FxStyle.Ramp.DarkFlame : MC_FxStyle.Ramp.Fire);
             ps.Play();
             // Needs MC_KitRunner.Instance; emission stops after seconds.
             MC_KitRunner.Instance.StartCoroutine(StopLater(ps, seconds));

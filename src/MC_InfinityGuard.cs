@@ -141,7 +141,7 @@ namespace GarneNo
             return null;
         }
 
-        private static bool TeamOf(GameObject go, out Team team)
+        internal static bool TeamOf(GameObject go, out Team team)
         {
             team = Team.Red;
             if (go == null) return false;

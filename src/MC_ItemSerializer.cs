@@ -356,6 +356,7 @@ namespace GarneNo
             sSource.WEAPON_randomCooldown = weaponLook.randomCooldown;
             sSource.WEAPON_maxRange = weaponLook.maxRange;
             sSource.WEAPON_maxAngle = weaponLook.maxAngle;
+            sSource.WEAPON_useTargetingWhenPossessed = weaponLook.useTargetingWhenPossessed;
 
             MeleeWeapon meleeLook = source.GetComponentInChildren<MeleeWeapon>();
 
@@ -452,6 +453,7 @@ namespace GarneNo
                 sSource.RANGE_randomPosition = rangeLook.randomPosition;
                 sSource.RANGE_positionOffset = rangeLook.positionOffset;
                 sSource.RANGE_characterForwardOffset = rangeLook.characterForwardOffset;
+                sSource.RANGE_clampRange = rangeLook.clampRange;
 
                 // Magazine / reload
                 sSource.RANGE_HASMAG = true;
@@ -990,6 +992,7 @@ namespace GarneNo
                 weaponLook.randomCooldown = source.WEAPON_randomCooldown;
                 weaponLook.maxRange = source.WEAPON_maxRange;
                 weaponLook.maxAngle = source.WEAPON_maxAngle;
+                weaponLook.useTargetingWhenPossessed = source.WEAPON_useTargetingWhenPossessed;
             }
 
             if (source.TRAIL_EXISTS)
@@ -1127,6 +1130,7 @@ namespace GarneNo
                 rangeLook.randomPosition = source.RANGE_randomPosition;
                 rangeLook.positionOffset = source.RANGE_positionOffset;
                 rangeLook.characterForwardOffset = source.RANGE_characterForwardOffset;
+                rangeLook.clampRange = source.RANGE_clampRange;
 
                 // Optional - only applied when the dataset actually records it.
                 if (source.RANGE_HASMAG)

@@ -498,7 +498,7 @@ namespace GarneNo
         static bool Disabled(DataHandler d)
         {
             foreach (var s in d.unit.GetComponentsInChildren<MC_StatusRunner>())
-                if (s.kind == MC_StatusKind.Stun) return true;
+                if (s.kind == MC_StatusRunner.Kind.Freeze) return true;
             // The keys must match the names the stun, root and sleep states are stored under in
             // the timed buffs.
             var tb = d.unit.GetComponent<MC_TimedBuff>();

@@ -66,7 +66,7 @@ namespace GarneNo
                         if (d != t) h.rt.Hurt(d, h.Dealt * 0.5f, MC_UnitOps.Flat(d.mainRig.position - h.point), "Finisher");
                     break;
                 default:
-                    MC_MeleeFx.Slash(h.point + dir * 2f, Vector3.Cross(Vector3.up, dir), dir, 4f, c, 0.3f, 0.4f);
+                    MC_MeleeFx.Slash(h.point + dir * 2f, Vector3.Cross(Vector3.up, dir), dir, 4f, c, 0.3f, 0.4f, 0f);
                     // The area is centred 3 ahead of the point, along the hit direction.
                     foreach (var d in MC_PQ.Within(h.point + dir * 3f, 3f, true, h.rt.Team))
                         if (d != t) h.rt.Hurt(d, h.Dealt * 0.6f, dir, "Finisher");

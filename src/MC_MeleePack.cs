@@ -130,7 +130,7 @@ namespace GarneNo
             Vector3 along = Vector3.Cross(rt.ToTarget, Vector3.up);
             // Ground decal, with a disc fallback if the decal can't be placed.
             Color g = C(colour, 0.9f);
-            if (MC_Decals.Place(spot, "scorch", g, size * 2.4f, Mathf.Max(0.5f, lasts)) == null)
+            if (MC_Decals.Place(spot, "scorch", g, size * 2.4f, Mathf.Max(0.5f, lasts), false) == null)
             {
                 MeshRenderer disc = MC_PFx.NewDisc("MC_MeleeDecal", C(colour, 0.8f));
                 MC_PFx.SetDisc(disc, spot, size, C(colour, 0.8f));

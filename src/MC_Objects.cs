@@ -236,6 +236,7 @@ namespace GarneNo
         public int RANGE_spawnPosition;
         public int RANGE_spawnRotation;
         public float RANGE_characterForwardOffset;
+        public float RANGE_clampRange;
         // Weapon / Muzzle
         public float damage;
         public float screenShakeMultiplier;
@@ -290,5 +291,27 @@ namespace GarneNo
         public List<DatabaseID> m_unitOrder;
         public bool m_autoSortByCost;
         public float[] m_color;
+    }
+
+    /// <summary>
+    /// Settings for one object spawned on hit, stored by name with its own material list.
+    /// </summary>
+    [Serializable]
+    public class ProjectileObjectToSpawnData
+    {
+        public string objectsToSpawn;
+        public Vector3 scale;
+        public float delay;
+        public bool destroy;
+        public bool removeObjectsToSpawn;
+        public bool childOfThis;
+        public ObjectToSpawn.SpawnRotation spawnRotation;
+        public string[] matList;
+        public int particleSlot;
+        public bool spawnOnce;
+        public bool hasExplosion;
+        public float explosionDamage;
+        public float explosionRadius;
+        public float explosionForce;
     }
 }

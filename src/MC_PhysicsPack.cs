@@ -160,7 +160,7 @@ namespace GarneNo
             if (used || IsHeld) return;
             Team team;
             MyTeam(out team);
-            DataHandler t = MC_PQ.Nearest(transform.position, range, wantFoes: true, team, includeProjectiles: false);
+            DataHandler t = MC_PQ.Nearest(transform.position, range, true, team);
             if (t == null || (t.mainRig.position - transform.position).magnitude > triggerDistance) return;
             used = true;
             Color c = MC_PFx.ToColor(colour, 1f);
@@ -248,7 +248,7 @@ namespace GarneNo
             // Units are pushed every frame but damaged only every 0.25 s: 15 dps gives 3.75 per
             // tick.
             tick += dt;
-            foreach (DataHandler d in MC_PQ.Within(heldAt, radius, wantFoes: true, team, includeProjectiles: false))
+            foreach (DataHandler d in MC_PQ.Within(heldAt, radius, true, team))
             {
                 Vector3 toCenter = heldAt - d.mainRig.position;
                 MC_PFx.Push(d, toCenter.normalized * strength + Vector3.up * 2f);
@@ -425,7 +425,7 @@ namespace GarneNo
             for (int i = 0; i < n; i++)
             {
                 // Excluding picked foes makes each pass find the next nearest distinct foe.
-                DataHandler t = MC_PQ.Nearest(transform.position, range, has, team, includeProjectiles: false, exclude: picked);
+                DataHandler t = MC_PQ.Nearest(transform.position, range, has, team, false, picked);
                 if (t == null) break;
                 picked.Add(t); // with fewer foes than pieces, the pieces share the targets found
             }
@@ -473,7 +473,7 @@ namespace GarneNo
             {
                 Team team;
                 bool has = MyTeam(out team);
-                target = MC_PQ.Nearest(transform.position, 40f, has, team, includeProjectiles: false);
+                target = MC_PQ.Nearest(transform.position, 40f, has, team);
                 if (target == null) return;
             }
             Vector3 v = move.velocity;

@@ -47,9 +47,9 @@ namespace GarneNo
                     MC_Vfx.Lightning(p, p + UnityEngine.Random.onUnitSphere * UnityEngine.Random.Range(1.2f, 2.8f),
                         i % 2 == 0 ? dark : red, 0.12f, 0.25f, 7, 0.6f);
                 MC_FxRework.Ring(p, UnityEngine.Random.onUnitSphere, dark, 0.3f, 3.2f, 0.3f);
-                MC_FxPlus.Glow(p, red, 3.0f, 0.18f, additive: true);
+                MC_FxPlus.Glow(p, red, 3.0f, 0.18f);
                 MC_CombatHud.Flash(new Color(0.08f, 0f, 0.02f), 0.55f, 0.1f);
-                MC_WorldText.Show(p + Vector3.up * 1.6f, "BLACK FLASH", red, 1.2f, 1f);
+                MC_WorldText.Show(p + Vector3.up * 1.6f, "BLACK FLASH", red, 1.2f, 1f, true);
                 MC_Vfx.HitStop(0.09f);
                 MC_CamShake.Shake(0.25f, 0.2f);
             }
@@ -63,8 +63,8 @@ namespace GarneNo
             else if (ability == "Hollow Purple")
             {
                 if (!Ready("purple", 0.4f)) return;
-                MC_FxPlus.Glow(p, Color.white, 6.0f, 0.2f, additive: true);
-                MC_FxPlus.Glow(p, new Color(0.6f, 0.2f, 1f), 9.0f, 0.45f, additive: false);
+                MC_FxPlus.Glow(p, Color.white, 6.0f, 0.2f);
+                MC_FxPlus.Glow(p, new Color(0.6f, 0.2f, 1f), 9.0f, 0.45f);
                 MC_FxPlus.Shockwave(MC_PFx.Ground(p), 0.4f, 6.0f, new Color(0.6f, 0.2f, 1f), 0.5f);
                 MC_CombatHud.Flash(new Color(0.85f, 0.75f, 1f), 0.35f, 0.15f);
             }

@@ -10,6 +10,8 @@ namespace GarneNo
         {
             None, Punch, Rush, Overhead, Beam, Throw, Cast, Point, Stomp, Uppercut, Lunge, Slash, Draw,
             Guard, Sign, Domain, Flex, Grab, Spin, Leap, Dive, TwoHand, Thrust, Seals, Sprint,
+            // Other names for the shapes above, as the melee moves call them.
+            Slam = Overhead, Swing = Slash, Throw_ = Throw,
         }
 
         // A shape authored as steps over p: 0..1 is the lead, 1..2 the release, 2 and beyond the end.

@@ -119,7 +119,7 @@ namespace GarneNo
             float b = Mathf.Lerp(Hash(x0, y1, seed), Hash(x1, y1, seed), xf);
             return Mathf.Lerp(a, b, yf);
         }
-        static float Fbm(float u, float v, int period, int octaves, int seed)
+        internal static float Fbm(float u, float v, int period, int octaves, int seed)
         {
             float sum = 0f, amp = 0.5f, norm = 0f; int p = period;
             for (int o = 0; o < octaves; o++)

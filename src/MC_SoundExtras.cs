@@ -249,7 +249,7 @@ namespace GarneNo
 
         // Plays the picked row (or every row) of a list, each on its own extra delay.
         public static void Fire(List<MC_ExtraSound> list, int pick, Transform at, float baseDelay,
-                                float volumeScale, SoundEffectVariations.MaterialType material)
+                                float volumeScale = 1f, SoundEffectVariations.MaterialType material = SoundEffectVariations.MaterialType.Default)
         {
             // The position is taken now. The transform is passed on as well for delayed plays.
             Vector3 pos = (at != null) ? at.position : Vector3.zero;

@@ -438,7 +438,7 @@ namespace GarneNo
                 Destroy(this);
                 return;
             }
-            if (line == null) line = MC_PFx.NewLine("MC_Tether", new Color(0.8f, 0.8f, 0.6f), 0.05f, 2);
+            if (line == null) line = MC_PFx.NewLine("MC_Tether", new Color(0.8f, 0.8f, 0.6f), 0.05f, 2, false);
             Vector3 a = anchor.data.mainRig.position;
             Vector3 b = data.mainRig.position;
             line.SetPosition(0, a);

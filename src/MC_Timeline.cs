@@ -309,7 +309,7 @@ namespace GarneNo
                         break;
                     case EvKind.Sound:
                         if (d != null && d.mainRig != null)
-                            MC_Feel.PlayWords(e.name, e.words, d.mainRig.position, e.amount);
+                            MC_Feel.PlayWords(e.name, e.words, d.mainRig.position, e.amount, 1f);
                         break;
                     case EvKind.Hitbox:
                         // The window takes the longer of what is left and the new length; the tick
@@ -322,7 +322,7 @@ namespace GarneNo
                         break;
                     case EvKind.Pose:
                         // A pose counts only when the ability animates and Play reports success.
-                        if (MC_Pose.AbilityAnimates(r.Bp, r.Slot) && MC_Pose.Play(d, e.name, e.seconds, e.amount))
+                        if (MC_Pose.AbilityAnimates(r.Bp, r.Slot, true) && MC_Pose.Play(d, e.name, e.seconds, e.amount))
                             r.posed = true;
                         break;
                 }

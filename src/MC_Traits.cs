@@ -65,7 +65,7 @@ namespace GarneNo
         public static void ReflectLook(Vector3 from, DataHandler attacker, Color colour)
         {
             if (!MC_PFx.Alive(attacker)) return;
-            MC_PFx.Bolt(from, attacker.mainRig.position, colour);
+            MC_PFx.Bolt(from, attacker.mainRig.position, colour, 0.05f, 0.3f);
             MC_Vfx.Burst(attacker.mainRig.position, colour, 8);
         }
 

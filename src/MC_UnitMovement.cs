@@ -9,6 +9,14 @@ using UnityEngine;
 
 namespace GarneNo
 {
+    /// <summary>
+    /// Targeting type for a unit whose target the mod picks: no system of the game drives it, so
+    /// the HasTargetTag written by MC_UnitMovement stays.
+    /// </summary>
+    public struct MC_ManualTargeting : IComponentData
+    {
+    }
+
     /// Per unit runtime for the self movement / positioning tab. The creator's
     /// own values for the unit are re-read once a second and carried out at
     /// runtime: body handling, movement styles, lift, positioning, targeting,

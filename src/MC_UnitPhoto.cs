@@ -41,7 +41,7 @@ namespace GarneNo
 
                 var viewer = MCModelViewer._instance;
                 Bounds bounds;
-                if (viewer.displayItemType != DisplayItemType.UNIT ||
+                if (viewer.displayItemType != MCModelViewer.DisplayItemType.UNIT ||
                     viewer.DisplayModel_SpawnedList == null || viewer.DisplayModel_SpawnedList.Count == 0 ||
                     !viewer.TryGetVisibleBounds(out bounds))
                     return Fail("The unit is not shown in the preview yet.");

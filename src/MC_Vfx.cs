@@ -571,8 +571,8 @@ namespace GarneNo
                     // With decals on, two placed decals stand in for the drawn marks.
                     if (MC_Decals.On)
                     {
-                        MC_Decals.Place(ground, "scorch", new Color(0.12f, 0.1f, 0.08f, 0.6f), radius * 2.6f, lingers);
-                        MC_Decals.Place(ground, "crack", new Color(0.14f, 0.12f, 0.1f, 0.85f), radius * 3.4f, lingers);
+                        MC_Decals.Place(ground, "scorch", new Color(0.12f, 0.1f, 0.08f, 0.6f), radius * 2.6f, lingers, false);
+                        MC_Decals.Place(ground, "crack", new Color(0.14f, 0.12f, 0.1f, 0.85f), radius * 3.4f, lingers, false);
                     }
                     else
                         CraterMarks(ground, radius, lingers);

@@ -597,10 +597,10 @@ namespace GarneNo
             // the target along the approach line.
             Vector3 point = t.mainRig.position - MC_PQ2.Flat(facing != null ? facing.forward : rt.ToTarget).normalized * 1.5f;
             Vector3 from = rt.HolderPos;
-            MC_MeleeFx.Play(15, from, Vector3.up, C(colour));
+            MC_MeleeFx.Play(15, from, Vector3.up, C(colour), 1f);
             // Only the flat offset is applied, so height is unchanged.
             MC_MeleeRuntime.Shift(rt.Holder, MC_PQ2.Flat(point - from));
-            MC_MeleeFx.Play(15, point, Vector3.up, C(colour));
+            MC_MeleeFx.Play(15, point, Vector3.up, C(colour), 1f);
             if (rt.weapon != null) rt.weapon.internalCounter = rt.weapon.internalCooldown + 1f;
         }
     }

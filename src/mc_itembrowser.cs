@@ -624,7 +624,7 @@ namespace GarneNo
 				if (go == null) return null;
 				if (mode == AssetType.COMBATMOVE)
 				{
-					UnitEditor.SpecialAbility sa = go.GetComponentInChildren<UnitEditor.SpecialAbility>(true);
+					Landfall.TABS.UnitEditor.SpecialAbility sa = go.GetComponentInChildren<Landfall.TABS.UnitEditor.SpecialAbility>(true);
 					if (sa != null && sa.Entity != null && sa.Entity.SpriteIcon != null) return sa.Entity.SpriteIcon;
 				}
 				CharacterItem ci = go.GetComponent<CharacterItem>();

@@ -15,12 +15,8 @@ using HarmonyLib;
 using System.Reflection;
 using System.Reflection.Emit;
 
-using GarneNo.Library;
-using GarneNo.Style;
 
 using GarneNo.Database;
-using GarneNo.Encoding;
-using GarneNo.SaveSystem;
 
 using GarneNo.Helpers;
 
@@ -412,7 +408,7 @@ namespace GarneNo.Assets
 					f.Units = builtUnitList.ToArray();
 					// Sorting runs after the insert, so auto-sorted factions may move the new unit
 					// away from the old slot.
-					if (MC_AssetHandler_Faction.GetAutoSort(f)) { MC_AssetHandler_Faction._instance.SortByCost(f); };
+					if (MC_AssetHandler_Faction.GetAutoSort(f)) { MC_AssetHandler_Faction._instance.SortByCost(f, false); };
 					MC_Compat.SanitizeFaction(f);
 				}
 			}

@@ -130,7 +130,7 @@ public class MC_AssetHandler_Unit
         UnitBlueprint unitAsset = (UnitBlueprint)MC_FieldMaster._instance.FieldHolderList[ModeType.EDIT_UNIT].AssetItem;
         if (MCCreatorController._instance.DebugMode) {Debug.Log("MC_AssetHandler_Unit.InitFields unitAsset = " + unitAsset);}
 
-        MC_UIGroup rootGroup = new MC_UIGroup(dispLabel: "ROOT", dispTitle: "EDIT UNIT");
+        MC_UIGroup rootGroup = new MC_UIGroup("ROOT", "EDIT UNIT", false, false);
         
         MC_UIGroup unitMainGroup = rootGroup.AddGroup("Unit Main", "Unit Main", true, true);
         unitMainGroup.AddData(UI_FieldType.SPACER, "", "", AssetType.UNIT);
@@ -180,13 +180,13 @@ public class MC_AssetHandler_Unit
                             AssetType.UNIT, false, true);
         
         MC_UIGroup unitLWeaponGroup = unitCombatGroup.AddGroup("LeftWeapon", "Left Weapon");
-        unitLWeaponGroup.AddData(UI_FieldType.LISTITEM, "LeftWeapon", "Left Weapon", AssetType.WEAPON, isArray: true);
+        unitLWeaponGroup.AddData(UI_FieldType.LISTITEM, "LeftWeapon", "Left Weapon", AssetType.WEAPON, true);
         unitLWeaponGroup.AddData(UI_FieldType.VECTOR3, "PositionOffset:LeftWeapon", "PositionOffset");
         unitLWeaponGroup.AddData(UI_FieldType.VECTOR3, "Rotation:LeftWeapon", "Rotation");
         unitLWeaponGroup.AddData(UI_FieldType.VECTOR3, "Scale:LeftWeapon", "Scale");
 
         MC_UIGroup unitRWeaponGroup = unitCombatGroup.AddGroup("RightWeapon", "Right Weapon");
-        unitRWeaponGroup.AddData(UI_FieldType.LISTITEM, "RightWeapon", "Right Weapon", AssetType.WEAPON, isArray: true);
+        unitRWeaponGroup.AddData(UI_FieldType.LISTITEM, "RightWeapon", "Right Weapon", AssetType.WEAPON, true);
         unitRWeaponGroup.AddData(UI_FieldType.VECTOR3, "PositionOffset:RightWeapon", "PositionOffset");
         unitRWeaponGroup.AddData(UI_FieldType.VECTOR3, "Rotation:RightWeapon", "Rotation");
         unitRWeaponGroup.AddData(UI_FieldType.VECTOR3, "Scale:RightWeapon", "Scale");
@@ -206,7 +206,7 @@ public class MC_AssetHandler_Unit
         MC_UnitPowerStore.AddMovementGroups(unitMoveGroup);
 
         //UNIT CLOTHES/PROPS
-        MC_UIGroup unitPropGroup = new MC_UIGroup(dispLabel: "Prop", dispTitle: "Add Prop");
+        MC_UIGroup unitPropGroup = new MC_UIGroup("Prop", "Add Prop", false, false);
         unitPropGroup.AddData(UI_FieldType.LISTITEM, "Prop", "Item", AssetType.PROP, true);
         unitPropGroup.AddData(UI_FieldType.VECTOR3, "PositionOffset:Prop", "PositionOffset");
         unitPropGroup.AddData(UI_FieldType.VECTOR3, "Rotation:Prop", "Rotation");
@@ -227,7 +227,7 @@ public class MC_AssetHandler_Unit
         unitSoundGroup.AddData(UI_FieldType.SOUND, "deathRef", "deathRef", AssetType.UNIT, true);
         MC_UnitEditorExtras.AddSoundFields(unitSoundGroup);
 
-        MC_UIGroup unitRiderGroup = new MC_UIGroup(dispLabel: "Rider", dispTitle: "Add Rider");
+        MC_UIGroup unitRiderGroup = new MC_UIGroup("Rider", "Add Rider", false, false);
         unitRiderGroup.AddData(UI_FieldType.LISTITEM, "Rider", "Rider", AssetType.UNIT, true);
         unitRiderGroup.AddData(UI_FieldType.VECTOR3, "PositionOffset:Rider", "PositionOffset");
         unitRiderGroup.AddData(UI_FieldType.VECTOR3, "Rotation:Rider", "Rotation");

@@ -9,7 +9,6 @@ using UnityEngine.UI;
 using Landfall.TABS.UnitEditor;
 using Landfall.TABS.AI.Behavior;
 using TableView;
-using MC.Database;
 using game = Landfall.TABS.GameManager;
 using GarneNo.Assets;
 using RenteVia;

@@ -12,12 +12,8 @@ using UnityEngine.UI;
 using HarmonyLib;
 using System.Reflection.Emit;
 
-using GarneNo.Library;
-using GarneNo.Style;
 
 using GarneNo.Database;
-using GarneNo.Encoding;
-using GarneNo.SaveSystem;
 
 using GarneNo.Helpers;
 using GarneNo.Assets;

@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using GarneNo.Fields.FieldHolders;
 using GarneNo.Helpers;
-using GarneNo.Constants;
-using GarneNo.Profiles;
-using GarneNo.Initializations;
 
 using TABS.UnitEditor;
 using Landfall.TABS;
@@ -100,7 +96,7 @@ namespace GarneNo.Fields
             this.CurrentlyActiveMode = mode;
             // The selection comes from the list holder of the mode's category, so a list mode and
             // its edit mode share one selection.
-            UpdateSelectedField(this.FieldHolderList[this.CurrentlyActiveMode.ModeTypeToCategoryMode()].CurrentlySelectedField);  
+            UpdateSelectedField(this.FieldHolderList[this.CurrentlyActiveMode.ModeTypeToListMode()].CurrentlySelectedField);  
             this.FieldHolderList[this.CurrentlyActiveMode].ToggleVisible(true);
         }
 
@@ -127,7 +123,7 @@ namespace GarneNo.Fields
         public void FinderSearch(string txt)
         {
             // Searches the list holder even in an edit mode.
-            FieldHolderList[this.CurrentlyActiveMode.ModeTypeToCategoryMode()].SearchList(txt.ToLowerInvariant());
+            FieldHolderList[this.CurrentlyActiveMode.ModeTypeToListMode()].SearchList(txt.ToLowerInvariant());
         }
 
         public MC_FieldHolder GetActiveFieldHolder()
@@ -137,7 +133,7 @@ namespace GarneNo.Fields
 
         public MC_FieldHolder GetListFieldHolder() // used when you need a list
         {
-            return this.FieldHolderList[this.CurrentlyActiveMode.ModeTypeToCategoryMode()];
+            return this.FieldHolderList[this.CurrentlyActiveMode.ModeTypeToListMode()];
         }
 
         public MC_FieldHolder GetListFieldHolder(AssetType assetType)

@@ -1,4 +1,3 @@
-using GarneNo.Constants;
 using GarneNo.Helpers;
 using System;
 

@@ -113,7 +113,7 @@ namespace GarneNo.Fields
         {
             MC_FieldMaster._instance.UpdateSelectedField(this);
             // Switches to the mode that is already current, after the selection has changed.
-            MCCreator._instance.CreatorSwitchToMode(MCCreatorController._instance.CurrentMode);
+            MCCreator._instance.CreatorSwitchMode(MCCreatorController._instance.CurrentMode);
         }
 
         //-----------------------------------------------------------------------------------

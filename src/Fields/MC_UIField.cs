@@ -115,7 +115,7 @@ namespace GarneNo.Fields
                     {
                         // The stored value is decoded from the parameter name before the widget
                         // exists, so the row starts with a value without any push.
-                        ParentDataField.value = MC_Compat.DecodeID(paramName);
+                        ((MC_UIData)ParentDataField).value = MC_Compat.DecodeID(paramName);
 
                         fieldObject = GameObject.Instantiate(MC_FieldMaster._instance.FieldTypes["field_name"]);
                         fieldObject.GetComponentInChildren<Text>().text = displayName;
@@ -154,12 +154,12 @@ namespace GarneNo.Fields
                             if ((DatabaseID)newValue == default(DatabaseID))
                             {
                                 fieldObject.GetComponentInChildren<Text>().text = "None";
-                                ParentDataField.value = null;
+                                ((MC_UIData)ParentDataField).value = null;
                             }
                             else
                             {
-                                ParentDataField.value = newValue;
-                                fieldObject.GetComponentInChildren<Text>().text = MC_DatabaseMaster._instance.GetDisplayNameFromGUID((DatabaseID)newValue, ParentDataField.valueAssetType);
+                                ((MC_UIData)ParentDataField).value = newValue;
+                                fieldObject.GetComponentInChildren<Text>().text = MC_DatabaseMaster._instance.GetDisplayNameFromGUID((DatabaseID)newValue, ((MC_UIData)ParentDataField).valueAssetType);
                             }
                         };
                         break;
@@ -184,8 +184,8 @@ namespace GarneNo.Fields
                             if (newValue is DatabaseID)
                             {
                                 DatabaseID dbID = (DatabaseID)newValue;
-                                newString = dbID == default(DatabaseID) ? ("None") : MC_DatabaseMaster._instance.GetDisplayNameFromGUID((DatabaseID)newValue, ParentDataField.valueAssetType);
-                                ParentDataField.value = newValue;
+                                newString = dbID == default(DatabaseID) ? ("None") : MC_DatabaseMaster._instance.GetDisplayNameFromGUID((DatabaseID)newValue, ((MC_UIData)ParentDataField).valueAssetType);
+                                ((MC_UIData)ParentDataField).value = newValue;
                             }
                             else if (newValue is string)
                                 newString = (string)newValue;
@@ -254,8 +254,8 @@ namespace GarneNo.Fields
                             if (newValue is DatabaseID)
                             {
                                 DatabaseID dbID = (DatabaseID)newValue;
-                                newString = dbID == default(DatabaseID) ? ("None") : MC_DatabaseMaster._instance.GetDisplayNameFromGUID((DatabaseID)newValue, ParentDataField.valueAssetType);
-                                ParentDataField.value = newValue;
+                                newString = dbID == default(DatabaseID) ? ("None") : MC_DatabaseMaster._instance.GetDisplayNameFromGUID((DatabaseID)newValue, ((MC_UIData)ParentDataField).valueAssetType);
+                                ((MC_UIData)ParentDataField).value = newValue;
                             }
                             else if (newValue is string)
                                 newString = (string)newValue;
@@ -296,8 +296,8 @@ namespace GarneNo.Fields
                             if (newValue is DatabaseID)
                             {
                                 DatabaseID dbID = (DatabaseID)newValue;
-                                newString = dbID == default(DatabaseID) ? ("None") : MC_DatabaseMaster._instance.GetDisplayNameFromGUID((DatabaseID)newValue, ParentDataField.valueAssetType);
-                                ParentDataField.value = newValue;
+                                newString = dbID == default(DatabaseID) ? ("None") : MC_DatabaseMaster._instance.GetDisplayNameFromGUID((DatabaseID)newValue, ((MC_UIData)ParentDataField).valueAssetType);
+                                ((MC_UIData)ParentDataField).value = newValue;
                             }
                             // A string replaces the shown text; a DatabaseID also stores the
                             // value.
@@ -793,7 +793,7 @@ namespace GarneNo.Fields
                                 }
                                 else
                                     newString = "None";
-                                ParentDataField.value = newValue;
+                                ((MC_UIData)ParentDataField).value = newValue;
                             }
                             // The index is refreshed on every update, so after a move the number
                             // follows the new ListIndex. A value that is not a DatabaseID blanks
@@ -963,13 +963,13 @@ namespace GarneNo.Fields
             switch (button)
             {
                 case "Up":
-                    MC_AssetHandler_Faction._instance.Faction_MoveUp(ParentDataField);
+                    MC_AssetHandler_Faction._instance.Faction_MoveUp((MC_UIData)ParentDataField);
                     break;
                 case "Down":
-                    MC_AssetHandler_Faction._instance.Faction_MoveDown(ParentDataField);
+                    MC_AssetHandler_Faction._instance.Faction_MoveDown((MC_UIData)ParentDataField);
                     break;
                 case "Bin":
-                    MC_AssetHandler_Faction._instance.Faction_RemoveUnit(ParentDataField);
+                    MC_AssetHandler_Faction._instance.Faction_RemoveUnit((MC_UIData)ParentDataField);
                     break;
 
             }
@@ -984,12 +984,12 @@ namespace GarneNo.Fields
 
         public void SpawnPicker()
         {
-            MCPicker._instance.SpawnPicker(ParentDataField);
+            MCPicker._instance.SpawnPicker((MC_UIData)ParentDataField);
         }
 
         public void SpawnColorPicker()
         {
-            MCPickerColor._instance.SpawnPicker(ParentDataField);
+            MCPickerColor._instance.SpawnPicker((MC_UIData)ParentDataField);
         }
         public void SpawnPickerAdd()
         {

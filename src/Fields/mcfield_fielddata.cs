@@ -31,6 +31,10 @@ namespace GarneNo.Fields
         TOGGLE,
         HOME_ITEM,
         FACTION_UNIT,
-        FACTION_ADDUNIT
+        FACTION_ADDUNIT,
+        BUTTON,
+        NOTE,
+        FACTION_SORT,
+        FACTION_COLOR
     }
 }

@@ -50,7 +50,7 @@ namespace GarneNo.Helpers {
         /// Replaces the element at index, or appends when index is past the end, e.g. index 5 on 3
         /// elements gives 4 elements; a null asset leaves the array as it is.
         /// </summary>
-        public static T[] _UpdateOrAppendArray<T>(T[] array, int index, T asset) {
+        public static T[] _UpdateOrAppendArray<T>(this T[] array, int index, T asset) {
 
             if (asset == null) { return array; }
             List<T> tempList = new List<T>(array);
@@ -152,7 +152,7 @@ namespace GarneNo.Helpers {
         /// <summary>
         /// A name holding "UNIT", such as UNITBASE, maps to the units list.
         /// </summary>
-        public static ModeType AssetTypeToListMode(AssetType type) {
+        public static ModeType AssetTypeToListMode(this AssetType type) {
             var modeName = System.Enum.GetName(typeof(AssetType), type);
             if (modeName.Contains("UNIT")) { return ModeType.HOME_UNITS; }
             if (modeName.Contains("FACTION")) { return ModeType.HOME_FACTIONS; }
@@ -162,7 +162,7 @@ namespace GarneNo.Helpers {
             return ModeType.HOME_UNITS;
         }
 
-        public static ModeType ModeTypeToListMode(ModeType type) {
+        public static ModeType ModeTypeToListMode(this ModeType type) {
             var modeName = System.Enum.GetName(typeof(ModeType), type);
             if (modeName.Contains("UNIT")) { return ModeType.HOME_UNITS; }
             if (modeName.Contains("FACTION")) { return ModeType.HOME_FACTIONS; }
@@ -176,7 +176,7 @@ namespace GarneNo.Helpers {
         /// <summary>
         /// A name with no match returns HOME_UNITS, a list mode, not an edit mode.
         /// </summary>
-        public static ModeType ModeTypeToEditMode(ModeType type) {
+        public static ModeType ModeTypeToEditMode(this ModeType type) {
             var modeName = System.Enum.GetName(typeof(ModeType), type);
             if (modeName.Contains("UNIT")) { return ModeType.EDIT_UNIT; }
             if (modeName.Contains("FACTION")) { return ModeType.EDIT_FACTION; }

@@ -107,7 +107,7 @@ namespace GarneNo.Helpers
             {
                 if (Input.GetMouseButton(0))
                 {
-                    if(MCModelViewer._instance.displayItemType == ModelViewerContentType.Unit)
+                    if(MCModelViewer._instance.displayItemType == MCModelViewer.DisplayItemType.UNIT)
                     {
                         if(CameraObject == null) { CameraObject = Cam.GetComponent<Camera>(); }
 

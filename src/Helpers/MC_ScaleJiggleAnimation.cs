@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace GarneNo.Helpers
 {
@@ -50,6 +51,55 @@ namespace GarneNo.Helpers
             isPlaying = false;
         }
 
+    }
+
+    /// <summary>
+    /// Scales its object by 1 + extraScale, around the scale it had when it woke; an
+    /// MC_ScaleJiggleAnimation on the same object sets extraScale.
+    /// </summary>
+    public class MC_ScaleJiggle : MonoBehaviour
+    {
+        public float extraScale;
+
+        private Vector3 baseScale;
+
+        private void Awake()
+        {
+            baseScale = transform.localScale;
+        }
+
+        private void LateUpdate()
+        {
+            transform.localScale = baseScale * (1f + extraScale);
+        }
+    }
+
+    /// <summary>
+    /// Jiggles a UI element while the pointer is over it, through the MC_ScaleJiggleAnimation on
+    /// the same object; when the pointer leaves, the element eases back to its size.
+    /// </summary>
+    public class MC_UIScaleJiggle : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
+    {
+        private MC_ScaleJiggleAnimation anim;
+
+        private void Start()
+        {
+            anim = gameObject.GetComponent<MC_ScaleJiggleAnimation>();
+            // The animation has no curve of its own: a swell of a tenth that settles, once a
+            // second at the animation's default speed of 2.
+            if (anim != null && (anim.curve == null || anim.curve.keys.Length == 0))
+                anim.curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.6f, 0.1f), new Keyframe(1.2f, 0.03f), new Keyframe(2f, 0f));
+        }
+
+        public void OnPointerEnter(PointerEventData eventData)
+        {
+            if (anim != null) anim.Play();
+        }
+
+        public void OnPointerExit(PointerEventData eventData)
+        {
+            if (anim != null) anim.Stop();
+        }
     }
 
 }

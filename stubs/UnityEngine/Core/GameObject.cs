@@ -1,0 +1,271 @@
+// Stand-in for the Unity engine (UnityEngine): GameObject, Component, Behaviour, ScriptableObject (the working object model).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+
+    public sealed class GameObject : Object
+    {
+        internal static readonly List<GameObject> s_All = new List<GameObject>();
+        internal readonly List<Component> m_Components = new List<Component>();
+        internal bool m_ActiveSelf = true;
+        internal int m_Scene;
+        internal Transform m_Transform;
+        string m_Tag = "Untagged";
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name) : this(name, null) { }
+        public GameObject(string name, params Type[] components)
+        {
+            m_Name = name ?? "";
+            m_Scene = SceneManagement.SceneManager.ActiveHandle;
+            s_All.Add(this);
+            Type tt = components?.FirstOrDefault(t => t != null && typeof(Transform).IsAssignableFrom(t)) ?? typeof(Transform);
+            m_Transform = (Transform)StandIn.CreateComponent(tt, this);
+            m_Components.Add(m_Transform);
+            if (components != null)
+                foreach (var t in components) if (t != null && !typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
+        }
+
+        internal static IEnumerable<GameObject> All() => s_All.ToArray().Where(g => !g.m_Destroyed);
+
+        public Transform transform => m_Transform;
+        public GameObject gameObject => this;
+        public int layer { get; set; }
+        public string tag { get => m_Tag; set => m_Tag = value ?? "Untagged"; }
+        public bool isStatic { get; set; }
+        public bool activeSelf => m_ActiveSelf;
+        public bool activeInHierarchy => m_ActiveSelf && !m_Destroyed && (m_Transform?.m_Parent == null || m_Transform.m_Parent.m_GameObject.activeInHierarchy);
+        /// <summary>Active in a scene: not a prefab-like asset (StandIn.MakeAsset, bundle placeholders) nor inactive.</summary>
+        internal bool Running => activeInHierarchy && m_Transform.root.m_GameObject.m_Scene != 0;
+        internal bool IsAsset => m_Transform.root.m_GameObject.m_Scene == 0;
+        internal bool DontSave => (hideFlags & HideFlags.DontSave) == HideFlags.DontSave;
+        public SceneManagement.Scene scene => new SceneManagement.Scene(m_Transform != null ? m_Transform.root.m_GameObject.m_Scene : m_Scene);
+        public bool CompareTag(string tag) => m_Tag == tag;
+
+        public void SetActive(bool value)
+        {
+            if (m_ActiveSelf == value || m_Destroyed) return;
+            bool was = Running;
+            m_ActiveSelf = value;
+            bool now = Running;
+            if (!was && now) StandIn.Activate(this);
+            else if (was && !now) StandIn.Deactivate(this);
+        }
+
+        // ---- components ----
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        public Component AddComponent(Type componentType)
+        {
+            if (componentType == null || !typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
+            {
+                Debug.LogError("AddComponent asking for invalid type " + componentType);
+                return null;
+            }
+            if (m_Destroyed) return null;
+            foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                    if (t != null && GetComponent(t) == null && !t.IsAbstract) AddComponent(t);
+            if (typeof(Transform).IsAssignableFrom(componentType))
+            {
+                if (componentType.IsInstanceOfType(m_Transform)) return null;
+                var nt = (Transform)StandIn.CreateComponent(componentType, this);
+                nt.TakeOver(m_Transform);
+                return nt;
+            }
+            if (componentType.IsDefined(typeof(DisallowMultipleComponent), true))
+            {
+                var existing = GetComponent(componentType);
+                if (existing != null) return null;
+            }
+            var c = StandIn.CreateComponent(componentType, this);
+            m_Components.Add(c);
+            StandIn.ComponentAdded(c);
+            return c;
+        }
+
+        public Component GetComponent(Type type) => type == null ? null : m_Components.FirstOrDefault(c => Alive(c) && type.IsInstanceOfType(c));
+        public T GetComponent<T>() { foreach (var c in m_Components) if (Alive(c) && c is T t) return t; return default; }
+        public Component GetComponent(string type) => m_Components.FirstOrDefault(c => Alive(c) && (c.GetType().Name == type || c.GetType().FullName == type));
+        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
+        public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
+        public Component[] GetComponents(Type type) => m_Components.Where(c => Alive(c) && type.IsInstanceOfType(c)).ToArray();
+        public void GetComponents(Type type, List<Component> results) { results.Clear(); results.AddRange(GetComponents(type)); }
+        public T[] GetComponents<T>() => m_Components.Where(c => Alive(c)).OfType<T>().ToArray();
+        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
+
+        internal IEnumerable<GameObject> Descendants(bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy) yield break;
+            yield return this;
+            if (m_Transform == null) yield break;
+            foreach (var ch in m_Transform.m_Children.ToArray())
+                foreach (var g in ch.m_GameObject.Descendants(includeInactive)) yield return g;
+        }
+        internal IEnumerable<GameObject> Ancestors(bool includeInactive)
+        {
+            for (var t = m_Transform; t != null; t = t.m_Parent)
+                if (includeInactive || t.m_GameObject.activeInHierarchy) yield return t.m_GameObject;
+        }
+
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) { foreach (var g in Descendants(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; } return default; }
+        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
+        public Component GetComponentInChildren(Type type, bool includeInactive) => Descendants(includeInactive).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => Descendants(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
+        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
+        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive) => Descendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
+        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
+        public T GetComponentInParent<T>(bool includeInactive) { foreach (var g in Ancestors(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; } return default; }
+        public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
+        public Component GetComponentInParent(Type type, bool includeInactive) => Ancestors(includeInactive).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
+        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
+        public T[] GetComponentsInParent<T>(bool includeInactive) => Ancestors(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
+        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInParent<T>(includeInactive)); }
+        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => Ancestors(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
+
+        // ---- messages ----
+        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool any = false;
+            foreach (var c in m_Components.ToArray()) if (c is MonoBehaviour b && Alive(b)) any |= StandIn.Send(b, methodName, value);
+            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        { foreach (var g in Descendants(true).ToArray()) g.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver); }
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        { foreach (var g in Ancestors(true).ToArray()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver); }
+
+        // ---- find ----
+        public static GameObject Find(string name)
+        {
+            if (name == null) return null;
+            if (name.Contains('/'))
+            {
+                string[] parts = name.Trim('/').Split('/');
+                foreach (var r in All()) if (r.m_Transform.m_Parent == null && r.Running && r.m_Name == parts[0])
+                {
+                    var t = parts.Length == 1 ? r.m_Transform : r.m_Transform.Find(string.Join("/", parts.Skip(1)));
+                    if (t != null && t.m_GameObject.Running) return t.m_GameObject;
+                }
+                return null;
+            }
+            return All().FirstOrDefault(g => g.Running && g.m_Name == name);
+        }
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+        public static GameObject FindGameObjectWithTag(string tag) => All().FirstOrDefault(g => g.Running && g.m_Tag == tag);
+        public static GameObject[] FindGameObjectsWithTag(string tag) => All().Where(g => g.Running && g.m_Tag == tag).ToArray();
+
+        /// <summary>A GameObject with a MeshFilter, a MeshRenderer and a collider, when those types exist.</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            foreach (var n in new[] { "UnityEngine.MeshFilter", "UnityEngine.MeshRenderer",
+                type == PrimitiveType.Sphere ? "UnityEngine.SphereCollider" : type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder ? "UnityEngine.CapsuleCollider"
+                : type == PrimitiveType.Cube ? "UnityEngine.BoxCollider" : "UnityEngine.MeshCollider" })
+            {
+                var t = typeof(GameObject).Assembly.GetType(n);
+                if (t != null) go.AddComponent(t);
+            }
+            StandIn.PrimitiveCreated?.Invoke(go, type);
+            return go;
+        }
+    }
+
+    public class Component : Object
+    {
+        [ThreadStatic] internal static GameObject s_PendingOwner;
+        internal GameObject m_GameObject;
+
+        public Component() { m_GameObject = s_PendingOwner; }
+
+        public GameObject gameObject => m_GameObject;
+        public Transform transform => m_GameObject?.m_Transform;
+        /// <summary>Called on a component copied by Instantiate after its fields were copied from the original.</summary>
+        protected internal virtual void OnStandInClone(Component original) { }
+        public string tag { get => m_GameObject?.tag; set => m_GameObject.tag = value; }
+        public bool CompareTag(string tag) => m_GameObject != null && m_GameObject.CompareTag(tag);
+
+        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
+        public T GetComponent<T>() => m_GameObject.GetComponent<T>();
+        public Component GetComponent(string type) => m_GameObject.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
+        public bool TryGetComponent(Type type, out Component component) => m_GameObject.TryGetComponent(type, out component);
+        public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
+        public void GetComponents(Type type, List<Component> results) => m_GameObject.GetComponents(type, results);
+        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
+        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
+        public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
+        public Component GetComponentInChildren(Type t) => m_GameObject.GetComponentInChildren(t);
+        public Component GetComponentInChildren(Type t, bool includeInactive) => m_GameObject.GetComponentInChildren(t, includeInactive);
+        public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(results);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => m_GameObject.GetComponentsInChildren(includeInactive, result);
+        public Component[] GetComponentsInChildren(Type t) => m_GameObject.GetComponentsInChildren(t);
+        public Component[] GetComponentsInChildren(Type t, bool includeInactive) => m_GameObject.GetComponentsInChildren(t, includeInactive);
+        public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
+        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
+        public Component GetComponentInParent(Type t) => m_GameObject.GetComponentInParent(t);
+        public Component GetComponentInParent(Type t, bool includeInactive) => m_GameObject.GetComponentInParent(t, includeInactive);
+        public T[] GetComponentsInParent<T>() => m_GameObject.GetComponentsInParent<T>();
+        public T[] GetComponentsInParent<T>(bool includeInactive) => m_GameObject.GetComponentsInParent<T>(includeInactive);
+        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInParent(includeInactive, results);
+        public Component[] GetComponentsInParent(Type t, bool includeInactive = false) => m_GameObject.GetComponentsInParent(t, includeInactive);
+
+        public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
+        public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject.SendMessage(methodName, options);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.SendMessage(methodName, value, options);
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.BroadcastMessage(methodName, parameter, options);
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.SendMessageUpwards(methodName, value, options);
+    }
+
+    public class Behaviour : Component
+    {
+        internal bool m_Enabled = true;
+        public bool enabled
+        {
+            get => m_Enabled;
+            set
+            {
+                if (m_Enabled == value) return;
+                m_Enabled = value;
+                if (this is MonoBehaviour b) StandIn.EnabledChanged(b);
+            }
+        }
+        public bool isActiveAndEnabled => m_Enabled && m_GameObject != null && m_GameObject.Running;
+    }
+
+    public class ScriptableObject : Object
+    {
+        public ScriptableObject() { }
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            StandIn.Call(so, "Awake");
+            StandIn.Call(so, "OnEnable");
+            return so;
+        }
+        public static ScriptableObject CreateInstance(string className)
+        {
+            var t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(x => x != null)
+                ?? AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch { return new Type[0]; } }).FirstOrDefault(x => x.Name == className && typeof(ScriptableObject).IsAssignableFrom(x));
+            return t == null ? null : CreateInstance(t);
+        }
+        public void SetDirty() { }
+    }
+}
