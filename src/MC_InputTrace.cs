@@ -255,12 +255,17 @@ namespace GarneNo
                 lastCompositionLength = composing;
             }
 
-            // Thread 0 asks for the layout of the calling thread.
-            IntPtr layout = GetKeyboardLayout(0);
-            if (force || layout != lastLayout) { Line("keyboard layout " + layout.ToInt64().ToString("X")); lastLayout = layout; }
+            // Thread 0 asks for the layout of the calling thread. Where the window calls are
+            // missing, the first poll says so in the trace and the other states are still traced.
+            try
+            {
+                IntPtr layout = GetKeyboardLayout(0);
+                if (force || layout != lastLayout) { Line("keyboard layout " + layout.ToInt64().ToString("X")); lastLayout = layout; }
 
-            bool game = window != IntPtr.Zero && GetForegroundWindow() == window;
-            if (force || game != lastForeground) { Line("game window in front " + game + ", focus handle " + GetFocus().ToInt64().ToString("X")); lastForeground = game; }
+                bool game = window != IntPtr.Zero && GetForegroundWindow() == window;
+                if (force || game != lastForeground) { Line("game window in front " + game + ", focus handle " + GetFocus().ToInt64().ToString("X")); lastForeground = game; }
+            }
+            catch (Exception e) { if (force) Line("window calls failed: " + e.Message); }
 
             if (force || Cursor.lockState != lastLock) { Line("cursor " + Cursor.lockState + ", visible " + Cursor.visible); lastLock = Cursor.lockState; }
         }

@@ -203,7 +203,7 @@ namespace GarneNo
                 {
                     h.Patch(cost,
                         postfix: new HarmonyMethod(typeof(MC_Tiers),
-                            cost.ReturnType == typeof(int) ? nameof(AfterCostInt) : nameof(AfterCost)));
+                            cost.ReturnType == typeof(uint) ? nameof(AfterCostInt) : nameof(AfterCost)));
                 }
             }
             catch (Exception e) { Debug.LogWarning("UC++ : tier cost hook: " + e.Message); }
@@ -230,13 +230,13 @@ namespace GarneNo
         /// <summary>
         /// Multiplies a unit's cost by its tier's factor, capped at ten million.
         /// </summary>
-        private static void AfterCostInt(UnitBlueprint __instance, ref int __result)
+        private static void AfterCostInt(UnitBlueprint __instance, ref uint __result)
         {
             float f = __result;
             AfterCost(__instance, ref f);
             // For example, a cost of 100 at level 3 with Gap 3 becomes 300. Level 1 gives 33.33,
-            // which rounds to 33.
-            __result = Mathf.RoundToInt(f);
+            // which rounds to 33. The game's cost is a uint.
+            __result = (uint)Mathf.RoundToInt(f);
         }
 
         private static void AfterCost(UnitBlueprint __instance, ref float __result)

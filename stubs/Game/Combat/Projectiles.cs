@@ -1,6 +1,5 @@
 // Stand-in for the game's code: projectiles (movement, hit detection, hit effects, spawned objects, explosions).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Unity.Collections;

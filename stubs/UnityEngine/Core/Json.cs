@@ -139,19 +139,15 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
-        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbHEAD = "HEAD", kHttpVerbDELETE = "DELETE", kHttpVerbCREATE = "CREATE";
+        public const string kHttpVerbGET = "GET";
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
-        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) { this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler; }
 
         public string url { get; set; }
-        public Uri uri { get => new Uri(url); set => url = value.AbsoluteUri; }
         public string method { get; set; } = kHttpVerbGET;
         public DownloadHandler downloadHandler { get; set; }
-        public UploadHandler uploadHandler { get; set; }
-        public int timeout { get; set; }
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public long responseCode { get; private set; }
         public string error { get; private set; }
@@ -159,14 +155,6 @@ namespace UnityEngine.Networking
         public bool isDone { get; private set; }
         [Obsolete] public bool isNetworkError => result == Result.ConnectionError;
         [Obsolete] public bool isHttpError => result == Result.ProtocolError;
-        public float downloadProgress => isDone ? 1f : 0f;
-        public float uploadProgress => isDone ? 1f : 0f;
-        public ulong downloadedBytes { get; private set; }
-        readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
-        public void SetRequestHeader(string name, string value) => m_Headers[name] = value;
-        public string GetRequestHeader(string name) => m_Headers.TryGetValue(name, out var v) ? v : null;
-        public string GetResponseHeader(string name) => null;
-        public Dictionary<string, string> GetResponseHeaders() => new Dictionary<string, string>();
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -175,7 +163,6 @@ namespace UnityEngine.Networking
                 var u = new Uri(url);
                 if (!u.IsFile) throw new IOException("Cannot connect to destination host");
                 byte[] data = File.ReadAllBytes(u.LocalPath);
-                downloadedBytes = (ulong)data.Length;
                 responseCode = 200;
                 downloadHandler?.Receive(data, u.LocalPath);
                 result = Result.Success;
@@ -187,39 +174,15 @@ namespace UnityEngine.Networking
             op.Finish();
             return op;
         }
-        [Obsolete] public UnityWebRequestAsyncOperation Send() => SendWebRequest();
         public void Abort() { }
         public void Dispose() { if (disposeDownloadHandlerOnDispose) downloadHandler?.Dispose(); }
-
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        public static UnityWebRequest Get(Uri uri) => Get(uri.AbsoluteUri);
-        public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, kHttpVerbHEAD);
-        public static UnityWebRequest Post(string uri, string postData) => new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")));
-        public static UnityWebRequest Put(string uri, string bodyData) => new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(bodyData ?? "")));
-        public static UnityWebRequest Put(string uri, byte[] bodyData) => new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, kHttpVerbDELETE);
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
     }
 
     public static class UnityWebRequestMultimedia
     {
-        public static UnityWebRequest GetAudioClip(string uri, AudioType audioType) => new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAudioClip(uri, audioType), null);
+        public static UnityWebRequest GetAudioClip(string uri, AudioType audioType) => new UnityWebRequest(uri) { downloadHandler = new DownloadHandlerAudioClip(uri, audioType) };
         public static UnityWebRequest GetAudioClip(Uri uri, AudioType audioType) => GetAudioClip(uri.AbsoluteUri, audioType);
     }
-    public static class UnityWebRequestTexture
-    {
-        public static UnityWebRequest GetTexture(string uri) => new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        public static UnityWebRequest GetTexture(string uri, bool nonReadable) => GetTexture(uri);
-    }
-
-    public abstract class UploadHandler : IDisposable
-    {
-        public byte[] data { get; protected set; }
-        public string contentType { get; set; }
-        public void Dispose() { }
-    }
-    public sealed class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) { this.data = data; } }
 
     public abstract class DownloadHandler : IDisposable
     {
@@ -230,10 +193,6 @@ namespace UnityEngine.Networking
         public string error { get; protected set; }
         internal virtual void Receive(byte[] data, string path) { m_Data = data; isDone = true; }
         public virtual void Dispose() { }
-    }
-    public sealed class DownloadHandlerBuffer : DownloadHandler
-    {
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
     /// <summary>Gives a clip of the file's length (WAV header read; other formats give a short blank clip).</summary>
     public sealed class DownloadHandlerAudioClip : DownloadHandler

@@ -4,48 +4,32 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
+    /// <summary>Every Debug.Log* call goes through <see cref="unityLogger"/> (a <see cref="Logger"/>), as in Unity, so a patch on Logger sees them all.</summary>
     public static class Debug
     {
-        static readonly object s_Lock = new object();
         public static bool isDebugBuild => true;
+        public static ILogger unityLogger { get; } = new Logger(new DebugLogHandler());
 
-        /// <summary>Raises Application.logMessageReceived(Threaded) and writes the line to Console.Out.</summary>
-        internal static void Write(LogType type, string condition, string stackTrace)
-        {
-            lock (s_Lock)
-            {
-                Console.Out.WriteLine(type == LogType.Log ? condition : type + ": " + condition);
-                if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) Console.Out.WriteLine(stackTrace);
-            }
-            Application.Raise(condition, stackTrace, type);
-        }
-        static string Trace() => new StackTrace(2, false).ToString();
-        static string Str(object message) => message == null ? "Null" : message.ToString();
-
-        public static void Log(object message) => Write(LogType.Log, Str(message), Trace());
-        public static void Log(object message, Object context) => Write(LogType.Log, Str(message), Trace());
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args), Trace());
-        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, string.Format(format, args), Trace());
-        public static void LogWarning(object message) => Write(LogType.Warning, Str(message), Trace());
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, Str(message), Trace());
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args), Trace());
-        public static void LogWarningFormat(Object context, string format, params object[] args) => Write(LogType.Warning, string.Format(format, args), Trace());
-        public static void LogError(object message) => Write(LogType.Error, Str(message), Trace());
-        public static void LogError(object message, Object context) => Write(LogType.Error, Str(message), Trace());
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args), Trace());
-        public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args), Trace());
-        public static void LogException(Exception exception) => LogException(exception, null);
-        public static void LogException(Exception exception, Object context)
-        {
-            if (exception == null) return;
-            var lines = (exception.StackTrace ?? "").Split('\n').Where(l => !l.Contains("System.Reflection.") && !l.Contains("InvokeStub_") && !l.Contains("UnityEngine.StandIn."));
-            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, string.Join("\n", lines));
-        }
+        public static void Log(object message) => unityLogger.Log(LogType.Log, message);
+        public static void Log(object message, Object context) => unityLogger.Log(LogType.Log, message, context);
+        public static void LogFormat(string format, params object[] args) => unityLogger.LogFormat(LogType.Log, format, args);
+        public static void LogFormat(Object context, string format, params object[] args) => unityLogger.LogFormat(LogType.Log, context, format, args);
+        public static void LogWarning(object message) => unityLogger.Log(LogType.Warning, message);
+        public static void LogWarning(object message, Object context) => unityLogger.Log(LogType.Warning, message, context);
+        public static void LogWarningFormat(string format, params object[] args) => unityLogger.LogFormat(LogType.Warning, format, args);
+        public static void LogWarningFormat(Object context, string format, params object[] args) => unityLogger.LogFormat(LogType.Warning, context, format, args);
+        public static void LogError(object message) => unityLogger.Log(LogType.Error, message);
+        public static void LogError(object message, Object context) => unityLogger.Log(LogType.Error, message, context);
+        public static void LogErrorFormat(string format, params object[] args) => unityLogger.LogFormat(LogType.Error, format, args);
+        public static void LogErrorFormat(Object context, string format, params object[] args) => unityLogger.LogFormat(LogType.Error, context, format, args);
+        public static void LogException(Exception exception) => unityLogger.LogException(exception, null);
+        public static void LogException(Exception exception, Object context) => unityLogger.LogException(exception, context);
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
@@ -54,6 +38,71 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
+    }
+
+    public interface ILogHandler
+    {
+        void LogFormat(LogType logType, Object context, string format, params object[] args);
+        void LogException(Exception exception, Object context);
+    }
+    public interface ILogger : ILogHandler
+    {
+        ILogHandler logHandler { get; set; }
+        bool logEnabled { get; set; }
+        LogType filterLogType { get; set; }
+        bool IsLogTypeAllowed(LogType logType);
+        void Log(LogType logType, object message);
+        void Log(LogType logType, object message, Object context);
+        void LogFormat(LogType logType, string format, params object[] args);
+        void LogException(Exception exception);
+    }
+
+    public class Logger : ILogger
+    {
+        public Logger(ILogHandler logHandler) { this.logHandler = logHandler; logEnabled = true; filterLogType = LogType.Log; }
+        public ILogHandler logHandler { get; set; }
+        public bool logEnabled { get; set; }
+        public LogType filterLogType { get; set; }
+        public bool IsLogTypeAllowed(LogType logType) => logEnabled && (logType == LogType.Exception || filterLogType == LogType.Exception || logType <= filterLogType);
+        static string Str(object message) => message == null ? "Null" : message.ToString();
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Log(LogType logType, object message) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, null, "{0}", Str(message)); }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Log(LogType logType, object message, Object context) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, context, "{0}", Str(message)); }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void LogFormat(LogType logType, string format, params object[] args) => LogFormat(logType, null, format, args);
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void LogFormat(LogType logType, Object context, string format, params object[] args) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, context, format, args); }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void LogException(Exception exception) => LogException(exception, null);
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void LogException(Exception exception, Object context) { if (logEnabled && exception != null) logHandler.LogException(exception, context); }
+    }
+
+    /// <summary>Unity's own handler: writes the line to Console.Out and raises Application.logMessageReceived(Threaded).</summary>
+    internal sealed class DebugLogHandler : ILogHandler
+    {
+        static readonly object s_Lock = new object();
+        static void Write(LogType type, string condition, string stackTrace)
+        {
+            lock (s_Lock)
+            {
+                Console.Out.WriteLine(type == LogType.Log ? condition : type + ": " + condition);
+                if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) Console.Out.WriteLine(stackTrace);
+            }
+            Application.Raise(condition, stackTrace, type);
+        }
+        static bool Ours(string line) => line.Contains("at UnityEngine.Debug") || line.Contains("at UnityEngine.Logger.") || line.Contains("System.Reflection.")
+            || line.Contains("InvokeStub_") || line.Contains("UnityEngine.StandIn.") || line.Contains("DMD<");
+        static string Clean(string trace) => string.Join("\n", trace.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0 && !Ours(l)));
+        public void LogFormat(LogType logType, Object context, string format, params object[] args)
+        {
+            string text;
+            try { text = args == null || args.Length == 0 ? format : string.Format(format, args); } catch (FormatException) { text = format; }
+            Write(logType, text ?? "", Clean(new StackTrace(1, false).ToString()));
+        }
+        public void LogException(Exception exception, Object context) =>
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, Clean(exception.StackTrace ?? ""));
     }
 
     public enum RuntimePlatform
@@ -69,33 +118,17 @@ namespace UnityEngine
         public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
         [ThreadStatic] static bool s_Raising;
-        internal static System.Threading.Thread s_MainThread;
-        static readonly Queue<(string, string, LogType)> s_Queued = new Queue<(string, string, LogType)>();
-        /// <summary>Threaded handlers hear every log at once; logMessageReceived hears logs of a thread of its own at the next frame, on the frame's thread.</summary>
+        /// <summary>Raises logMessageReceivedThreaded then logMessageReceived, on the logging thread (a log from a handler is not raised again).</summary>
         internal static void Raise(string condition, string stackTrace, LogType type)
         {
             if (s_Raising) return;
-            var th = System.Threading.Thread.CurrentThread;
-            bool main = s_MainThread == null || th == s_MainThread || th.IsThreadPoolThread;
             s_Raising = true;
             try
             {
                 Invoke(logMessageReceivedThreaded, condition, stackTrace, type);
-                if (main) Invoke(logMessageReceived, condition, stackTrace, type);
-                else lock (s_Queued) s_Queued.Enqueue((condition, stackTrace, type));
+                Invoke(logMessageReceived, condition, stackTrace, type);
             }
             finally { s_Raising = false; }
-        }
-        internal static void FlushLogs()
-        {
-            s_MainThread = System.Threading.Thread.CurrentThread;
-            while (true)
-            {
-                (string c, string st, LogType t) q;
-                lock (s_Queued) { if (s_Queued.Count == 0) return; q = s_Queued.Dequeue(); }
-                s_Raising = true;
-                try { Invoke(logMessageReceived, q.c, q.st, q.t); } finally { s_Raising = false; }
-            }
         }
         static void Invoke(LogCallback h, string condition, string stackTrace, LogType type)
         {

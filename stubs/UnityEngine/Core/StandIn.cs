@@ -66,7 +66,6 @@ namespace UnityEngine
         /// <summary>Runs one frame: Start, FixedUpdate steps, Update, Invoke, coroutines, LateUpdate, OnGUI, end-of-frame coroutines, pending Destroy.</summary>
         public static void Frame(float dt = 1f / 60f)
         {
-            Application.FlushLogs();
             Time.BeginFrame(dt);
             Input.BeginFrame();
             SceneManager.RunPending();
@@ -108,7 +107,7 @@ namespace UnityEngine
             AssetBundle.UnloadAllAssetBundles(false);
             GameObject.s_All.Clear();
             s_Behaviours.Clear(); s_Coroutines.Clear(); s_Invokes.Clear(); s_Destroys.Clear();
-            QuitRequested = false; OpenedUrls.Clear(); Application.isFocused = true; Application.FlushLogs();
+            QuitRequested = false; OpenedUrls.Clear(); Application.isFocused = true;
             Time.Reset();
             Input.Reset();
             SceneManager.Reset();

@@ -273,38 +273,26 @@ namespace UnityEngine
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
         public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
 
+        public static void Box(string text, params GUILayoutOption[] options) { }
         public static void Box(GUIContent content, params GUILayoutOption[] options) { }
         public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) { }
         public static void Box(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
 
         public static bool Button(string text, params GUILayoutOption[] options) => GUI.Button(default, text);
-        public static bool Button(Texture image, params GUILayoutOption[] options) => false;
-        public static bool Button(GUIContent content, params GUILayoutOption[] options) => GUI.Button(default, content);
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Button(default, text);
-        public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) => false;
-        public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUI.Button(default, content);
 
-        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => GUI.Toggle(default, value, text);
-        public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) => GUI.Toggle(default, value, content);
         public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Toggle(default, value, text);
         public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUI.Toggle(default, value, content);
 
         public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options) => GUI.Pick(selected, texts);
-        public static int Toolbar(int selected, GUIContent[] contents, params GUILayoutOption[] options) => GUI.Pick(selected, GUI.Texts(contents));
-        public static int Toolbar(int selected, string[] texts, GUIStyle style, params GUILayoutOption[] options) => GUI.Pick(selected, texts);
 
-        public static string TextField(string text, params GUILayoutOption[] options) => text;
-        public static string TextField(string text, int maxLength, params GUILayoutOption[] options) => GUI.Clip(text, maxLength);
-        public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) => text;
         public static string TextField(string text, int maxLength, GUIStyle style, params GUILayoutOption[] options) => GUI.Clip(text, maxLength);
 
-        public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => value;
         public static float HorizontalSlider(float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb, params GUILayoutOption[] options) => value;
 
         public static void Space(float pixels) { }
 
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
-        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
         public static void BeginHorizontal(string text, GUIStyle style, params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
         public static void BeginArea(Rect screenRect) { }

@@ -25,7 +25,7 @@ namespace UnityEngine
             {
                 float sx = Mathf.Clamp(2f * (w * x - y * z), -1f, 1f);
                 float ex, ey, ez;
-                if (Math.Abs(sx) < 0.99999f)
+                if (Math.Abs(sx) < 0.999999f)
                 {
                     ex = (float)Math.Asin(sx);
                     ey = (float)Math.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y));
