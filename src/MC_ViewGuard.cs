@@ -31,10 +31,12 @@ namespace GarneNo
         /// </summary>
         public static void Reset(bool leftovers = false)
         {
+            // Camera.main and allCameras see only enabled cameras; a switched-off one is found
+            // among all of them, the one tagged MainCamera first.
             Camera main = Camera.main;
             if (main == null)
-                foreach (Camera c in Camera.allCameras)
-                    if (c != null && c.targetTexture == null) { main = c; break; }
+                foreach (Camera c in Object.FindObjectsOfType<Camera>())
+                    if (c != null && c.targetTexture == null && (main == null || c.CompareTag("MainCamera"))) main = c;
             if (main == null) return;
             if (!main.gameObject.activeSelf) main.gameObject.SetActive(true);
             main.enabled = true;

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using BepInEx;
 using BepInEx.Bootstrap;
+using Landfall.TABS;
+using Sirenix.Serialization;
 using UnityEngine;
 using Xunit;
 
@@ -35,6 +37,32 @@ namespace GarneNo.Tests
                 if (type == LogType.Exception || type == LogType.Error) Errors.Add(msg + "\n" + trace);
             };
             Chainloader.LoadPlugins(typeof(Launcher).Assembly);
+        }
+
+        public const string SavedUnit = "Test Knight";
+
+        /// <summary>
+        /// Loads the game's main menu. Before the first load, a unit save record of the plug-in's own
+        /// save class is put into SavedFiles, for the menu load to read.
+        /// </summary>
+        public static void Menu()
+        {
+            Start();
+            if (!MCInit._instance.INITED)
+            {
+                var knight = GameSeed.Unit("Knight");
+                var one = Vector3.one;
+                var record = new MC_SerializedUnitBlueprint
+                {
+                    m_name = SavedUnit, m_id = knight.Entity.GUID, m_unitBase = new DatabaseID(0, 100), m_health = 500f,
+                    m_chubby_head = one, m_chubby_chest = one, m_chubby_hips = one, m_chubby_upperLeg = one,
+                    m_chubby_lowerLeg = one, m_chubby_upperArm = one, m_chubby_foreArm = one,
+                };
+                File.WriteAllBytes(Path.Combine(MCInit._instance.Path_SaveFiles, "MC_UNIT_" + SavedUnit + ".mc"),
+                    SerializationUtility.SerializeValue<object>(record, DataFormat.JSON));
+            }
+            TABSSceneManager.LoadMainMenu();
+            StandIn.Frame();
         }
     }
 }

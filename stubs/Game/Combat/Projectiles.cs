@@ -53,20 +53,31 @@ public class RaycastTrail : MonoBehaviour
     private Vector3 lastPosition;
     private ProjectileHit hit;
 
+    private Transform lastRoot;
+
     private void Start() { Reset(); hit = GetComponent<ProjectileHit>(); }
 
     /// <summary>Starts the trail afresh from where the projectile is now.</summary>
-    public void Reset() { lastPosition = transform.position; }
+    public void Reset() { lastPosition = transform.position; lastRoot = null; }
 
     private void LateUpdate()
     {
         Vector3 now = transform.position;
         Vector3 step = now - lastPosition;
         if (ignoredFrames > 0) { ignoredFrames--; lastPosition = now; return; }
-        if (hit != null && !hit.done && step.sqrMagnitude > 0f
-            && Physics.Raycast(lastPosition, step.normalized, out RaycastHit rh, step.magnitude, mask)
-            && rh.transform != null && rh.transform.root != transform.root)
-            hit.Hit(rh);
+        if (hit != null && !hit.done && step.sqrMagnitude > 0f)
+        {
+            RaycastHit[] hits = Physics.RaycastAll(lastPosition, step.normalized, step.magnitude, mask);
+            Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
+            // The first thing crossed, leaving out the projectile itself and what it just passed through.
+            foreach (RaycastHit rh in hits)
+            {
+                if (rh.transform == null || rh.transform.root == transform.root || rh.transform.root == lastRoot) continue;
+                lastRoot = rh.transform.root;
+                hit.Hit(rh);
+                break;
+            }
+        }
         lastPosition = transform.position;
     }
 }
