@@ -52,6 +52,8 @@ static class Program
         }
         Console.WriteLine("== host: " + target.name + " dead: " + target.data.Dead);
 
+        PrintPluginState();
+        Console.WriteLine("== host: F8, F9 and F10 pressed");
         foreach (var key in new[] { KeyCode.F8, KeyCode.F9, KeyCode.F10 })
         {
             StandIn.PressKey(key);

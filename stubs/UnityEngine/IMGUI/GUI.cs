@@ -299,9 +299,8 @@ namespace UnityEngine
 
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
         public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) => scrollPosition;
+        public static void EndScrollView() { }
 
-        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options) => GUI.Window(id, screenRect, func, text);
-        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Window(id, screenRect, func, text);
     }
 
     public sealed class GUILayoutUtility
@@ -322,12 +321,7 @@ namespace UnityEngine
             return new Rect(0f, 0f, w, h);
         }
 
-        public static Rect GetRect(float width, float height) => Make(width, height, null);
         public static Rect GetRect(float width, float height, params GUILayoutOption[] options) => Make(width, height, options);
-        public static Rect GetRect(float width, float height, GUIStyle style) => Make(width, height, null);
-        public static Rect GetRect(float width, float height, GUIStyle style, params GUILayoutOption[] options) => Make(width, height, options);
-        public static Rect GetRect(float minWidth, float maxWidth, float minHeight, float maxHeight) => Make(minWidth, minHeight, null);
-        public static Rect GetRect(float minWidth, float maxWidth, float minHeight, float maxHeight, params GUILayoutOption[] options) => Make(minWidth, minHeight, options);
         public static Rect GetRect(GUIContent content, GUIStyle style)
         { Vector2 s = (style ?? GUIStyle.none).CalcSize(content); return Make(s.x, s.y, null); }
         public static Rect GetRect(GUIContent content, GUIStyle style, params GUILayoutOption[] options)
