@@ -878,7 +878,9 @@ namespace GarneNo{
 
 
 
-                this.MessageBox.transform.Find("Message").GetComponent<Text>().text = "Are you sure you want to delete " + MCModelViewer._instance.ModelNameText.text;
+                // The assets that use this one are named, so the user sees what the delete touches.
+                string users = MC_Dependencies.DescribeUsers(MC_FieldMaster._instance.CurrentlySelectedAssetID, MC_HelperFunctions.ModeTypeToAssetType(MCCreatorController._instance.CurrentMode));
+                this.MessageBox.transform.Find("Message").GetComponent<Text>().text = "Are you sure you want to delete " + MCModelViewer._instance.ModelNameText.text + (users.Length > 0 ? "\n\nUsed in: " + users : "");
 
 
 

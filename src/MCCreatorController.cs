@@ -136,6 +136,8 @@ namespace GarneNo
                 oldDisplayName,
                 newDisplayName          
                 );
+            // Assets that use the edited one are saved again, so they carry the change.
+            MC_Dependencies.ResaveDependents(MC_FieldMaster._instance.CurrentlySelectedAssetID, assetType);
 
             CurrentAssetSaved = true;
             MCPicker._instance.RebuildList(assetType);
@@ -255,6 +257,9 @@ namespace GarneNo
             // The save file is removed before the asset, while the ID still resolves to the item
             // being deleted.
             MC_SaveLoad._instance.DeleteSave(idToDelete, assetType);
+            // Custom factions drop the unit from their rosters (and are re-saved) while it still
+            // exists to be matched.
+            if (assetType == AssetType.UNIT) MC_Dependencies.RemoveUnitFromFactions(idToDelete);
             MC_AssetHandler._instance.DestroyAsset(idToDelete, assetType);
             MC_FieldMaster._instance.DeleteSelectedField();
 

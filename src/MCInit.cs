@@ -151,6 +151,9 @@ namespace GarneNo
             // name containing "mcuc" starts the creator.
             if (scene.name.ToLower().Contains("mcuc"))
             {
+                // The editor overlay is up before the creator starts, so its first update follows
+                // the scene load.
+                MC_EditorTools.EnsureHost();
                 MCCreator._instance.Init();
             }           
 
@@ -162,7 +165,9 @@ namespace GarneNo
                 {
                     MC_SaveLoad._instance.Init(MCInit._instance);
                     MC_DatabaseMaster._instance.Init();
+                    MC_SaveGuard.RestoreIfWiped(Path_SaveFiles);
                     MC_SaveLoad._instance.LoadAll();
+                    MC_ImportOld.Run(Path_SaveFiles);
 
                     INITED = true;
                 }

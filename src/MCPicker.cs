@@ -619,6 +619,8 @@ namespace GarneNo{
 			// Recorded after the fields are shown so the next ToggleFields(false) hides this
 			// mode's fields even if CurrentMode has changed by then.
 			PrevMode = CurrentMode;
+			// The card browser, where it handles this mode, opens in place of the classic list.
+			if (MC_ItemBrowser.TryOpen(this)) return;
 			AssetPicker.SetActive(true);
 		}
 		public void SpawnPicker(MC_UIData field)
@@ -637,6 +639,8 @@ namespace GarneNo{
 			// Recorded after the fields are shown so the next ToggleFields(false) hides this
 			// mode's fields even if CurrentMode has changed by then.
 			PrevMode = CurrentMode;
+			// The card browser, where it handles this mode, opens in place of the classic list.
+			if (MC_ItemBrowser.TryOpen(this)) return;
 			AssetPicker.SetActive(true);
 		}
 		public void PopulatePicker()

@@ -186,7 +186,7 @@ namespace GarneNo
 
         private UnityEngine.EventSystems.EventSystem hoverPaused;
 
-        private static int toolsCollapsed;
+        private static int toolsCollapsed = -1;
 
         internal bool revertArmed;
 

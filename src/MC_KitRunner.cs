@@ -88,7 +88,7 @@ namespace GarneNo
                 FxScale = fxScale;
                 FxColour2 = fxColour2;
                 string keptDoing = MC_Debug.Doing;
-                MC_Debug.Doing = doing;
+                MC_Debug.Doing = MC_FreezeWatch.Doing = doing;
                 // A style scope is entered only when one was captured at start.
                 var fxScope = fam.HasValue ? MC_FxStyle.As(fam.Value) : default;
                 // The game can interleave several routines. After every step, these go back to what they were:
@@ -104,7 +104,7 @@ namespace GarneNo
                     Owner = was;
                     FxScale = keptScale;
                     FxColour2 = keptColour2;
-                    MC_Debug.Doing = keptDoing;
+                    MC_Debug.Doing = MC_FreezeWatch.Doing = keptDoing;
                     fxScope.Dispose();
                 }
                 if (!more) yield break;

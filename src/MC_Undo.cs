@@ -47,7 +47,7 @@ namespace GarneNo
             // Normalised like Record, so undo and redo entries hold the same form.
             object value = element.DataFromAsset();
             if (element.ParamType == UI_FieldType.LISTITEM)
-                value = NameToID(value as string, ((MC_UIData)element).valueAssetType);
+                value = NameToID(value, ((MC_UIData)element).valueAssetType);
             return value;
         }
 
@@ -95,11 +95,11 @@ namespace GarneNo
             try { oldValue = element.DataFromAsset(); }
             catch (Exception) { return; }
 
-            // List dropdowns read back as a display NAME but are written as an asset ID, so normalise the
-            // stored value to an ID. A null / "None" / "(...)" name means the slot was unset: never store an
-            // un-parseable name, record the id as null instead.
+            // List dropdowns are written as an asset ID; some read back an ID (the unit's weapon and prop
+            // slots), others a display NAME, so normalise the stored value to an ID. A null / "None" /
+            // "(...)" name or the empty ID means the slot was unset: record the id as null instead.
             if (fieldType == UI_FieldType.LISTITEM)
-                oldValue = NameToID(oldValue as string, ((MC_UIData)element).valueAssetType);
+                oldValue = NameToID(oldValue, ((MC_UIData)element).valueAssetType);
             else
             {
                 if (oldValue == null)
@@ -130,9 +130,11 @@ namespace GarneNo
         }
 
         /// <summary>Inverse of the record path for list entries: a display name back to its asset ID, or null
-        /// when it names nothing real.</summary>
-        static object NameToID(string name, AssetType type)
+        /// when it names nothing real. An ID read back is kept.</summary>
+        static object NameToID(object value, AssetType type)
         {
+            if (value is DatabaseID) return (DatabaseID)value == new DatabaseID() ? null : value;
+            string name = value as string;
             // Empty, "None" or "(" names mean unset; a name with no matching item also gives null.
             if (string.IsNullOrEmpty(name) || name == "None" || name.StartsWith("("))
                 return null;

@@ -295,7 +295,7 @@ namespace GarneNo.Assets
                 case "Name": MC_DatabaseMaster._instance.SetItemName(projectile, (string)value, AssetType.PROJECTILE); return true;
                 case "Scale": projectile.transform.localScale = (Vector3)value; return true;
 
-                case "SpawnObject:objectToSpawn": projectile.GetComponentInChildren<SpawnObject>().objectToSpawn = (GameObject)value; return true;
+                case "SpawnObject:ObjectToSpawn": projectile.GetComponentInChildren<SpawnObject>().objectToSpawn = (GameObject)value; return true;
                 case "SpawnObject:scale": projectile.GetComponentInChildren<SpawnObject>().objectToSpawn.transform.localScale = (Vector3)value; return true;
                 case "SpawnObject:NumberToSpawn": projectile.GetComponentInChildren<SpawnObject>().numberToSpawn = (int)value; return true;
                 default:

@@ -126,6 +126,14 @@ namespace GarneNo.Fields
             FieldHolderList[this.CurrentlyActiveMode.ModeTypeToListMode()].SearchList(txt.ToLowerInvariant());
         }
 
+        // Null where the holder is missing (before Init); the callers test for it.
+        private MC_FieldHolder Holder(ModeType mode)
+        {
+            MC_FieldHolder holder = null;
+            this.FieldHolderList?.TryGetValue(mode, out holder);
+            return holder;
+        }
+
         public MC_FieldHolder GetActiveFieldHolder()
         {
             return this.FieldHolderList[this.CurrentlyActiveMode];
@@ -133,19 +141,19 @@ namespace GarneNo.Fields
 
         public MC_FieldHolder GetListFieldHolder() // used when you need a list
         {
-            return this.FieldHolderList[this.CurrentlyActiveMode.ModeTypeToListMode()];
+            return Holder(this.CurrentlyActiveMode.ModeTypeToListMode());
         }
 
         public MC_FieldHolder GetListFieldHolder(AssetType assetType)
         {
             if (MCCreatorController._instance.DebugMode) { Debug.Log("+MC_FieldMaster FieldHolderList = " + this.FieldHolderList?.ToString()); }
             // Chosen by asset type alone, whatever mode is active.
-            return this.FieldHolderList[assetType.AssetTypeToListMode()];
+            return Holder(assetType.AssetTypeToListMode());
         }
 
         public MC_FieldHolder GetEditFieldHolder()
         {
-            return this.FieldHolderList[this.CurrentlyActiveMode.ModeTypeToEditMode()];
+            return Holder(this.CurrentlyActiveMode.ModeTypeToEditMode());
         }
 
         public void SetActiveColor(bool active)

@@ -190,7 +190,6 @@ namespace UnityEngine
         public static bool enabled { get; set; } = true;
         public static bool changed { get; set; }
         public static int depth { get; set; }
-        public static string tooltip { get; set; } = "";
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static GUISkin skin
         {
@@ -216,7 +215,6 @@ namespace UnityEngine
         public static void Box(Rect position, GUIContent content, GUIStyle style) { }
 
         public static bool Button(Rect position, string text) => Press(text);
-        public static bool Button(Rect position, GUIContent content) => Press(content?.text);
         public static bool Button(Rect position, string text, GUIStyle style) => Press(text);
         public static bool Button(Rect position, GUIContent content, GUIStyle style) => Press(content?.text);
 
@@ -252,7 +250,6 @@ namespace UnityEngine
         public static void EndScrollView() { }
 
         /// <summary>Runs the window's function once with its id and returns the rect unchanged.</summary>
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { func?.Invoke(id); return clientRect; }
         public static Rect Window(int id, Rect clientRect, WindowFunction func, Texture image) { func?.Invoke(id); return clientRect; }
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { func?.Invoke(id); return clientRect; }
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent title, GUIStyle style) { func?.Invoke(id); return clientRect; }

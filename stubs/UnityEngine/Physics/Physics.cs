@@ -184,7 +184,7 @@ namespace UnityEngine
         public PhysicMaterial sharedMaterial { get; set; }
         public PhysicMaterial material { get => sharedMaterial ?? (sharedMaterial = new PhysicMaterial("Default (Instance)")); set => sharedMaterial = value; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
-        internal bool Live => enabled && gameObject != null && gameObject.activeInHierarchy;
+        internal bool Live => enabled && gameObject != null && gameObject.Running;
 
         /// <summary>World-space box around the shape.</summary>
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);

@@ -273,10 +273,35 @@ namespace UnityEngine
 
     public static class ImageConversion
     {
-        // TODO png: to be done with BigGustave; for now nothing is encoded.
-        public static byte[] EncodeToPNG(this Texture2D tex) => null;
-        // TODO png: to be done with BigGustave; for now nothing is decoded and the texture is unchanged.
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => false;
+        // Unity's rows run bottom-up, PNG rows top-down.
+        public static byte[] EncodeToPNG(this Texture2D tex)
+        {
+            var png = BigGustave.PngBuilder.Create(tex.width, tex.height, true);
+            Color32[] px = tex.GetPixels32();
+            for (int y = 0; y < tex.height; y++)
+                for (int x = 0; x < tex.width; x++)
+                {
+                    Color32 c = px[y * tex.width + x];
+                    png.SetPixel(new BigGustave.Pixel(c.r, c.g, c.b, c.a, false), x, tex.height - 1 - y);
+                }
+            using (var ms = new System.IO.MemoryStream()) { png.Save(ms); return ms.ToArray(); }
+        }
+        /// <summary>Reads a PNG into the texture (resized to it); false, texture unchanged, for anything else.</summary>
+        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable)
+        {
+            BigGustave.Png png;
+            try { png = BigGustave.Png.Open(data); } catch (Exception) { return false; }
+            var px = new Color32[png.Width * png.Height];
+            for (int y = 0; y < png.Height; y++)
+                for (int x = 0; x < png.Width; x++)
+                {
+                    BigGustave.Pixel p = png.GetPixel(x, png.Height - 1 - y);
+                    px[y * png.Width + x] = new Color32(p.R, p.G, p.B, p.A);
+                }
+            tex.Reinitialize(png.Width, png.Height);
+            tex.SetPixels32(px);
+            return true;
+        }
         public static bool LoadImage(this Texture2D tex, byte[] data) => LoadImage(tex, data, false);
     }
 
