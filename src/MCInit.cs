@@ -151,6 +151,7 @@ namespace GarneNo
             // name containing "mcuc" starts the creator.
             if (scene.name.ToLower().Contains("mcuc"))
             {
+                MC_LoadTiming.SceneLoaded();
                 // The editor overlay is up before the creator starts, so its first update follows
                 // the scene load.
                 MC_EditorTools.EnsureHost();
@@ -200,7 +201,7 @@ namespace GarneNo
                                 // The cloned onClick still holds Quit's listeners, so they are
                                 // cleared before the scene-load action is added.
                                 mcUcButton.GetComponent<Button>().onClick.RemoveAllListeners();
-                                mcUcButton.GetComponent<Button>().onClick.AddListener(() => { TABSSceneManager.LoadScene("MCUC", false); });
+                                mcUcButton.GetComponent<Button>().onClick.AddListener(() => { MC_LoadTiming.Clicked(); TABSSceneManager.LoadScene("MCUC", false); });
                                 mcUcButtonText.text = "GarneNo UC++";
                                 mcUcButtonText.color = Color.red;
                                 break;

@@ -92,7 +92,6 @@ namespace GarneNo
             var red = new Color(1f, 0.15f, 0.1f);
 
             lastStandUntil = Time.time + time;
-            d.health = 1f;
             MC_Banner.Show("LAST STAND", red);
             MC_Vfx.Flash(d.mainRig.position, red, 10f, 6f, 0.4f);
             MC_Vfx.Burst(d.mainRig.position, red, 80, 8f, 0.4f, 0.7f, 0.3f, 0.2f);

@@ -260,6 +260,7 @@ namespace GarneNo
                     MC_Moves.Install(h);
                     MC_Guard.Install();
                     MC_TeacherParry.Install();
+                    MC_Hooks.UnitScanned += MC_UnitLooks.Ensure;
                     MC_SoundExtras.Install(h);
                     MC_SceneCache.InstallShotTracking(h);
                     MC_UnitRegistry.Install(h);

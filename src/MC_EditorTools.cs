@@ -214,7 +214,7 @@ namespace GarneNo
 
         internal GUIStyle tipStyle;
 
-        internal static readonly string[] GalleryRatings = new string[0];
+        internal static readonly string[] GalleryRatings = { "great", "looks bad", "works bad", "both bad" };
 
         internal bool galleryRunning;
 

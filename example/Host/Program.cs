@@ -23,6 +23,7 @@ static class Program
 
         Console.WriteLine("== host: the loader starts the plug-in from " + dll);
         Paths.SetExecutablePath(Path.Combine(root, "Game.exe"));
+        Application.persistentDataPath = Path.Combine(root, "persistent");
         GameStandIn.Boot();
         Chainloader.LoadPlugin(dll);
         StandIn.Frame();

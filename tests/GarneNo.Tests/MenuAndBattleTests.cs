@@ -39,9 +39,12 @@ namespace GarneNo.Tests
 
             string requested = null;
             StandIn.SceneBuilders["MCUC"] = () => requested = "MCUC";
+            MC_CombatHooks.DetailedLog.Value = true;
             try { mod.GetComponent<Button>().onClick.Invoke(); }
-            finally { StandIn.SceneBuilders.Remove("MCUC"); }
+            finally { StandIn.SceneBuilders.Remove("MCUC"); MC_CombatHooks.DetailedLog.Value = false; }
             Assert.Equal("MCUC", requested);
+            // The load timing hears the button press and the editor scene's start.
+            Assert.Contains(TestGame.Log, l => l.Contains("UC++ scene loaded") && l.Contains("after the UC++ button"));
         }
 
         [Fact]

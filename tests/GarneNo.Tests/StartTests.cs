@@ -11,7 +11,7 @@ namespace GarneNo.Tests
         public void LoaderStartsThePluginAndItWritesItsSettingsFile()
         {
             TestGame.Start();
-            Assert.Empty(TestGame.Errors);
+            Assert.Empty(TestGame.StartErrors);
             Assert.True(Chainloader.PluginInfos.ContainsKey("garneno.unitcreator"));
             Assert.True(File.Exists(Path.Combine(Paths.ConfigPath, "garneno.unitcreator.cfg")));
         }

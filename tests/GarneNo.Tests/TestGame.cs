@@ -29,6 +29,7 @@ namespace GarneNo.Tests
             Root = Path.Combine(Path.GetTempPath(), "garneno-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
             Paths.SetExecutablePath(Path.Combine(Root, "Game.exe"));
+            Application.persistentDataPath = Path.Combine(Root, "persistent");
             Directory.CreateDirectory(Path.Combine(PluginDir, "AssetBundles"));
             File.WriteAllBytes(Path.Combine(PluginDir, "AssetBundles", "garneno_uc_bundle"), new byte[0]);
             Application.logMessageReceived += (msg, trace, type) =>
@@ -36,8 +37,13 @@ namespace GarneNo.Tests
                 Log.Add(msg);
                 if (type == LogType.Exception || type == LogType.Error) Errors.Add(msg + "\n" + trace);
             };
+            GameStandIn.Boot();
             Chainloader.LoadPlugins(typeof(Launcher).Assembly);
+            StartErrors = Errors.ToArray();
         }
+
+        /// <summary>What was logged as an error or exception while the loader started the plug-in.</summary>
+        public static string[] StartErrors;
 
         public const string SavedUnit = "Test Knight";
 
@@ -54,7 +60,7 @@ namespace GarneNo.Tests
                 var one = Vector3.one;
                 var record = new MC_SerializedUnitBlueprint
                 {
-                    m_name = SavedUnit, m_id = knight.Entity.GUID, m_unitBase = new DatabaseID(0, 100), m_health = 500f,
+                    m_name = SavedUnit, m_id = knight.Entity.GUID, m_unitBase = new DatabaseID(-1, 100), m_unitBase_matList = new string[0], m_health = 500f,
                     m_chubby_head = one, m_chubby_chest = one, m_chubby_hips = one, m_chubby_upperLeg = one,
                     m_chubby_lowerLeg = one, m_chubby_upperArm = one, m_chubby_foreArm = one,
                 };

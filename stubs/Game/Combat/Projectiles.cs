@@ -139,6 +139,7 @@ public class ProjectileHit : MonoBehaviour
         }
         if (moveToHitPoint) transform.position = hit.point;
         if (callEffectsBeforeDamage) DoEffects(hit);
+        if (done) return; // an effect before the damage may have spent the projectile
         if (unit != null && unit.data != null && unit.data.healthHandler != null && !unit.data.Dead)
         {
             Unit by = th != null && th.spawner != null ? th.spawner.GetComponentInChildren<Unit>() : null;

@@ -66,6 +66,10 @@ public class MeleeWeapon : Weapon
         isSwinging = true;
         swingEnd = Time.time + swingTime;
         swingAction?.Invoke();
+        // The target is told it is attacked (by this weapon and the attacker's torso): its parries answer here.
+        DataHandler target = targetRig != null ? targetRig.GetComponentInParent<DataHandler>() : null;
+        if (target != null && target.unit != null)
+            target.unit.OnWasAttacked(rigidbody, connectedData != null && connectedData.torso != null ? connectedData.torso.GetComponent<Rigidbody>() : null);
         if (!string.IsNullOrEmpty(soundRef)) ServiceLocator.GetService<SoundPlayer>()?.PlaySoundEffect(soundRef, 1f, transform.position);
         // The swing reaches the target when it is in range: the weapon's collider touches it.
         if (targetRig != null && (targetRig.position - transform.position).magnitude <= maxRange + 1f)

@@ -109,7 +109,7 @@ public static class GameStandIn
     public static GameObject DefaultUnitBase()
     {
         Boot();
-        return DM.ContentDatabase.Instance().GetGameObject(new DatabaseID(0, 100));
+        return DM.ContentDatabase.Instance().GetGameObject(new DatabaseID(-1, 100));
     }
 
     /// <summary>Loads the battle scene and spawns each team's units facing each other; the battle starts.</summary>

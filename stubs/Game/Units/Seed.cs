@@ -49,6 +49,12 @@ public static class GameSeed
         tc.blueMaterial = teamBlue;
         GameObject eyes = new GameObject("Eyes");
         eyes.transform.SetParent(head.transform, false);
+        foreach (float x in new[] { -0.07f, 0.07f })
+        {
+            GameObject eye = new GameObject("Eye");
+            eye.transform.SetParent(eyes.transform, false);
+            eye.transform.localPosition = new Vector3(x, 0.05f, 0.14f);
+        }
 
         RigidbodyHolder holder = go.AddComponent<RigidbodyHolder>();
         holder.AllRigs = go.GetComponentsInChildren<Rigidbody>(true);
@@ -97,7 +103,8 @@ public static class GameSeed
         return go;
     }
 
-    private static DatabaseID Id(int n) => new DatabaseID(0, n);
+    /// <summary>The game's own content carries mod ID -1.</summary>
+    private static DatabaseID Id(int n) => new DatabaseID(-1, n);
 
     private static GameObject Prop(string name, UnitRig.GearType gear, int id)
     {

@@ -90,7 +90,9 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => type == null ? null : m_Components.FirstOrDefault(c => Alive(c) && type.IsInstanceOfType(c));
         public T GetComponent<T>() { foreach (var c in m_Components) if (Alive(c) && c is T t) return t; return default; }
-        public Component GetComponent(string type) => m_Components.FirstOrDefault(c => Alive(c) && (c.GetType().Name == type || c.GetType().FullName == type));
+        /// <summary>By class name, as Unity does: a component whose class or a base class has that name.</summary>
+        public Component GetComponent(string type) => m_Components.FirstOrDefault(c => Alive(c) && Named(c.GetType(), type));
+        private static bool Named(Type t, string name) { for (; t != null; t = t.BaseType) if (t.Name == name || t.FullName == name) return true; return false; }
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
         public Component[] GetComponents(Type type) => m_Components.Where(c => Alive(c) && type.IsInstanceOfType(c)).ToArray();
@@ -98,13 +100,14 @@ namespace UnityEngine
         public T[] GetComponents<T>() => m_Components.Where(c => Alive(c)).OfType<T>().ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
-        internal IEnumerable<GameObject> Descendants(bool includeInactive)
+        /// <summary>As Unity's *InChildren: the object itself is always searched, includeInactive decides which children are.</summary>
+        internal IEnumerable<GameObject> Descendants(bool includeInactive, bool self = true)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            if (!self && !includeInactive && !activeInHierarchy) yield break;
             yield return this;
             if (m_Transform == null) yield break;
             foreach (var ch in m_Transform.m_Children.ToArray())
-                foreach (var g in ch.m_GameObject.Descendants(includeInactive)) yield return g;
+                foreach (var g in ch.m_GameObject.Descendants(includeInactive, false)) yield return g;
         }
         internal IEnumerable<GameObject> Ancestors(bool includeInactive)
         {

@@ -14,11 +14,8 @@ namespace Unity.Entities
         public int Version;
         public static Entity Null => default;
         public bool Equals(Entity other) => Index == other.Index && Version == other.Version;
-        public override bool Equals(object obj) => obj is Entity e && Equals(e);
-        public override int GetHashCode() => Index * 397 ^ Version;
         public static bool operator ==(Entity a, Entity b) => a.Equals(b);
         public static bool operator !=(Entity a, Entity b) => !a.Equals(b);
-        public override string ToString() => "Entity(" + Index + ":" + Version + ")";
     }
 
     public struct ComponentType
@@ -27,10 +24,9 @@ namespace Unity.Entities
         public ComponentType(Type type) { Type = type; }
         public static ComponentType Create<T>() => new ComponentType(typeof(T));
         public static implicit operator ComponentType(Type type) => new ComponentType(type);
-        public override string ToString() => Type?.Name ?? "None";
     }
 
-    /// <summary>Owned by a World and run by it; the world makes one of each kind on demand.</summary>
+    /// <summary>Owned by a World, which makes one of each kind on demand (the stand-in's world does not update systems).</summary>
     public abstract class ScriptBehaviourManager
     {
         internal void Create(World world) { World = world; OnCreateManager(); }
@@ -38,8 +34,6 @@ namespace Unity.Entities
         protected virtual void OnCreateManager() { }
         protected virtual void OnDestroyManager() { }
         internal void Destroy() => OnDestroyManager();
-        public void Update() => InternalUpdate();
-        internal virtual void InternalUpdate() { }
     }
 
     /// <summary>Entities and their components: each entity keeps a map from component type to its value.</summary>
@@ -111,9 +105,7 @@ namespace Unity.Entities
     public abstract class ComponentSystem : ScriptBehaviourManager
     {
         public bool Enabled { get; set; } = true;
-        public EntityManager EntityManager => World?.GetOrCreateManager<EntityManager>();
         protected abstract void OnUpdate();
-        internal override void InternalUpdate() { if (Enabled) OnUpdate(); }
     }
 
     public class World : IDisposable

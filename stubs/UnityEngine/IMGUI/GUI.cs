@@ -14,7 +14,6 @@ namespace UnityEngine
     [Flags]
     public enum EventModifiers { None = 0, Shift = 1, Control = 2, Alt = 4, Command = 8, Numeric = 16, CapsLock = 32, FunctionKey = 64 }
 
-    public enum FocusType { Passive = 2, Keyboard = 1 }
     public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
@@ -23,28 +22,23 @@ namespace UnityEngine
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
 
-    /// <summary>An IMGUI event. Outside a pass that the frame loop runs, current is a Repaint event, never null.</summary>
+    /// <summary>An IMGUI event. Outside the OnGUI passes that the frame loop runs (StandIn.RunGuiPass), current is a new Repaint event, never null.</summary>
     public sealed class Event
     {
         static Event s_Current;
-        static readonly Event idle = new Event { type = EventType.Repaint };
         public static Event current
         {
-            get => s_Current ?? idle;
+            get => s_Current ?? new Event { type = EventType.Repaint };
             set => s_Current = value;
         }
 
         public EventType type { get; set; }
         public EventType rawType => type;
         public KeyCode keyCode { get; set; }
-        public char character { get; set; }
         public Vector2 mousePosition { get; set; }
-        public Vector2 delta { get; set; }
         public int button { get; set; }
         public EventModifiers modifiers { get; set; }
         public bool shift { get => Has(EventModifiers.Shift); set => Set(EventModifiers.Shift, value); }
-        public bool control { get => Has(EventModifiers.Control); set => Set(EventModifiers.Control, value); }
-        public bool alt { get => Has(EventModifiers.Alt); set => Set(EventModifiers.Alt, value); }
 
         bool Has(EventModifiers m) => (modifiers & m) != 0;
         void Set(EventModifiers m, bool on) => modifiers = on ? modifiers | m : modifiers & ~m;
@@ -61,14 +55,8 @@ namespace UnityEngine
         public Texture image { get; set; }
         public string tooltip { get; set; } = "";
 
-        public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
-        public GUIContent(Texture image) { this.image = image; }
-        public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
         public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
-        public GUIContent(Texture image, string tooltip) { this.image = image; this.tooltip = tooltip; }
-        public GUIContent(string text, Texture image, string tooltip) { this.text = text; this.image = image; this.tooltip = tooltip; }
-        public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
     }
 
     [Serializable]
@@ -93,8 +81,7 @@ namespace UnityEngine
             wordWrap = other.wordWrap; richText = other.richText; clipping = other.clipping;
             fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight;
             normal = other.normal.Copy(); hover = other.hover.Copy(); active = other.active.Copy(); focused = other.focused.Copy();
-            onNormal = other.onNormal.Copy();
-            border = Copy(other.border); margin = Copy(other.margin); padding = Copy(other.padding); overflow = Copy(other.overflow);
+            margin = Copy(other.margin); padding = Copy(other.padding);
         }
         static RectOffset Copy(RectOffset o) => new RectOffset(o.left, o.right, o.top, o.bottom);
 
@@ -112,11 +99,8 @@ namespace UnityEngine
         public GUIStyleState hover { get; set; } = new GUIStyleState();
         public GUIStyleState active { get; set; } = new GUIStyleState();
         public GUIStyleState focused { get; set; } = new GUIStyleState();
-        public GUIStyleState onNormal { get; set; } = new GUIStyleState();
-        public RectOffset border { get; set; } = new RectOffset();
         public RectOffset margin { get; set; } = new RectOffset();
         public RectOffset padding { get; set; } = new RectOffset();
-        public RectOffset overflow { get; set; } = new RectOffset();
         public float lineHeight => Size * 1.15f;
 
         float Size => fontSize > 0 ? fontSize : font != null && font.fontSize > 0 ? font.fontSize : 13f;
@@ -146,29 +130,23 @@ namespace UnityEngine
             return lines * lineHeight + padding.vertical;
         }
 
-        public override string ToString() => name;
     }
 
     [Serializable]
     public sealed class GUISkin : ScriptableObject
     {
-        public Font font { get; set; }
         public GUIStyle box { get; set; } = Named("box");
         public GUIStyle label { get; set; } = Named("label");
         public GUIStyle textField { get; set; } = Named("textfield");
         public GUIStyle button { get; set; } = Named("button");
         public GUIStyle toggle { get; set; } = Named("toggle");
-        public GUIStyle window { get; set; } = Named("window");
-        public GUIStyle scrollView { get; set; } = Named("scrollview");
 
-        static GUIStyle Named(string n)
+        /// <summary>Unity's built-in skin in outline: light text, labels wrap, boxes and buttons centre.</summary>
+        static GUIStyle Named(string n) => new GUIStyle
         {
-            var s = new GUIStyle { name = n, normal = { textColor = Color.white } };
-            if (n == "label" || n == "textfield" || n == "textarea") s.wordWrap = n != "textfield";
-            if (n == "button" || n == "box" || n == "window") s.alignment = n == "window" ? TextAnchor.UpperCenter : TextAnchor.MiddleCenter;
-            s.padding = new RectOffset(4, 4, 2, 2);
-            return s;
-        }
+            name = n, normal = { textColor = Color.white }, padding = new RectOffset(4, 4, 2, 2), wordWrap = n == "label",
+            alignment = n == "box" || n == "button" ? TextAnchor.MiddleCenter : TextAnchor.UpperLeft
+        };
     }
 
     /// <summary>Settles IMGUI options; GUILayout gives no layout, only the sizes asked for.</summary>
@@ -218,13 +196,10 @@ namespace UnityEngine
         public static bool Button(Rect position, string text, GUIStyle style) => Press(text);
         public static bool Button(Rect position, GUIContent content, GUIStyle style) => Press(content?.text);
 
-
         public static bool Toggle(Rect position, bool value, string text) => Press(text) ? !value : value;
         public static bool Toggle(Rect position, bool value, GUIContent content) => Press(content?.text) ? !value : value;
         public static bool Toggle(Rect position, bool value, string text, GUIStyle style) => Press(text) ? !value : value;
 
-
-        internal static string[] Texts(GUIContent[] c) => c == null ? new string[0] : Array.ConvertAll(c, x => x?.text);
         internal static int Pick(int selected, string[] texts)
         {
             if (texts != null)
@@ -250,9 +225,7 @@ namespace UnityEngine
         public static void EndScrollView() { }
 
         /// <summary>Runs the window's function once with its id and returns the rect unchanged.</summary>
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, Texture image) { func?.Invoke(id); return clientRect; }
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { func?.Invoke(id); return clientRect; }
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent title, GUIStyle style) { func?.Invoke(id); return clientRect; }
+        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { func?.Invoke(id); return clientRect; }
         public static void DragWindow(Rect position) { }
 
         public static void SetNextControlName(string name) { }
@@ -265,21 +238,12 @@ namespace UnityEngine
     {
         public static GUILayoutOption Width(float width) => new GUILayoutOption(0, width);
         public static GUILayoutOption Height(float height) => new GUILayoutOption(1, height);
-        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption(6, expand ? 1 : 0);
+        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption(2, expand ? 1 : 0);
 
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
-        public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
-
-        public static void Box(string text, params GUILayoutOption[] options) { }
-        public static void Box(GUIContent content, params GUILayoutOption[] options) { }
-        public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) { }
-        public static void Box(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
 
         public static bool Button(string text, params GUILayoutOption[] options) => GUI.Button(default, text);
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Button(default, text);
-
-        public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Toggle(default, value, text);
-        public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUI.Toggle(default, value, content);
 
         public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options) => GUI.Pick(selected, texts);
 
@@ -297,7 +261,6 @@ namespace UnityEngine
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
         public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) => scrollPosition;
         public static void EndScrollView() { }
-
     }
 
     public sealed class GUILayoutUtility
@@ -310,10 +273,6 @@ namespace UnityEngine
                 {
                     if (o.kind == 0) w = o.value;
                     else if (o.kind == 1) h = o.value;
-                    else if (o.kind == 2) w = Mathf.Max(w, o.value);
-                    else if (o.kind == 3) w = Mathf.Min(w, o.value);
-                    else if (o.kind == 4) h = Mathf.Max(h, o.value);
-                    else if (o.kind == 5) h = Mathf.Min(h, o.value);
                 }
             return new Rect(0f, 0f, w, h);
         }
@@ -331,14 +290,11 @@ namespace UnityEngine
         /// <summary>The clipboard, kept in memory.</summary>
         public static string systemCopyBuffer { get; set; } = "";
 
-
         public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
         {
             Vector3 p = new Vector3(pivotPoint.x, pivotPoint.y, 0f);
             GUI.matrix = Matrix4x4.TRS(p, Quaternion.Euler(0f, 0f, angle), Vector3.one) * Matrix4x4.TRS(-p, Quaternion.identity, Vector3.one) * GUI.matrix;
         }
-
-        /// <summary>Leaves the current OnGUI at once, as Unity does (the frame loop treats the exception as the end of that OnGUI).</summary>
     }
 
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
     public sealed class Font : Object
     {
         Material m_Material;
-        public Font() { }
         public Font(string name) { this.name = name; }
 
         public int fontSize { get; private set; }
@@ -66,7 +65,6 @@ namespace UnityEngine
         public float characterSize { get; set; } = 1f;
         public TextAnchor anchor { get; set; }
         public TextAlignment alignment { get; set; }
-        public bool richText { get; set; } = true;
         public Color color { get; set; } = Color.white;
     }
 }

@@ -18,27 +18,19 @@ namespace TMPro
         CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196
     }
 
-    public class TMP_FontAsset : ScriptableObject { }
-
     public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] string m_text = "";
         public virtual string text { get => m_text; set => m_text = value ?? ""; }
-        public void SetText(string sourceText) => text = sourceText;
-        public TMP_FontAsset font { get; set; }
         public float fontSize { get; set; } = 36f;
         public float fontSizeMin { get; set; } = 18f;
         public bool enableAutoSizing { get; set; }
         public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public bool richText { get; set; } = true;
         public int maxVisibleLines { get; set; } = 99999;
     }
 
     public class TextMeshProUGUI : TMP_Text { }
 
-    public class TMP_InputField : Selectable
-    {
-        public string text { get; set; } = "";
-    }
+    public class TMP_InputField : Selectable { }
 }

@@ -15,19 +15,7 @@ namespace UnityEngine
     {
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_SizeDelta = new Vector2(100f, 100f), m_Pivot = new Vector2(0.5f, 0.5f);
 
-        /// <summary>The parent's rect, or for a root the screen (a screen-space Canvas) or its own size.</summary>
-        Rect ParentRect()
-        {
-            if (parent is RectTransform p) return p.rect;
-            var canvas = GetComponent<Canvas>();
-            if (canvas != null && canvas.renderMode != RenderMode.WorldSpace)
-            {
-                float f = canvas.scaleFactor > 0f ? canvas.scaleFactor : 1f;
-                var size = new Vector2(Screen.width / f, Screen.height / f);
-                return new Rect(-size * 0.5f, size);
-            }
-            return new Rect(Vector2.zero, Vector2.zero);
-        }
+        Rect ParentRect() => parent is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f);
 
         Vector2 AnchorReference()
         {
@@ -54,9 +42,23 @@ namespace UnityEngine
         {
             get
             {
-                Rect pr = ParentRect();
-                Vector2 size = m_SizeDelta + Vector2.Scale(m_AnchorMax - m_AnchorMin, pr.size);
-                return new Rect(-Vector2.Scale(m_Pivot, size), size);
+                Canvas canvas = parent is RectTransform ? null : GetComponent<Canvas>();
+                if (canvas == null || canvas.renderMode == RenderMode.WorldSpace)
+                {
+                    Vector2 size = m_SizeDelta + Vector2.Scale(m_AnchorMax - m_AnchorMin, ParentRect().size);
+                    return new Rect(-Vector2.Scale(m_Pivot, size), size);
+                }
+                // A root screen-space Canvas covers the screen; an overlay one is driven, as in Unity, so that its world space is screen pixels.
+                float f = canvas.scaleFactor > 0f ? canvas.scaleFactor : 1f;
+                var screen = new Vector2(Screen.width, Screen.height);
+                if (canvas.renderMode == RenderMode.ScreenSpaceOverlay)
+                {
+                    Vector3 at = Vector2.Scale(m_Pivot, screen), scale = new Vector3(f, f, f);
+                    if (localPosition != at) localPosition = at;
+                    if (localScale != scale) localScale = scale;
+                    if (localRotation != Quaternion.identity) localRotation = Quaternion.identity;
+                }
+                return new Rect(-Vector2.Scale(m_Pivot, screen / f), screen / f);
             }
         }
 
@@ -128,7 +130,6 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public int sortingOrder { get; set; }
         public Canvas rootCanvas
         {
             get
@@ -156,7 +157,6 @@ namespace UnityEngine.UI
         [SerializeField] Color m_Color = Color.white;
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public bool raycastTarget { get; set; } = true;
-        public virtual Material material { get; set; }
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
         public virtual void SetAllDirty() { }
@@ -272,7 +272,6 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text { get; set; }
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
@@ -397,7 +396,6 @@ namespace UnityEngine.UI
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
-        public float spacing { get; set; }
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
