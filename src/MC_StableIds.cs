@@ -10,11 +10,11 @@ namespace GarneNo
     {
         public const string Mark = "@";   // stored as "@name" in place of the number
 
-        // A slot is named "ab0".."ab3" in the game and "p:ab0".."p:ab3" inside a project.
+        // A slot is named "ab1".."ab32" by the editor and "p:ab1".."p:ab32" inside a project.
         static bool IsSlot(string section)
         {
-            // Exactly "ab" and one digit: "ab0" to "ab9" pass, "ab10" does not.
-            return section.Length == 3 && section.StartsWith("ab") && char.IsDigit(section[2]);
+            // "ab" and then only digits: "ab0" to "ab32" pass, "ab" and "abx" do not.
+            return section.Length > 2 && section.StartsWith("ab") && section.Substring(2).TrimStart('0', '1', '2', '3', '4', '5', '6', '7', '8', '9').Length == 0;
         }
 
         // The field is the table's own name, optionally behind one slot section.
