@@ -37,8 +37,11 @@ static class Program
         Console.WriteLine("== host: saves read: " + Directory.GetFiles(Path.Combine(pluginDir, "SavedFiles"), "*.mc").Length);
 
         Console.WriteLine("== host: a battle");
+        // Custom units from SavedFiles where there are some, else the game's own.
         var db = LandfallUnitDatabase.GetDatabase();
-        var blueprints = db.UnitList.Cast<UnitBlueprint>().Take(3).ToArray();
+        var saved = Directory.GetFiles(Path.Combine(pluginDir, "SavedFiles"), "MC_UNIT_*.mc").Select(f => Path.GetFileNameWithoutExtension(f).Substring(8)).ToList();
+        var custom = db.UnitList.Cast<UnitBlueprint>().Where(u => saved.Contains(u.Entity.Name)).Take(3).ToArray();
+        var blueprints = custom.Length > 0 ? custom : db.UnitList.Cast<UnitBlueprint>().Take(3).ToArray();
         var units = GameStandIn.StartBattle(blueprints, blueprints);
         StandIn.Frames(30);
         foreach (var u in units) Console.WriteLine("== host: spawned " + u.name + " (" + u.data.team + ", health " + u.data.health + ")");
@@ -62,6 +65,9 @@ static class Program
             StandIn.ReleaseKey(key);
         }
         PrintPluginState();
+
+        Console.WriteLine("== host: the game quits");
+        Application.Quit();
     }
 
     // The plug-in's state, read from the assembly that the loader loaded.
