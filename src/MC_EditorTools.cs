@@ -489,9 +489,11 @@ namespace GarneNo
 
         internal static readonly string[] WizRoles = { "Brawler", "Archer", "Caster", "Buffer", "Tank", "Assassin", "Summoner" };
 
-        internal static readonly string[] WizElements = new string[0];
+        // In the order of MakeWizardUnit's colours and sound sets (MC_Feel.SoundSetNames 2, 4, 3, 6, 7, 5, 9, 10).
+        internal static readonly string[] WizElements = { "Fire", "Ice", "Lightning", "Dark", "Holy", "Wind", "Water", "Energy" };
 
-        internal static readonly string[] WizTiers = new string[0];
+        // One per health and size factor of MakeWizardUnit; tier 1 adds no suffix, tier 3 is a boss.
+        internal static readonly string[] WizTiers = { "Weak", "Normal", "Elite", "Boss" };
 
         internal static System.Collections.Generic.Dictionary<AssetType, System.Collections.Generic.HashSet<string>> listFavs;
 
