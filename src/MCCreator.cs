@@ -566,108 +566,31 @@ namespace GarneNo{
 
         void AreYouSure(GameObject btn) {
 
-            GameObject YesClone = null;
-            GameObject NoClone = null;
-
-
-
-
-            this.MessageBox.transform.Find("Message").GetComponent<Text>().text = "Edit Not Saved - Are you sure you want to abandon " + MCModelViewer._instance.ModelNameText.text + " ?";
-
-
-
-
-            // Fresh clones are made per dialog so each one carries only this dialog's listeners.
-            // The templates are never wired up themselves.
-            YesClone = MCCreatorController._instance.gInstantiate(MessageBox_btn1);
-            NoClone = MCCreatorController._instance.gInstantiate(MessageBox_btn2);
-
-
-
-            YesClone.SetActive(true);
-            NoClone.SetActive(true);
-
-
-            // Assigning transform.parent keeps world position, so localPosition is zeroed
-            // afterwards to place the clone at the template's spot.
-            YesClone.transform.parent = MessageBox_btn1.transform.parent;
-            NoClone.transform.parent = MessageBox_btn2.transform.parent;
-
-            YesClone.transform.localPosition = Vector3.zero;
-            NoClone.transform.localPosition = Vector3.zero;
-
-
-
-            YesClone.GetComponent<Button>().onClick.AddListener(delegate {
-
-                MessageBox_btn1.SetActive(true);
-                MessageBox_btn2.SetActive(true);
-
-
-                UnityEngine.Object.Destroy(YesClone);
-                UnityEngine.Object.Destroy(NoClone);
-
-
-                MessageBox.SetActive(false);
-
-
-                // Confirming drops the unsaved edit before continuing to the chosen category.
-                MCCreatorController._instance.CancelEdit();
-                ButtonClickMainContinue(btn);
-
-            });
-
-
-
-            // Declining only closes the dialog, and the user stays in the current edit.
-            NoClone.GetComponent<Button>().onClick.AddListener(delegate {
-
-                MessageBox_btn1.SetActive(true);
-                MessageBox_btn2.SetActive(true);
-
-
-                UnityEngine.Object.Destroy(YesClone);
-                UnityEngine.Object.Destroy(NoClone);
-
-
-                MessageBox.SetActive(false);
-
-
-            });
-
-
-
-            // The template buttons stay hidden while a dialog is shown. Every dialog handler
-            // re-enables both templates before closing, so the next dialog can clone them again.
-            MessageBox_btn1.SetActive(false);
-            MessageBox_btn2.SetActive(false);
-
-            this.MessageBox.SetActive(true);
-
-
-
-
+            // Confirming drops the unsaved edit before continuing to the chosen category;
+            // declining only closes the dialog, and the user stays in the current edit.
+            Confirm("Edit Not Saved - Are you sure you want to abandon " + MCModelViewer._instance.ModelNameText.text + " ?",
+                () => { MCCreatorController._instance.CancelEdit(); ButtonClickMainContinue(btn); }, null);
         }
 
 
-
-
-
-
         /// <summary>
-        /// A yes/no dialog in the message box, as AreYouSure: yes or no closes it, then runs
-        /// its action (either may be null).
+        /// A yes/no dialog in the message box: yes or no closes it, then runs its action (either
+        /// may be null).
         /// </summary>
         public void Confirm(string message, Action yes, Action no) {
 
             this.MessageBox.transform.Find("Message").GetComponent<Text>().text = message;
 
+            // Fresh clones are made per dialog so each one carries only this dialog's listeners.
+            // The templates are never wired up themselves.
             GameObject YesClone = MCCreatorController._instance.gInstantiate(MessageBox_btn1);
             GameObject NoClone = MCCreatorController._instance.gInstantiate(MessageBox_btn2);
 
             YesClone.SetActive(true);
             NoClone.SetActive(true);
 
+            // Assigning transform.parent keeps world position, so localPosition is zeroed
+            // afterwards to place the clone at the template's spot.
             YesClone.transform.parent = MessageBox_btn1.transform.parent;
             NoClone.transform.parent = MessageBox_btn2.transform.parent;
 
@@ -697,6 +620,8 @@ namespace GarneNo{
                 if (no != null) no();
             });
 
+            // The template buttons stay hidden while a dialog is shown. Every dialog handler
+            // re-enables both templates before closing, so the next dialog can clone them again.
             MessageBox_btn1.SetActive(false);
             MessageBox_btn2.SetActive(false);
             this.MessageBox.SetActive(true);
@@ -872,66 +797,13 @@ namespace GarneNo{
 
             } else {
 
-
-                GameObject YesClone = null;
-                GameObject NoClone = null;
-
-
-
                 // The assets that use this one are named, so the user sees what the delete touches.
                 string users = MC_Dependencies.DescribeUsers(MC_FieldMaster._instance.CurrentlySelectedAssetID, MC_HelperFunctions.ModeTypeToAssetType(MCCreatorController._instance.CurrentMode));
-                this.MessageBox.transform.Find("Message").GetComponent<Text>().text = "Are you sure you want to delete " + MCModelViewer._instance.ModelNameText.text + (users.Length > 0 ? "\n\nUsed in: " + users : "");
-
-
-
-
-                YesClone = MCCreatorController._instance.gInstantiate(MessageBox_btn1);
-                NoClone = MCCreatorController._instance.gInstantiate(MessageBox_btn2);
-
-
-
-                YesClone.SetActive(true);
-                NoClone.SetActive(true);
-
-
-                YesClone.transform.parent = MessageBox_btn1.transform.parent;
-                NoClone.transform.parent = MessageBox_btn2.transform.parent;
-
-                YesClone.transform.localPosition = Vector3.zero;
-                NoClone.transform.localPosition = Vector3.zero;
-
-
-
-                YesClone.GetComponent<Button>().onClick.AddListener(delegate {
-
-                    MessageBox_btn1.SetActive(true);
-                    MessageBox_btn2.SetActive(true);
-                    UnityEngine.Object.Destroy(YesClone);
-                    UnityEngine.Object.Destroy(NoClone);
-                    MessageBox.SetActive(false);
-
-                    // The asset is deleted first, and then the current list is rebuilt so it no
-                    // longer shows the asset.
-                    MCCreatorController._instance.DeleteAsset();
-                    this.CreatorSwitchMode(MCCreatorController._instance.CurrentMode);
-
-                });
-
-
-
-                NoClone.GetComponent<Button>().onClick.AddListener(delegate {
-
-                    MessageBox_btn1.SetActive(true);
-                    MessageBox_btn2.SetActive(true);
-                    UnityEngine.Object.Destroy(YesClone);
-                    UnityEngine.Object.Destroy(NoClone);
-                    MessageBox.SetActive(false);
-
-
-                });
-
-
-
+                // The asset is deleted first, and then the current list is rebuilt so it no
+                // longer shows the asset.
+                Confirm("Are you sure you want to delete " + MCModelViewer._instance.ModelNameText.text + (users.Length > 0 ? "\n\nUsed in: " + users : ""),
+                    () => { MCCreatorController._instance.DeleteAsset(); this.CreatorSwitchMode(MCCreatorController._instance.CurrentMode); }, null);
+                return;
             }
 
 
