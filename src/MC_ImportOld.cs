@@ -165,7 +165,8 @@ namespace GarneNo
             int icons = 0;
             string iconDir = MCInit._instance.Path_CustomIcons;
             if (s.icons != null && !String.IsNullOrEmpty(iconDir) && Directory.Exists(iconDir))
-                foreach (string f in Directory.GetFiles(s.icons, "MC_ICON_*.png"))
+                foreach (string pattern in new[] { "MC_ICON_*.png", MC_UnitPhoto.Prefix + "*.png" })
+                foreach (string f in Directory.GetFiles(s.icons, pattern))
                 {
                     string dst = Path.Combine(iconDir, Path.GetFileName(f));
                     if (File.Exists(dst)) continue;

@@ -65,7 +65,7 @@ namespace GarneNo
 
             sFaction.m_name = MC_DatabaseMaster._instance.GetDisplayNameFromItem(source, AssetType.FACTION);
             sFaction.m_id = source.Entity.GUID;
-            sFaction.m_icon = source.Entity.SpriteIcon.name;
+            sFaction.m_icon = source.Entity.SpriteIcon != null ? source.Entity.SpriteIcon.name : "";
             sFaction.m_index = source.index;
             sFaction.m_autoSortByCost = MC_AssetHandler_Faction.GetAutoSort(source);
             Color factionColor = MC_AssetHandler_Faction.GetFactionColor(source);

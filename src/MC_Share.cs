@@ -55,7 +55,8 @@ namespace GarneNo
             return !string.IsNullOrEmpty(name) && File.Exists(Path.Combine(SaveDir, FileName(type, name)));
         }
         static T Read<T>(byte[] bytes) { return SerializationUtility.DeserializeValue<T>(bytes, DataFormat.JSON); }
-        static byte[] Write<T>(T value) { return SerializationUtility.SerializeValue<T>(value, DataFormat.JSON); }
+        // serialized as the editor saves them (MC_SaveLoad.Save), so an imported file equals its code
+        static byte[] Write<T>(T value) { return SerializationUtility.SerializeValue<object>(value, DataFormat.JSON); }
 
         // ---- exporting ---------------------------------------------------
 

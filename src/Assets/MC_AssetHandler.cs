@@ -273,10 +273,11 @@ namespace GarneNo.Assets
 				case AssetType.WEAPON: 		val = MC_AssetHandler_Weapon._instance.DataToAsset(paramName, (GameObject)asset, value, listIndex, parentListIndex);            		
 
 										// A true result from the weapon handler ends the call only
-										// for these prefixes. Other weapon params are also written
-										// by the reflection path below.
+										// for these prefixes and the two spawn rows it sets. Other
+										// weapon params are also written by the reflection path below.
 										val = val && (paramName.StartsWith("MeleeWeaponSpawn:") || paramName.StartsWith("MCTrail:") || paramName.StartsWith("MCMuzzle:")
-											|| paramName.StartsWith("MCM:") || paramName.StartsWith("MCMB:") || paramName.StartsWith("MCHitFx:") || paramName.StartsWith("MCSnd:"));
+											|| paramName.StartsWith("MCM:") || paramName.StartsWith("MCMB:") || paramName.StartsWith("MCHitFx:") || paramName.StartsWith("MCSnd:")
+											|| paramName == "RangeWeapon:ObjectToSpawn" || paramName == "RangeWeapon:unitToSpawn");
 										
 										break;
 

@@ -53,6 +53,7 @@ namespace GarneNo.Assets {
 			//FLOAT
 			mainGroup.AddData(UI_FieldType.FLOAT,"Weapon:maxRange","MaxRange",AssetType.UNIT);
 			mainGroup.AddData(UI_FieldType.FLOAT,"Weapon:maxAngle","MaxAngle",AssetType.UNIT);
+			mainGroup.AddData(UI_FieldType.BOOL,"Weapon:useTargetingWhenPossessed","UseTargetingWhenPossessed",AssetType.UNIT);
 
 			//SWING TRAIL
 			MC_UIGroup trailGroup = mainGroup.AddGroup("SwingTrail","Swing Trail",false);
@@ -140,6 +141,7 @@ namespace GarneNo.Assets {
 				posAndRandomGroup.AddData(UI_FieldType.DROPDOWN,"RangeWeapon:spawnPosition","SpawnPosition:ShootPosition/TargetPosition/GroundPosition/OwnTorso",AssetType.UNIT);
 				posAndRandomGroup.AddData(UI_FieldType.DROPDOWN,"RangeWeapon:spawnRotation","SpawnRotation:TowardsTarget/Up/Identity/TowardsTargetWithoutY/CharacterForward",AssetType.UNIT);
                 posAndRandomGroup.AddData(UI_FieldType.FLOAT,"RangeWeapon:characterForwardOffset","CharacterForwardOffset",AssetType.UNIT);
+				posAndRandomGroup.AddData(UI_FieldType.FLOAT,"RangeWeapon:clampRange","ClampRange",AssetType.UNIT);
 			}
 
 			// COLLISION WEAPON

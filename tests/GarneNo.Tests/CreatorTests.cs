@@ -80,6 +80,20 @@ namespace GarneNo.Tests
         }
 
         [Fact]
+        public void WeaponSpawnRowsTakeThePickedProjectileAndUnit()
+        {
+            var bow = Edit<GameObject>(ModeType.EDIT_WEAPON, AssetType.WEAPON, "Bow");
+            object arrow = Db.GetItemByName("Arrow", AssetType.PROJECTILE);
+            Write("RangeWeapon:ObjectToSpawn", Db.GetItemGUID(arrow, AssetType.PROJECTILE));
+            Write("RangeWeapon:unitToSpawn", GameSeed.Unit("Farmer").Entity.GUID);
+            var range = bow.GetComponentInChildren<RangeWeapon>();
+            Assert.NotNull(range.ObjectToSpawn);
+            Assert.NotSame(arrow, range.ObjectToSpawn);   // this weapon's own copy
+            Assert.Same(GameSeed.Unit("Farmer"), range.unitToSpawn);
+            Ctl.CancelEdit();
+        }
+
+        [Fact]
         public void ProjectileFieldBehaviourRow()
         {
             var projectile = Edit<GameObject>(ModeType.EDIT_PROJECTILES, AssetType.PROJECTILE, "Arrow");

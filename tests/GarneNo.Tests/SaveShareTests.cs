@@ -127,12 +127,57 @@ namespace GarneNo.Tests
             foreach (var (t, n) in Kinds) File.Delete(Saved(t, n + tag));
             MC_Share.Import();
             Assert.StartsWith("Import Archer " + tag, message.text);
-            message.transform.parent.Find("Buttons").Cast<Transform>().Last(b => b.name == "Button1(Clone)").GetComponent<Button>().onClick.Invoke();
+            Yes(message);
 
             Assert.StartsWith("Imported 1 unit.", message.text);
             foreach (var (t, n) in Kinds) Assert.True(File.Exists(Saved(t, n + tag)));
             var faction = (Faction)Db.GetOwnItemByName(MC_Share.FactionName, AssetType.FACTION);
             Assert.Contains(faction.Units, u => u.Entity.Name == "Archer " + tag);
+
+            // The same code again: every item is already here, so no clash is asked about.
+            MC_Share.Import();
+            Yes(message);
+            Assert.StartsWith("No new units were imported.", message.text);
+            foreach (var (t, n) in Kinds) Assert.False(File.Exists(Saved(t, n + tag + " (shared)")));
+        }
+
+        static void Yes(Text message) =>
+            message.transform.parent.Find("Buttons").Cast<Transform>().Last(b => b.name == "Button1(Clone)").GetComponent<Button>().onClick.Invoke();
+
+        [Fact]
+        public void AFactionWithItsIconSetToNoneIsSaved()
+        {
+            TestGame.Menu();
+            string name = "Farmers " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var faction = Clone<Faction>("Farmer", name, AssetType.FACTION);
+            faction.Entity.SpriteIcon = null;
+            Save(faction, AssetType.FACTION);
+            Assert.True(File.Exists(Saved(AssetType.FACTION, name)));
+        }
+
+        [Fact]
+        public void AnOldInstallsUnitsArriveWithTheirPhotoIcons()
+        {
+            TestGame.Menu();
+            string name = "Old " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string old = Path.Combine(BepInEx.Paths.GameRootPath, "BepInEx", "plugins", name);
+            Directory.CreateDirectory(Path.Combine(old, "SavedFiles"));
+            Directory.CreateDirectory(Path.Combine(old, "CustomIcons"));
+            var record = Sirenix.Serialization.SerializationUtility.DeserializeValue<MC_SerializedUnitBlueprint>(
+                File.ReadAllBytes(Saved(AssetType.UNIT, TestGame.SavedUnit)), Sirenix.Serialization.DataFormat.JSON);
+            record.m_name = name;
+            File.WriteAllBytes(Path.Combine(old, "SavedFiles", "MC_UNIT_" + name + ".mc"),
+                Sirenix.Serialization.SerializationUtility.SerializeValue<object>(record, Sirenix.Serialization.DataFormat.JSON));
+            string photo = MC_UnitPhoto.Prefix + name + "_.png";
+            File.WriteAllBytes(Path.Combine(old, "CustomIcons", photo), new Texture2D(4, 4).EncodeToPNG());
+
+            // This install's SavedFiles after a wipe: none of its own units.
+            string wiped = Path.Combine(TestGame.Root, "Wiped " + name);
+            Directory.CreateDirectory(wiped);
+            typeof(MCInit).Assembly.GetType("GarneNo.MC_ImportOld").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { wiped });
+            Assert.True(File.Exists(Path.Combine(wiped, "MC_UNIT_" + name + ".mc")));
+            Assert.True(File.Exists(Path.Combine(MCInit._instance.Path_CustomIcons, photo)));
+            Assert.NotNull(Db.GetItemByName(MC_UnitPhoto.Prefix + name, AssetType.ICON, true));
         }
 
         [Fact]
