@@ -29,6 +29,8 @@ namespace GarneNo
                 Cleanup();
             }
             wasInBattle = live;
+            // Per-combat maps drop their dead units' entries, at most every five seconds.
+            MC_BattleReset.Tick();
         }
 
         // everything battle-only, cleared at once

@@ -321,13 +321,14 @@ namespace GarneNo
                 hit.Add(next);
                 Vector3 to = next.mainRig.position;
                 // These locals are new each loop pass, so each delayed call keeps its own ends and
-                // target. The damage lands 0.07 s later per jump.
+                // target. The damage lands 0.07 s later per jump, outside the hit callback, so the
+                // bolt's own path is where it reaches.
                 Vector3 a = from;
                 float delay = 0.07f * i;
                 MC_PQ.Later(delay, () =>
                 {
                     MC_Vfx.Lightning(a, to, C(colour, 1f), 0.06f, 0.25f, 8, 0.3f);
-                    rt.Hurt(next, dmg, (to - a).normalized, "Chain Lightning");
+                    using (MC_MeleeRuntime.HitFrom(a, to, 1f)) rt.Hurt(next, dmg, (to - a).normalized, "Chain Lightning");
                 });
                 from = to;
             }

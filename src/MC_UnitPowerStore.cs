@@ -130,6 +130,18 @@ namespace GarneNo
                     D("eyes", UI_FieldType.BOOL, "Eyes always glow", false),
                     D("eyeColour", UI_FieldType.VECTOR3, "Eye glow R,G,B (0-1)", new Vector3(0.5f, 0.85f, 1f)),
                 }));
+            sections.Add(new KeyValuePair<string, Def[]>("move|Moves", new Def[]
+                {
+                    D("windup", UI_FieldType.DROPDOWN, "Wind-up:" + string.Join("/", MC_Moves.WindNames), 0),
+                    D("grab", UI_FieldType.DROPDOWN, "Grab:" + string.Join("/", MC_Moves.GrabNames), 0),
+                    D("grabChance", UI_FieldType.FLOAT, "Grab chance (%)", 25f),
+                    D("grabDamage", UI_FieldType.FLOAT, "Grab damage", 60f),
+                    D("air", UI_FieldType.DROPDOWN, "Air moves:" + string.Join("/", MC_Moves.AirNames), 0),
+                }));
+            sections.Add(new KeyValuePair<string, Def[]>("tier|Tier", new Def[]
+                {
+                    D("level", UI_FieldType.DROPDOWN, "Tier:" + string.Join("/", MC_Tiers.Names), 0),
+                }));
             // Addons run again on every rebuild against a new list. One that throws is logged and
             // skipped, and whatever it added before throwing stays.
             foreach (Action<List<KeyValuePair<string, Def[]>>> add in extraSections)

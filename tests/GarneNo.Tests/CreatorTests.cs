@@ -94,6 +94,29 @@ namespace GarneNo.Tests
         }
 
         [Fact]
+        public void UnitPowerRowsSetTheTierAndTheWindUp()
+        {
+            var unit = Edit<UnitBlueprint>(ModeType.EDIT_UNIT, AssetType.UNIT, "Squire");
+            uint cost = unit.GetUnitCost();
+            Write("MCU:tier:level", 3);
+            Write("MCU:move:windup", 4);   // Heavy
+            Assert.Equal(3, Read("MCU:tier:level"));
+            bool was = MC_FrameCfg.Tiers.Value;
+            MC_FrameCfg.Tiers.Value = true;
+            try { Assert.Equal(cost * 3, unit.GetUnitCost()); }
+            finally { MC_FrameCfg.Tiers.Value = was; }
+
+            var units = GameStandIn.StartBattle(new[] { unit }, new[] { GameSeed.Unit("Farmer") }, 1f);
+            var target = units[1].data;
+            // Heavy holds the sword's swing back 0.45 s, where its own (Medium) would land by 0.25 s.
+            StandIn.Frames(20);
+            Assert.Equal(target.maxHealth, target.health);
+            StandIn.Frames(40);
+            Assert.True(target.health < target.maxHealth);
+            Ctl.CancelEdit();
+        }
+
+        [Fact]
         public void ProjectileFieldBehaviourRow()
         {
             var projectile = Edit<GameObject>(ModeType.EDIT_PROJECTILES, AssetType.PROJECTILE, "Arrow");

@@ -193,6 +193,32 @@ namespace GarneNo.Tests
         }
 
         [Fact]
+        public void ChainKitJumpsHurtTheNextUnitsUnderTheDefaultContactRule()
+        {
+            TestGame.Menu();
+            Assert.True(MC_MeleeRuntime.NeedContact);
+            var knight = GameSeed.Unit("Knight");
+            var units = GameStandIn.StartBattle(new[] { GameSeed.Unit("Squire") }, new[] { knight, knight, knight }, 1.5f);
+            MC_MeleeKit.Apply(units[0].data.weaponHandler.rightWeapon.gameObject, new[] { "on\tchain", "set\tchain\tjumps\t2" });
+            var knights = units.Skip(1).ToList();
+            foreach (var k in knights) k.data.weaponHandler.rightWeapon.enabled = false;
+            StandIn.Frames(40);
+            Assert.Equal(new[] { 100f, 50f, 50f }, knights.Select(k => k.data.maxHealth - k.data.health).OrderByDescending(x => x));
+        }
+
+        [Fact]
+        public void DeadUnitsLeaveTheBattlesMapsAFewSecondsAfterTheBattle()
+        {
+            var units = Duel("Knight", "on\tparry");
+            StandIn.Frames(5);
+            var map = (Dictionary<DataHandler, MC_MeleeParry>)typeof(MC_MeleeParry).GetField("byHolder", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Assert.Contains(units[0].data, map.Keys);
+            TABSSceneManager.LoadMainMenu();
+            StandIn.Frames(70, 0.1f);
+            Assert.DoesNotContain(map.Keys, k => k == null);
+        }
+
+        [Fact]
         public void BlockKitCutsTheEnemysHit()
         {
             var units = Duel("Knight", "on\tblock", "set\tblock\tchance\t100", "set\tblock\treductionPercent\t80");
