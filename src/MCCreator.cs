@@ -687,7 +687,7 @@ namespace GarneNo{
 
 
 
-        void ButtonClickEdit(GameObject btn) {
+        internal void ButtonClickEdit(GameObject btn) {
 
             // Projectiles and props are turned away before the vanilla check, with their own
             // messages.
@@ -818,7 +818,7 @@ namespace GarneNo{
 
 
 
-        void ButtonClickDoneEditing(GameObject btn) {
+        internal void ButtonClickDoneEditing(GameObject btn) {
 
             MCCreatorController._instance.FinishEdit();
         }

@@ -70,6 +70,8 @@ namespace GarneNo
             AssetType assetType = MC_HelperFunctions.ModeTypeToAssetType(mode);
             // Stays false until FinishEdit saves, so an abandoned edit leaves this flag false.
             CurrentAssetSaved = false;           
+            // Each edit starts with its own undo stack, so an undo never reaches into another item.
+            MC_Undo.Clear();
 
             // The edit works on what PrepareForEdit returns, and its own GUID becomes
             // ActiveAssetID. The selected list entry keeps the ID it had before the edit.

@@ -6,7 +6,8 @@ namespace GarneNo
     /// <summary>
     /// The gamepad driver behind Editor/ControllerSupport. It reads the pad through InControl and
     /// drives MC_Pad over the editor's IMGUI panels: the d-pad or left stick moves the focus, A
-    /// presses, B goes back or closes, LB / RB page, the right stick scrolls. The mouse or
+    /// presses, B goes back or closes, X / Y undo and save (edit) or new and edit (lists), LB / RB
+    /// page, the right stick scrolls or else turns the preview, the triggers zoom. The mouse or
     /// keyboard takes over again as soon as either is used; during a test fight or arena run the
     /// game keeps the pad and B stops the fight.
     /// </summary>
@@ -47,9 +48,11 @@ namespace GarneNo
             bool attached = dev != null && dev.IsAttached;
             int dir = attached ? Direction(dev) : -1;
             bool a = attached && dev.Action1.WasPressed, b = attached && dev.Action2.WasPressed;
+            bool x = attached && dev.Action3.WasPressed, y = attached && dev.Action4.WasPressed;
             bool lb = attached && dev.LeftBumper.WasPressed, rb = attached && dev.RightBumper.WasPressed;
-            float scroll = attached ? dev.RightStick.Vector.y : 0f;
-            bool pad = dir >= 0 || a || b || lb || rb || Mathf.Abs(scroll) > 0.2f;
+            Vector2 stick = attached ? dev.RightStick.Vector : Vector2.zero;
+            float zoom = attached ? dev.RightTrigger.Value - dev.LeftTrigger.Value : 0f;
+            bool pad = dir >= 0 || a || b || x || y || lb || rb || stick.sqrMagnitude > 0.04f || Mathf.Abs(zoom) > 0.1f;
 
             // The mouse or the keyboard takes over.
             bool mouse = (Input.mousePosition - lastMouse).sqrMagnitude > 4f || Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1);
@@ -84,8 +87,20 @@ namespace GarneNo
             if (b) MC_Pad.Back(0);
             if (lb) MC_Pad.Page(-1);
             if (rb) MC_Pad.Page(1);
-            // Stick up scrolls up, up to 900 px a second.
-            if (Mathf.Abs(scroll) > 0.2f) MC_Pad.Scroll(-scroll * 900f * Time.unscaledDeltaTime);
+            if ((x || y) && MC_EditorTools.EditorVisible)
+            {
+                ModeType mode = MCCreatorController._instance.CurrentMode;
+                if (GarneNo.Helpers.MC_HelperFunctions.IsEditMode(mode)) { if (x) MC_Undo.Undo(); else MCCreator._instance.ButtonClickDoneEditing(null); }
+                else if (mode.ToString().StartsWith("HOME_")) { if (x) MCCreator._instance.ButtonClickNew(null); else MCCreator._instance.ButtonClickEdit(null); }
+            }
+            // Stick up scrolls up, up to 900 px a second; where nothing scrolls, the stick turns the
+            // preview, up to 120 degrees a second.
+            float dt = Time.unscaledDeltaTime;
+            bool scrolled = Mathf.Abs(stick.y) > 0.2f && MC_Pad.Scroll(-stick.y * 900f * dt);
+            MCModelViewer viewer = MCModelViewer._instance;
+            if (viewer != null && !scrolled && stick.sqrMagnitude > 0.04f) viewer.OrbitView(stick.x * 120f * dt, stick.y * 60f * dt);
+            // The right trigger zooms in, the left out.
+            if (viewer != null && Mathf.Abs(zoom) > 0.1f) viewer.ZoomView(zoom * 0.2f * dt);
         }
 
         /// <summary>0 up, 1 down, 2 left, 3 right, or -1: a d-pad press, or the left stick held, which repeats.</summary>

@@ -246,7 +246,35 @@ namespace GarneNo
 
         internal static readonly Regex GalleryResult = new Regex(@"(\d+) hit\(s\), about (\d+) damage");
 
-        internal static readonly string[][] GuidePages = new string[0][];
+        // { title, body } for each topic that the GUIDE button's tip names, told in the tools' own tips.
+        internal static readonly string[][] GuidePages =
+        {
+            new[] { "Making items", "NEW, CLONE, EDIT and DELETE work on the item picked in the list; Ctrl+D clones it.\n\n"
+                + "While editing: UNDO the last change (Ctrl+Z), REDO what you just undid (Ctrl+Y). REVERT throws away every change since you opened this item (press twice to confirm). "
+                + "Ctrl+S saves and keeps editing, DONE saves, Ctrl+F finds a setting.\n\n"
+                + "COPY / PASTE SECTION: copy a whole section (a weapon, a prop, the body sizes, a Unit Powers section...) and paste it onto this or another unit. "
+                + "LOOK PRESETS: save how this unit looks (body, colours, props, sizes, looks settings) under a name and put that look on another unit." },
+            new[] { "Abilities", "Basic view shows the main fields of each ability slot; Advanced also shows combos, modifiers, conditions, casting and cost. Remembered.\n\n"
+                + "Keys 1-9 try a slot while editing. SLOT BOARD: all six ability slots on one board: drag one onto another to reorder them, or copy a slot to other units.\n\n"
+                + "ABILITIES: the game's own special-ability parts on this unit (blocking, dodging, spells...) with their settings. "
+                + "ABILITY GALLERY: every ability in the catalog, one after another, fired at training dummies." },
+            new[] { "The example units", "The premade characters and the sample units are hidden in the Local list of the unit browsers, so only your own units show there. "
+                + "They stay in the Item Picker and in battles (Settings: Show premades in the Local list).\n\n"
+                + "Premade characters you changed are not replaced when the premades are updated. A copy of every premade is kept in SavedFiles/BackupFiles/Premades before it is updated.\n\n"
+                + "UNIT WIZARD: answer three questions (role, element, tier) and get a new unit with matching abilities, looks and a fair cost." },
+            new[] { "Testing", "START starts a test fight in the preview with the settings to the right (Space starts and stops it). "
+                + "SIZE: how many units fight on each side: 1, 3, 5 or 10. VS: who it fights: a mirror copy of itself, a game unit of similar cost (~), or click to pick any unit. "
+                + "GAP: how far apart the two sides start. FOES: FIGHT, the other side fights back; DUMMIES, it just stands there to be hit, to measure damage.\n\n"
+                + "SPEED slows the fight down to watch it closely. RESTART starts the same test fight again, STOP goes back to editing.\n\n"
+                + "The ARENA fights the unit against the VS opponent round after round, then shows the win rate, fight time, damage, HP left, ability use, costs and a fair cost." },
+            new[] { "Balancing", "FAIR COST sets the unit's gold cost from its health, damage, speed and abilities.\n\n"
+                + "AUTO BALANCE finds a fair cost by fighting: a series of quick even-gold test fights against vanilla units, then sets the cost.\n\n"
+                + "BULK EDIT: apply one change (cost, health, size, an ability slot, an aura) to every unit in a faction. "
+                + "SUMMARY: a card of what the unit does in battle: its abilities, what sets them off, what it reacts to and its damage." },
+            new[] { "Sharing", "SHARE saves the unit with every custom weapon, projectile and unit it uses as one file and copies a share code to the clipboard.\n\n"
+                + "The other player copies the code (or puts the file in Shared\\Inbox) and presses MORE > IMPORT, which adds a shared unit from a share code on the clipboard, or from the .ucpp files in the Shared\\Inbox folder.\n\n"
+                + "HISTORY: earlier saved versions of this unit: put one back with a click." },
+        };
 
         internal bool guideChecked;
 
@@ -513,11 +541,22 @@ namespace GarneNo
 
         internal static readonly string[] Tabs = { "ALL", "LOOKS" };
 
-        internal static readonly System.Collections.Generic.HashSet<string> TopGroups = new System.Collections.Generic.HashSet<string>();
+        // the unit form's top-level groups and lists (MC_AssetHandler_Unit.InitFields), Unit Powers last
+        internal static readonly System.Collections.Generic.HashSet<string> TopGroups = new System.Collections.Generic.HashSet<string>
+        {
+            "Unit Main", "UnitBase", "GooglyEyes", "Chubbyness", "Combat Main", "Unit Movement", "Props", "CombatMoves", "Unit Sounds", "Riders", "MCUnitPowers"
+        };
 
-        internal static readonly System.Collections.Generic.HashSet<string> PowerGroups = new System.Collections.Generic.HashSet<string>();
+        // the groups right under Unit Powers (MC_UnitPowerStore.AddGroups): the categories, and the sections without one
+        internal static readonly System.Collections.Generic.HashSet<string> PowerGroups = new System.Collections.Generic.HashSet<string>
+        {
+            "MCX_cat_Abilities", "MCX_cat_Passives", "MCX_cat_Boss", "MCU_mount", "MCU_looks", "MCU_move", "MCU_tier"
+        };
 
-        internal static readonly System.Collections.Generic.Dictionary<string, string[]> TabTop = new System.Collections.Generic.Dictionary<string, string[]>();
+        internal static readonly System.Collections.Generic.Dictionary<string, string[]> TabTop = new System.Collections.Generic.Dictionary<string, string[]>
+        {
+            { "LOOKS", new[] { "UnitBase", "GooglyEyes", "Chubbyness", "Props", "MCUnitPowers" } }
+        };
 
         internal static readonly System.Collections.Generic.Dictionary<string, string[]> TabPowers = new System.Collections.Generic.Dictionary<string, string[]>();
 

@@ -281,6 +281,103 @@ namespace GarneNo.Tests
         }
 
         [Fact]
+        public void EditStartsWithAnEmptyUndoStack()
+        {
+            var knight = Edit<UnitBlueprint>(ModeType.EDIT_UNIT, AssetType.UNIT, "Knight");
+            MC_Ed2Rows.HoldDisplay = true;
+            try { new MC_UIElement(UI_ElementType.DATA, "health", "Unit Health", UI_FieldType.FLOAT, false).DataToAsset(knight.health + 50f); }
+            finally { MC_Ed2Rows.HoldDisplay = false; }
+            Ctl.CancelEdit();
+            MC_FieldMaster._instance.CurrentlySelectedAssetID = GameSeed.Unit("Archer").Entity.GUID;
+            // StartEdit goes on to fill the form's rows, which are the creator scene's (not here).
+            try { Ctl.StartEdit(ModeType.EDIT_UNIT); } catch (NullReferenceException) { }
+            var archer = (UnitBlueprint)Ctl.ActiveAsset;
+            Assert.Equal(0, MC_Undo.Count);
+            MC_Undo.Undo();
+            Assert.Equal(GameSeed.Unit("Archer").health, archer.health);
+            Ctl.CancelEdit();
+        }
+
+        // The overlay shows while the creator canvas is there.
+        static void WithCanvas(Action body)
+        {
+            MC_EditorTools.EnsureHost();
+            MCCreator._instance.CreatorCanvas = new GameObject("CreatorCanvas");
+            try { body(); }
+            finally { UnityEngine.Object.Destroy(MCCreator._instance.CreatorCanvas); MCCreator._instance.CreatorCanvas = null; }
+        }
+
+        [Fact]
+        public void TheGuideWalksItsSixPagesAndCloses()
+        {
+            TestGame.Menu();
+            Ctl.CurrentMode = ModeType.HOME_UNITS;
+            WithCanvas(() =>
+            {
+                var tools = Traverse.Create(MC_EditorTools.Instance);
+                AccessTools.Method(typeof(MC_EditorTools), "OpenGuide").Invoke(MC_EditorTools.Instance, null);
+                int errors = TestGame.Errors.Count;
+                var pages = new System.Collections.Generic.List<int>();
+                foreach (string button in new[] { "NEXT", "NEXT", "BACK", "NEXT", "NEXT", "NEXT", "NEXT", "DONE" })
+                {
+                    StandIn.PressGuiButton(button);
+                    StandIn.Frame();
+                    pages.Add(tools.Field("guidePage").GetValue<int>());
+                }
+                Assert.Equal(new[] { 1, 2, 1, 2, 3, 4, 5, -1 }, pages);
+                Assert.Equal(errors, TestGame.Errors.Count);
+            });
+        }
+
+        [Fact]
+        public void TheLooksTabHidesTheOtherGroupsAndAllShowsThem()
+        {
+            Edit<UnitBlueprint>(ModeType.EDIT_UNIT, AssetType.UNIT, "Knight");
+            MC_EditorTools.EnsureHost();
+            var setTab = AccessTools.Method(typeof(MC_EditorTools), "SetTab");
+            setTab.Invoke(MC_EditorTools.Instance, new object[] { "LOOKS" });
+            try
+            {
+                Assert.Equal((false, false), (MC_Hooks.Visible("Combat Main"), MC_Hooks.Visible("MCX_cat_Passives")));
+                Assert.Equal((true, true, true), (MC_Hooks.Visible("Chubbyness"), MC_Hooks.Visible("MCUnitPowers"), MC_Hooks.Visible("MCU_looks")));
+            }
+            finally { setTab.Invoke(MC_EditorTools.Instance, new object[] { "ALL" }); }
+            Assert.True(MC_Hooks.Visible("Combat Main"));
+            Ctl.CancelEdit();
+        }
+
+        [Fact]
+        public void GamepadXUndoesTheLastChangeWhileEditing()
+        {
+            var unit = Edit<UnitBlueprint>(ModeType.EDIT_UNIT, AssetType.UNIT, "Knight");
+            float before = unit.health;
+            var pad = new InControl.InputDevice();
+            bool was = MC_CombatHooks.ControllerSupport.Value;
+            MC_CombatHooks.ControllerSupport.Value = true;
+            InControl.InputManager.ActiveDevice = pad;
+            MC_Controller.Ensure();
+            MC_Undo.Clear();
+            MC_Ed2Rows.HoldDisplay = true;
+            try
+            {
+                WithCanvas(() =>
+                {
+                    new MC_UIElement(UI_ElementType.DATA, "health", "Unit Health", UI_FieldType.FLOAT, false).DataToAsset(before + 50f);
+                    pad.Action3.WasPressed = true;
+                    StandIn.Frame();
+                });
+                Assert.Equal(before, unit.health);
+            }
+            finally
+            {
+                MC_Ed2Rows.HoldDisplay = false; MC_Undo.Clear();
+                InControl.InputManager.ActiveDevice = InControl.InputDevice.Null;
+                MC_CombatHooks.ControllerSupport.Value = was;
+            }
+            Ctl.CancelEdit();
+        }
+
+        [Fact]
         public void FairCostSetsTheUnitsCustomCost()
         {
             var unit = Edit<UnitBlueprint>(ModeType.EDIT_UNIT, AssetType.UNIT, "Knight");

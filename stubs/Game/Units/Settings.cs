@@ -279,6 +279,10 @@ namespace InControl
         public TwoAxisInputControl RightStick { get; } = new TwoAxisInputControl();
         public InputControl Action1 { get; } = new InputControl();
         public InputControl Action2 { get; } = new InputControl();
+        public InputControl Action3 { get; } = new InputControl();
+        public InputControl Action4 { get; } = new InputControl();
+        public InputControl LeftTrigger { get; } = new InputControl();
+        public InputControl RightTrigger { get; } = new InputControl();
         public InputControl LeftBumper { get; } = new InputControl();
         public InputControl RightBumper { get; } = new InputControl();
         public TwoAxisInputControl DPad { get; } = new TwoAxisInputControl();
@@ -288,9 +292,10 @@ namespace InControl
         public InputControl DPadRight { get; } = new InputControl();
     }
 
-    /// <summary>A button; the host sets WasPressed/IsPressed.</summary>
+    /// <summary>A button or trigger; the host sets WasPressed/IsPressed, and Value for a trigger.</summary>
     public class InputControl
     {
+        public float Value { get; set; }
         public bool IsPressed { get; set; }
         public bool WasPressed { get; set; }
     }
