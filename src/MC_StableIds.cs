@@ -13,7 +13,7 @@ namespace GarneNo
         // A slot is named "ab1".."ab32" by the editor and "p:ab1".."p:ab32" inside a project.
         static bool IsSlot(string section)
         {
-            // "ab" and then only digits: "ab0" to "ab32" pass, "ab" and "abx" do not.
+            // "ab" and then only digits: any slot number passes ("ab0", "ab32", "ab100"), "ab" and "abx" do not.
             return section.Length > 2 && section.StartsWith("ab") && section.Substring(2).TrimStart('0', '1', '2', '3', '4', '5', '6', '7', '8', '9').Length == 0;
         }
 
