@@ -74,10 +74,7 @@ namespace BepInEx
         public static string ManagedPath => managed ?? Path.Combine(GameRootPath, ProcessName + "_Data", "Managed");
         public static string BepInExRootPath => root ?? Path.Combine(GameRootPath, "BepInEx");
         public static string ConfigPath => Path.Combine(BepInExRootPath, "config");
-        public static string BepInExConfigPath => Path.Combine(ConfigPath, "BepInEx.cfg");
         public static string PluginPath => Path.Combine(BepInExRootPath, "plugins");
-        public static string PatcherPluginPath => Path.Combine(BepInExRootPath, "patchers");
-        public static string CachePath => Path.Combine(BepInExRootPath, "cache");
     }
 }
 
@@ -167,12 +164,9 @@ namespace BepInEx.Logging
             else if ((level & LogLevel.Warning) != 0) UnityEngine.Debug.LogWarning(line);
             else UnityEngine.Debug.Log(line);
         }
-        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
         public void LogError(object data) => Log(LogLevel.Error, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
         public void LogInfo(object data) => Log(LogLevel.Info, data);
-        public void LogDebug(object data) => Log(LogLevel.Debug, data);
     }
 
     public static class Logger

@@ -36,23 +36,11 @@ namespace BepInEx.Configuration
 
         public int Count { get { lock (ioLock) return Entries.Count; } }
         public ICollection<ConfigDefinition> Keys { get { lock (ioLock) return Entries.Keys.ToList(); } }
-        public ConfigEntryBase this[ConfigDefinition key] { get { lock (ioLock) return Entries[key]; } }
-        public ConfigEntryBase this[string section, string key] => this[new ConfigDefinition(section, key)];
         public bool ContainsKey(ConfigDefinition key) { lock (ioLock) return Entries.ContainsKey(key); }
         public bool Remove(ConfigDefinition key) { lock (ioLock) return Entries.Remove(key); }
         public void Clear() { lock (ioLock) Entries.Clear(); }
         public IEnumerator<KeyValuePair<ConfigDefinition, ConfigEntryBase>> GetEnumerator() { lock (ioLock) return Entries.ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-
-        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry) => TryGetEntry(new ConfigDefinition(section, key), out entry);
-        public bool TryGetEntry<T>(ConfigDefinition configDefinition, out ConfigEntry<T> entry)
-        {
-            lock (ioLock)
-            {
-                entry = Entries.TryGetValue(configDefinition, out ConfigEntryBase raw) ? (ConfigEntry<T>)raw : null;
-                return entry != null;
-            }
-        }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
             => Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
@@ -206,42 +194,6 @@ namespace BepInEx.Configuration
         public abstract string ToDescriptionString();
     }
 
-    public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
-    {
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
-        {
-            if (maxValue == null) throw new ArgumentNullException(nameof(maxValue));
-            if (minValue == null) throw new ArgumentNullException(nameof(minValue));
-            if (minValue.CompareTo(maxValue) >= 0) throw new ArgumentException("minValue has to be lower than maxValue");
-            MinValue = minValue;
-            MaxValue = maxValue;
-        }
-        public virtual T MinValue { get; }
-        public virtual T MaxValue { get; }
-        public override object Clamp(object value)
-        {
-            if (MinValue.CompareTo(value) > 0) return MinValue;
-            if (MaxValue.CompareTo(value) < 0) return MaxValue;
-            return value;
-        }
-        public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
-        public override string ToDescriptionString() => $"# Acceptable value range: From {MinValue} to {MaxValue}";
-    }
-
-    public class AcceptableValueList<T> : AcceptableValueBase where T : IEquatable<T>
-    {
-        public AcceptableValueList(params T[] acceptableValues) : base(typeof(T))
-        {
-            if (acceptableValues == null) throw new ArgumentNullException(nameof(acceptableValues));
-            if (acceptableValues.Length == 0) throw new ArgumentException("At least one acceptable value is needed", nameof(acceptableValues));
-            AcceptableValues = acceptableValues;
-        }
-        public virtual T[] AcceptableValues { get; }
-        public override object Clamp(object value) => IsValid(value) ? value : AcceptableValues[0];
-        public override bool IsValid(object value) => value is T v && AcceptableValues.Any(x => x.Equals(v));
-        public override string ToDescriptionString() => "# Acceptable values: " + string.Join(", ", AcceptableValues.Select(x => x.ToString()));
-    }
-
     public abstract class ConfigEntryBase
     {
         protected internal ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, object defaultValue, ConfigDescription configDescription)
@@ -341,7 +293,6 @@ namespace BepInEx.Configuration
             throw new InvalidOperationException($"Cannot convert from type {valueType}");
         }
 
-        public static T ConvertToValue<T>(string value) => (T)ConvertToValue(value, typeof(T));
         public static object ConvertToValue(string value, Type valueType)
         {
             if (valueType == typeof(string)) return Unescape(value);

@@ -33,7 +33,6 @@ public class HealthHandler : MonoBehaviour
     private DataHandler Data { get { if (data == null) data = GetComponent<DataHandler>() ?? GetComponentInParent<DataHandler>(); return data; } }
 
     public void AddDieAction(Action action) { if (action != null) dieActions.Add(action); }
-    public void RemoveDieAction(Action action) { dieActions.Remove(action); }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void TakeDamage(float damage, Vector3 direction, Unit damager = null, DamageType damageType = DamageType.Normal)

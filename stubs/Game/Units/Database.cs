@@ -291,9 +291,7 @@ namespace DM
 
         public IEnumerable<GameObject> GetAllProjectiles() => LandfallContentDatabase.Values("m_projectiles");
         public GameObject GetProjectile(DatabaseID id) => Find("m_projectiles", id);
-        public GameObject GetWeapon(DatabaseID id) => Find("m_weapons", id);
         public IEnumerable<VoiceBundle> GetAllVoiceBundles() => m_voiceBundles.Where(v => v != null);
-        public void AddVoiceBundle(VoiceBundle bundle) { if (bundle != null && !m_voiceBundles.Contains(bundle)) m_voiceBundles.Add(bundle); }
 
         private GameObject Find(string table, DatabaseID id) =>
             LandfallContentDatabase.Table(table).TryGetValue(id, out var g) && g != null ? g : null;

@@ -22,8 +22,6 @@ public static class ServiceLocator
         return made;
     }
 
-    public static void RegisterService<T>(T service) where T : class { services[typeof(T)] = service; }
-
     public static void Clear() { services.Clear(); }
 
     private static object Create(Type t)
@@ -78,12 +76,10 @@ public interface ITimeService
 public class UIScaleJiggle : MonoBehaviour
 {
     public float scale = 1f;
-    public void Jiggle() { }
 }
 
 public class ScaleJiggle : MonoBehaviour
 {
-    public void AddForce(Vector3 force) { }
 }
 
 public class ScaleJiggleAnimation : MonoBehaviour

@@ -21,8 +21,6 @@ public class SettingsInstance
     public event Action<int> OnValueChanged;
     public event Action<float> OnSliderValueChanged;
 
-    public bool DisplayPercentage => m_displayPercentage;
-
     public void ChangeValue(int value) { currentValue = value; OnValueChanged?.Invoke(value); }
     public void ChangeSliderValue(float value) { currentSliderValue = value; OnSliderValueChanged?.Invoke(value); }
 }
@@ -136,8 +134,6 @@ public class MenuSettingsButton : MonoBehaviour
     /// <summary>Picks an option (the row's arrows/dropdown).</summary>
     public void SetValue(int value) { pendingValue = value; UpdateValue(); }
 
-    public void SetSliderValue(float value) { pendingSlider = value; UpdateValue(); }
-
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateValue()
     {
@@ -157,8 +153,6 @@ public static class Localizer
     {
         { "LANG_EN", new Dictionary<string, string>() }
     };
-
-    public static string Locale { get { return m_locale; } set { m_locale = value; if (!m_localization.ContainsKey(value)) m_localization[value] = new Dictionary<string, string>(); } }
 
     /// <summary>The phrase for the key in the current language (the key itself if missing), with {0}.. filled in.</summary>
     public static string GetSinglePhrase(string key, params string[] args)

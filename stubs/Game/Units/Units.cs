@@ -197,9 +197,7 @@ namespace Landfall.TABS
         public void RemoveWasAttackedAction(Action<Rigidbody, Rigidbody> a) { wasAttackedActions -= a; }
         public void AddWasDamagedAction(Action<Rigidbody, Rigidbody> a) { wasDamagedActions += a; }
         public void RemoveWasDamagedAction(Action<Rigidbody, Rigidbody> a) { wasDamagedActions -= a; }
-        public void OnAttack(Vector3 point, Rigidbody rig, Vector3 direction) { attackActions?.Invoke(point, rig, direction); }
         public void OnWasAttacked(Rigidbody weapon, Rigidbody torso) { wasAttackedActions?.Invoke(weapon, torso); }
-        public void OnWasDamaged(Rigidbody weapon, Rigidbody torso) { wasDamagedActions?.Invoke(weapon, torso); }
 
         /// <summary>Extra attack speed from buffs (added to the weapons' base of 1).</summary>
         public float attackSpeedMultiplier = 1f;

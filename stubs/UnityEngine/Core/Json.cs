@@ -12,17 +12,6 @@ namespace UnityEngine
 {
     public static class JsonUtility
     {
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj == null) return "";
-            var t = obj.GetType();
-            if (t.IsPrimitive || t == typeof(string) || t.IsArray || obj is IList) throw new ArgumentException("JSON must represent an object type.");
-            using var ms = new MemoryStream();
-            using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = prettyPrint, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
-                WriteObject(w, obj, 0);
-            return Encoding.UTF8.GetString(ms.ToArray());
-        }
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
         public static object FromJson(string json, Type type)
         {
@@ -31,12 +20,6 @@ namespace UnityEngine
             object o = type.IsValueType ? Activator.CreateInstance(type) : Activator.CreateInstance(type, true);
             using var doc = Parse(json);
             return ReadInto(doc.RootElement, o);
-        }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
-            using var doc = Parse(json);
-            ReadInto(doc.RootElement, objectToOverwrite);
         }
         static JsonDocument Parse(string json)
         {
@@ -174,14 +157,12 @@ namespace UnityEngine.Networking
             op.Finish();
             return op;
         }
-        public void Abort() { }
         public void Dispose() { if (disposeDownloadHandlerOnDispose) downloadHandler?.Dispose(); }
     }
 
     public static class UnityWebRequestMultimedia
     {
         public static UnityWebRequest GetAudioClip(string uri, AudioType audioType) => new UnityWebRequest(uri) { downloadHandler = new DownloadHandlerAudioClip(uri, audioType) };
-        public static UnityWebRequest GetAudioClip(Uri uri, AudioType audioType) => GetAudioClip(uri.AbsoluteUri, audioType);
     }
 
     public abstract class DownloadHandler : IDisposable
@@ -201,7 +182,6 @@ namespace UnityEngine.Networking
         readonly AudioType m_Type;
         public DownloadHandlerAudioClip(string url, AudioType audioType) { m_Type = audioType; }
         public DownloadHandlerAudioClip(Uri uri, AudioType audioType) { m_Type = audioType; }
-        public bool streamAudio { get; set; }
         public bool compressed { get; set; }
         public AudioClip audioClip => m_Clip;
         internal override void Receive(byte[] d, string path)

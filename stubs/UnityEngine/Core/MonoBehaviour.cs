@@ -12,27 +12,13 @@ namespace UnityEngine
 
         public MonoBehaviour() { }
 
-        public bool useGUILayout { get; set; } = true;
         public static void print(object message) => Debug.Log(message);
 
         public Coroutine StartCoroutine(IEnumerator routine) => StandIn.StartCoroutine(this, routine, null);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = StandIn.FindMethod(GetType(), methodName, value == null ? 0 : 1) ?? StandIn.FindMethod(GetType(), methodName, 0);
-            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            var e = m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null) as IEnumerator;
-            return e == null ? null : StandIn.StartCoroutine(this, e, methodName);
-        }
-        public void StopCoroutine(IEnumerator routine) => StandIn.StopCoroutines(this, c => c.m_Root == routine);
-        public void StopCoroutine(Coroutine routine) { if (routine != null) StandIn.StopCoroutines(this, c => c == routine); }
-        public void StopCoroutine(string methodName) => StandIn.StopCoroutines(this, c => c.m_Method == methodName);
         public void StopAllCoroutines() => StandIn.StopCoroutines(this, c => true);
 
         public void Invoke(string methodName, float time) => StandIn.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => StandIn.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => StandIn.CancelInvokes(this, null);
-        public void CancelInvoke(string methodName) => StandIn.CancelInvokes(this, methodName);
         public bool IsInvoking() => StandIn.IsInvoking(this, null);
         public bool IsInvoking(string methodName) => StandIn.IsInvoking(this, methodName);
     }
@@ -84,18 +70,6 @@ namespace UnityEngine
         }
         public override void Reset() { m_Until = -1f; }
     }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
 
     public static class Time
     {
@@ -109,13 +83,11 @@ namespace UnityEngine
         public static float deltaTime => s_InFixed ? fixedDeltaTime : s_DeltaTime;
         public static float unscaledTime => s_UnscaledTime;
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
-        public static float fixedTime => s_FixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = value < 0f ? 0f : value; }
         public static int frameCount { get; internal set; }
         public static bool inFixedTimeStep => s_InFixed;
-        public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
 
         /// <summary>The host's clock: advances by each frame's dt, and with the wall clock inside a frame.</summary>
         public static float realtimeSinceStartup

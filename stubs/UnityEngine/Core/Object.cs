@@ -73,8 +73,6 @@ namespace UnityEngine
         }
         public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => StandIn.DestroyNow(obj);
-        public static void DestroyObject(Object obj) => Destroy(obj);
-        public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
 
         /// <summary>Called on a copy made by Instantiate after its fields were copied from the original.</summary>
         protected internal virtual void OnStandInClone(Object original) { }
@@ -109,14 +107,9 @@ namespace UnityEngine
             foreach (var o in AllObjects()) if (!(o is GameObject) && !(o is Component) && type.IsInstanceOfType(o) && (o.hideFlags & HideFlags.DontSave) != HideFlags.DontSave) yield return o;
         }
 
-        public static T FindObjectOfType<T>() where T : Object => (T)SceneObjects(typeof(T), false).FirstOrDefault();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)SceneObjects(typeof(T), includeInactive).FirstOrDefault();
         public static Object FindObjectOfType(Type type) => SceneObjects(type, false).FirstOrDefault();
-        public static Object FindObjectOfType(Type type, bool includeInactive) => SceneObjects(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => SceneObjects(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => SceneObjects(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => SceneObjects(type, false).ToArray();
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => SceneObjects(type, includeInactive).ToArray();
         public static Object[] FindObjectsOfTypeAll(Type type) => Resources.FindObjectsOfTypeAll(type);
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
 {
     public class AsyncOperation : YieldInstruction
     {
-        internal Action m_Run;
         bool m_Done;
         Action<AsyncOperation> m_Completed;
         public bool isDone => m_Done;
@@ -37,7 +36,6 @@ namespace UnityEngine
         public static Object Load(string path) => Assets.TryGetValue(path, out var o) && o ? o : null;
         public static T Load<T>(string path) where T : Object => Load(path) as T;
         public static Object Load(string path, Type systemTypeInstance) { var o = Load(path); return systemTypeInstance.IsInstanceOfType(o) ? o : null; }
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             string p = path.TrimEnd('/');
@@ -55,7 +53,6 @@ namespace UnityEngine
         }
         public static Object[] FindObjectsOfTypeAll(Type type) => Object.AllObjects().Where(type.IsInstanceOfType).ToArray();
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.AllObjects().OfType<T>().ToArray();
-        public static AsyncOperation UnloadUnusedAssets() { GC.Collect(); var op = new AsyncOperation(); op.Finish(); return op; }
     }
     /// <summary>
     /// A bundle file that is present loads as a bundle whose assets are blank placeholders of the asked type (names it was
@@ -68,7 +65,6 @@ namespace UnityEngine
         internal string m_Path;
 
         public static AssetBundle LoadFromFile(string path) => LoadFromFile(path, 0u, 0ul);
-        public static AssetBundle LoadFromFile(string path, uint crc) => LoadFromFile(path, crc, 0ul);
         public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
@@ -115,7 +111,6 @@ namespace UnityEngine
         }
 
         public bool Contains(string name) => m_Assets.ContainsKey(name);
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
         public Object LoadAsset(string name, Type type)
         {
@@ -124,7 +119,6 @@ namespace UnityEngine
             if (!m_Assets.TryGetValue(key, out var o) || !o) m_Assets[key] = o = Blank(type, Path.GetFileNameWithoutExtension(name));
             return o;
         }
-        public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
         public T[] LoadAllAssets<T>() where T : Object => LoadAllAssets(typeof(T)).Cast<T>().ToArray();
         public Object[] LoadAllAssets(Type type) => m_Assets.Values.Where(o => o && type.IsInstanceOfType(o)).Distinct().ToArray();
         public string[] GetAllAssetNames() => m_Assets.Keys.Select(k => k.Substring(0, k.LastIndexOf('|')).ToLowerInvariant()).Distinct().ToArray();
@@ -153,10 +147,8 @@ namespace UnityEngine.SceneManagement
         public int buildIndex => D?.buildIndex ?? -1;
         public bool isLoaded => D != null && D.loaded;
         public bool IsValid() => D != null && D.loaded;
-        public int rootCount => Roots().Count();
         internal IEnumerable<GameObject> Roots() { int h = m_Handle; return GameObject.All().Where(g => g.m_Transform.m_Parent == null && g.m_Scene == h); }
         public GameObject[] GetRootGameObjects() => Roots().ToArray();
-        public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(Roots()); }
         public bool Equals(Scene other) => m_Handle == other.m_Handle;
         public override bool Equals(object obj) => obj is Scene s && Equals(s);
         public override int GetHashCode() => m_Handle;
@@ -168,7 +160,6 @@ namespace UnityEngine.SceneManagement
     {
         internal class Data { public int handle; public string name, path; public int buildIndex; public bool loaded; }
         static readonly List<Data> s_Scenes = new List<Data>();
-        static readonly List<(AsyncOperation op, Action run)> s_Pending = new List<(AsyncOperation, Action)>();
         static int s_NextHandle = 1;
         static int s_Active;
         internal static int s_DontDestroy = -1;
@@ -193,7 +184,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void Reset()
         {
-            s_Scenes.Clear(); s_Pending.Clear();
+            s_Scenes.Clear();
             var first = New("", -1);
             first.loaded = true;
             s_Active = first.handle;
@@ -206,8 +197,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount => s_Scenes.Count(d => d.loaded);
-        public static int loadedSceneCount => sceneCount;
-        public static int sceneCountInBuildSettings => StandIn.SceneBuilders.Count;
         public static Scene GetActiveScene() => new Scene(s_Active);
         public static bool SetActiveScene(Scene scene)
         {
@@ -223,7 +212,6 @@ namespace UnityEngine.SceneManagement
             if (index < 0 || index >= l.Count) throw new ArgumentException("Index out of range");
             return new Scene(l[index].handle);
         }
-        public static Scene GetSceneByName(string name) => new Scene(s_Scenes.FirstOrDefault(d => d.loaded && d.name == name)?.handle ?? 0);
 
         static string Resolve(string nameOrPath)
         {
@@ -236,49 +224,14 @@ namespace UnityEngine.SceneManagement
             return null;
         }
         static int BuildIndex(string name) => StandIn.SceneBuilders.Keys.ToList().IndexOf(name);
-        static string NameAt(int index) => index >= 0 && index < StandIn.SceneBuilders.Count ? StandIn.SceneBuilders.Keys.ElementAt(index) : null;
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            string n = NameAt(sceneBuildIndex);
-            if (n == null) { Debug.LogError("Scene with build index: " + sceneBuildIndex + " couldn't be loaded because it has not been added to the build settings"); return; }
-            Load(n, mode);
-        }
         /// <summary>Loads at once: unloads the old scenes' objects (Single), runs the scene's builder, raises sceneLoaded.</summary>
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             string n = Resolve(sceneName);
             if (n == null) { Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded."); return; }
             Load(n, mode);
-        }
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            string n = NameAt(sceneBuildIndex);
-            if (n == null) { Debug.LogError("Scene with build index: " + sceneBuildIndex + " couldn't be loaded because it has not been added to the build settings"); return null; }
-            return Queue(() => Load(n, mode));
-        }
-        /// <summary>Loads at the start of the next frame (once allowSceneActivation is true).</summary>
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            string n = Resolve(sceneName);
-            if (n == null) { Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded."); return null; }
-            return Queue(() => Load(n, mode));
-        }
-        static AsyncOperation Queue(Action run) { var op = new AsyncOperation(); s_Pending.Add((op, run)); return op; }
-
-        internal static void RunPending()
-        {
-            foreach (var p in s_Pending.ToArray())
-            {
-                if (!p.op.allowSceneActivation) continue;
-                s_Pending.Remove(p);
-                p.run();
-                p.op.Finish();
-            }
         }
 
         static void Unload(int handle)

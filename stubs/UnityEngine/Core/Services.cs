@@ -13,7 +13,6 @@ namespace UnityEngine
     /// <summary>Every Debug.Log* call goes through <see cref="unityLogger"/> (a <see cref="Logger"/>), as in Unity, so a patch on Logger sees them all.</summary>
     public static class Debug
     {
-        public static bool isDebugBuild => true;
         public static ILogger unityLogger { get; } = new Logger(new DebugLogHandler());
 
         public static void Log(object message) => unityLogger.Log(LogType.Log, message);
@@ -21,23 +20,9 @@ namespace UnityEngine
         public static void LogFormat(string format, params object[] args) => unityLogger.LogFormat(LogType.Log, format, args);
         public static void LogFormat(Object context, string format, params object[] args) => unityLogger.LogFormat(LogType.Log, context, format, args);
         public static void LogWarning(object message) => unityLogger.Log(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => unityLogger.Log(LogType.Warning, message, context);
-        public static void LogWarningFormat(string format, params object[] args) => unityLogger.LogFormat(LogType.Warning, format, args);
-        public static void LogWarningFormat(Object context, string format, params object[] args) => unityLogger.LogFormat(LogType.Warning, context, format, args);
         public static void LogError(object message) => unityLogger.Log(LogType.Error, message);
-        public static void LogError(object message, Object context) => unityLogger.Log(LogType.Error, message, context);
-        public static void LogErrorFormat(string format, params object[] args) => unityLogger.LogFormat(LogType.Error, format, args);
-        public static void LogErrorFormat(Object context, string format, params object[] args) => unityLogger.LogFormat(LogType.Error, context, format, args);
         public static void LogException(Exception exception) => unityLogger.LogException(exception, null);
         public static void LogException(Exception exception, Object context) => unityLogger.LogException(exception, context);
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
     }
 
     public interface ILogHandler
@@ -137,19 +122,14 @@ namespace UnityEngine
                 try { d(condition, stackTrace, type); } catch (Exception e) { Console.Out.WriteLine("Exception in log callback: " + e); }
         }
 
-        static string s_Data = Path.Combine(AppContext.BaseDirectory, "Game_Data");
-        /// <summary>The game's data folder; the host sets it (persistentDataPath, streamingAssetsPath follow it).</summary>
-        public static string dataPath { get => s_Data; set => s_Data = value; }
         static string s_Persistent = Path.Combine(Path.GetTempPath(), "UnityStandIn", "persistent");
         /// <summary>The host may set it; the folder is made when read.</summary>
         public static string persistentDataPath { get { Directory.CreateDirectory(s_Persistent); return s_Persistent; } set => s_Persistent = value; }
         public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static bool isFocused { get; internal set; } = true;
         public static string version => "1.0";
         public static string unityVersion => "2019.4.40f1";
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
-        public static int targetFrameRate { get; set; } = -1;
         public static void OpenURL(string url) => StandIn.OpenedUrls.Add(url);
         /// <summary>Calls OnApplicationQuit on the behaviours and raises quitting; StandIn.QuitRequested tells the host.</summary>
         public static void Quit() => Quit(0);
@@ -222,7 +202,6 @@ namespace UnityEngine
             s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
         internal static Vector3 s_MousePosition, s_LastMouse;
         internal static Vector2 s_PendingScroll, s_Scroll;
-        internal static string s_PendingString = "", s_String = "";
         static Vector3 s_MouseDelta;
 
         internal static void Press(KeyCode k, bool edge) { s_Held.Add(k); if (edge) s_PendingDown.Add(k); s_PendingUp.Remove(k); }
@@ -232,32 +211,24 @@ namespace UnityEngine
             s_Down.Clear(); s_Down.UnionWith(s_PendingDown); s_PendingDown.Clear();
             s_Up.Clear(); s_Up.UnionWith(s_PendingUp); s_PendingUp.Clear();
             s_Scroll = s_PendingScroll; s_PendingScroll = Vector2.zero;
-            s_String = s_PendingString; s_PendingString = "";
             s_MouseDelta = s_MousePosition - s_LastMouse; s_LastMouse = s_MousePosition;
         }
-        internal static void EndFrame() { s_Down.Clear(); s_Up.Clear(); s_Scroll = Vector2.zero; s_String = ""; s_MouseDelta = Vector3.zero; }
+        internal static void EndFrame() { s_Down.Clear(); s_Up.Clear(); s_Scroll = Vector2.zero; s_MouseDelta = Vector3.zero; }
         internal static void Reset()
         {
             s_Held.Clear(); s_PendingDown.Clear(); s_PendingUp.Clear(); EndFrame();
-            s_MousePosition = s_LastMouse = Vector3.zero; s_PendingScroll = Vector2.zero; s_PendingString = "";
+            s_MousePosition = s_LastMouse = Vector3.zero; s_PendingScroll = Vector2.zero;
             imeCompositionMode = IMECompositionMode.Auto; compositionString = "";
         }
 
         public static bool GetKey(KeyCode key) => s_Held.Contains(key) || s_Down.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
-        public static bool GetKey(string name) => GetKey(KeyFor(name));
-        public static bool GetKeyDown(string name) => GetKeyDown(KeyFor(name));
-        public static bool GetKeyUp(string name) => GetKeyUp(KeyFor(name));
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static bool anyKey => s_Held.Count > 0 || s_Down.Count > 0;
         public static bool anyKeyDown => s_Down.Count > 0;
-        public static string inputString => s_String;
         public static Vector3 mousePosition => s_MousePosition;
-        public static Vector2 mouseScrollDelta => s_Scroll;
-        public static bool mousePresent => true;
         public static IMECompositionMode imeCompositionMode { get; set; }
         public static bool imeIsSelected => false;
         public static string compositionString { get; set; } = "";
@@ -281,9 +252,7 @@ namespace UnityEngine
             throw new ArgumentException("Input Axis " + axisName + " is not setup.\n To change the input settings use: Edit -> Settings -> Input");
         }
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-        public static bool GetButton(string buttonName) => GetAxis(buttonName) != 0f;
         public static bool GetButtonDown(string buttonName) => ButtonKeys(buttonName).Any(GetKeyDown);
-        public static bool GetButtonUp(string buttonName) => ButtonKeys(buttonName).Any(GetKeyUp);
         static KeyCode[] ButtonKeys(string b)
         {
             switch (b)
@@ -297,35 +266,6 @@ namespace UnityEngine
             }
             GetAxis(b);
             return new KeyCode[0];
-        }
-
-        static Dictionary<string, KeyCode> s_Names;
-        static KeyCode KeyFor(string name)
-        {
-            if (s_Names == null)
-            {
-                var d = new Dictionary<string, KeyCode>(StringComparer.OrdinalIgnoreCase);
-                for (char c = 'a'; c <= 'z'; c++) d[c.ToString()] = KeyCode.A + (c - 'a');
-                for (int i = 0; i <= 9; i++) { d[i.ToString()] = KeyCode.Alpha0 + i; d["[" + i + "]"] = KeyCode.Keypad0 + i; }
-                for (int i = 1; i <= 15; i++) d["f" + i] = KeyCode.F1 + (i - 1);
-                for (int i = 0; i <= 6; i++) d["mouse " + i] = KeyCode.Mouse0 + i;
-                for (int i = 0; i <= 19; i++) d["joystick button " + i] = KeyCode.JoystickButton0 + i;
-                foreach (var (n, k) in new (string, KeyCode)[] {
-                    ("up", KeyCode.UpArrow), ("down", KeyCode.DownArrow), ("left", KeyCode.LeftArrow), ("right", KeyCode.RightArrow),
-                    ("right shift", KeyCode.RightShift), ("left shift", KeyCode.LeftShift), ("right ctrl", KeyCode.RightControl), ("left ctrl", KeyCode.LeftControl),
-                    ("right alt", KeyCode.RightAlt), ("left alt", KeyCode.LeftAlt), ("right cmd", KeyCode.RightCommand), ("left cmd", KeyCode.LeftCommand),
-                    ("backspace", KeyCode.Backspace), ("tab", KeyCode.Tab), ("return", KeyCode.Return), ("escape", KeyCode.Escape), ("space", KeyCode.Space),
-                    ("delete", KeyCode.Delete), ("enter", KeyCode.KeypadEnter), ("insert", KeyCode.Insert), ("home", KeyCode.Home), ("end", KeyCode.End),
-                    ("page up", KeyCode.PageUp), ("page down", KeyCode.PageDown), ("[+]", KeyCode.KeypadPlus), ("[-]", KeyCode.KeypadMinus),
-                    ("[*]", KeyCode.KeypadMultiply), ("[/]", KeyCode.KeypadDivide), ("[.]", KeyCode.KeypadPeriod), ("[=]", KeyCode.KeypadEquals),
-                    ("numlock", KeyCode.Numlock), ("caps lock", KeyCode.CapsLock), ("scroll lock", KeyCode.ScrollLock), ("pause", KeyCode.Pause),
-                    ("-", KeyCode.Minus), ("=", KeyCode.Equals), ("[", KeyCode.LeftBracket), ("]", KeyCode.RightBracket), ("\\", KeyCode.Backslash),
-                    (";", KeyCode.Semicolon), ("'", KeyCode.Quote), (",", KeyCode.Comma), (".", KeyCode.Period), ("/", KeyCode.Slash), ("`", KeyCode.BackQuote) })
-                    d[n] = k;
-                s_Names = d;
-            }
-            if (name != null && s_Names.TryGetValue(name, out var key)) return key;
-            throw new ArgumentException("Input Key named: " + name + " is unknown");
         }
     }
 
@@ -350,15 +290,8 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi { get; set; } = 96f;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720, refreshRate = 60 }, new Resolution { width = 1920, height = 1080, refreshRate = 60 }, new Resolution { width = 2560, height = 1440, refreshRate = 60 } };
-        public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) => SetResolution(width, height, fullscreen);
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { Screen.width = width; Screen.height = height; fullScreenMode = fullscreenMode; }
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate) => SetResolution(width, height, fullscreenMode);
     }
 
     /// <summary>Keeps its values in memory.</summary>
@@ -368,15 +301,11 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { lock (s_Values) s_Values[key] = value; }
         public static void SetFloat(string key, float value) { lock (s_Values) s_Values[key] = value; }
         public static void SetString(string key, string value) { lock (s_Values) s_Values[key] = value; }
-        public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) { lock (s_Values) return s_Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue; }
-        public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) { lock (s_Values) return s_Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue; }
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) { lock (s_Values) return s_Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
         public static bool HasKey(string key) { lock (s_Values) return s_Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { lock (s_Values) s_Values.Remove(key); }
-        public static void DeleteAll() { lock (s_Values) s_Values.Clear(); }
         public static void Save() { }
     }
 
@@ -397,12 +326,6 @@ namespace UnityEngine
     // ---- attributes ----
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    public abstract class PropertyAttribute : Attribute { public int order { get; set; } }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute() { height = 8f; } public SpaceAttribute(float height) { this.height = height; } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : PropertyAttribute { public readonly int minLines, maxLines; public TextAreaAttribute() { minLines = 3; maxLines = 3; } public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
@@ -412,11 +335,6 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
     [AttributeUsage(AttributeTargets.Class, Inherited = false)] public sealed class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteAlways : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { componentMenu = menuName; } public AddComponentMenu(string menuName, int order) { componentMenu = menuName; componentOrder = order; } public string componentMenu { get; } public int componentOrder { get; } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } public string fileName { get; set; } public int order { get; set; } }
-    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)] public sealed class ContextMenu : Attribute { public readonly string menuItem; public ContextMenu(string itemName) { menuItem = itemName; } public ContextMenu(string itemName, bool isValidateFunction) { menuItem = itemName; } }
     [AttributeUsage(AttributeTargets.Class)] public class DefaultExecutionOrder : Attribute { public DefaultExecutionOrder(int order) { this.order = order; } public int order { get; } }
 }
 
@@ -438,5 +356,4 @@ namespace UnityEngine.Profiling
 namespace UnityEngine.SocialPlatforms
 {
     public interface ISocialPlatform { }
-    public interface ILocalUser { }
 }

@@ -13,10 +13,6 @@ namespace UnityEngine
     {
         /// <summary>Scene builders by scene name: SceneManager.LoadScene runs the one of the scene it loads.</summary>
         public static Dictionary<string, Action> SceneBuilders { get; } = new Dictionary<string, Action>();
-        /// <summary>Mouse position in screen pixels (origin bottom left), as Input.mousePosition gives it.</summary>
-        public static Vector3 MousePosition { get => Input.s_MousePosition; set => Input.s_MousePosition = value; }
-        /// <summary>Scroll wheel delta that Input.mouseScrollDelta gives during the next frame.</summary>
-        public static Vector2 MouseScrollDelta { get => Input.s_PendingScroll; set => Input.s_PendingScroll = value; }
         /// <summary>Called after CreatePrimitive built a primitive (the rendering stand-in may give it a mesh).</summary>
         public static Action<GameObject, PrimitiveType> PrimitiveCreated;
         /// <summary>Called after each fixed step's FixedUpdate (physics may step here).</summary>
@@ -48,9 +44,6 @@ namespace UnityEngine
         public static void PressKey(KeyCode k) => Input.Press(k, true);
         public static void HoldKey(KeyCode k) => Input.Press(k, false);
         public static void ReleaseKey(KeyCode k) => Input.Release(k);
-        public static void SetMouseButton(int button, bool down) { if (down) Input.Press(KeyCode.Mouse0 + button, true); else Input.Release(KeyCode.Mouse0 + button); }
-        /// <summary>Text that Input.inputString gives during the next frame.</summary>
-        public static void TypeText(string text) => Input.s_PendingString += text;
 
         static int s_Serial;
         internal static int NextSerial() => System.Threading.Interlocked.Increment(ref s_Serial);
@@ -68,7 +61,6 @@ namespace UnityEngine
         {
             Time.BeginFrame(dt);
             Input.BeginFrame();
-            SceneManager.RunPending();
             RunStarts();
 
             int steps = 0, maxSteps = Math.Max(1, (int)Math.Ceiling(Time.maximumDeltaTime / Math.Max(Time.fixedDeltaTime, 1e-4f)));

@@ -278,10 +278,6 @@ namespace UnityEngine
         }
 
         public static Rect GetRect(float width, float height, params GUILayoutOption[] options) => Make(width, height, options);
-        public static Rect GetRect(GUIContent content, GUIStyle style)
-        { Vector2 s = (style ?? GUIStyle.none).CalcSize(content); return Make(s.x, s.y, null); }
-        public static Rect GetRect(GUIContent content, GUIStyle style, params GUILayoutOption[] options)
-        { Vector2 s = (style ?? GUIStyle.none).CalcSize(content); return Make(s.x, s.y, options); }
     }
 
     public class GUIUtility

@@ -131,55 +131,7 @@ namespace UnityEngine
             float t = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, t), new Keyframe(timeEnd, valueEnd, t, 0f));
         }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-
-        public int AddKey(float time, float value)
-        {
-            int i = AddKey(new Keyframe(time, value));
-            if (i >= 0) SmoothTangents(i, 0f);
-            return i;
-        }
-        public int AddKey(Keyframe key)
-        {
-            int i = 0;
-            while (i < m_Keys.Count && m_Keys[i].time < key.time) i++;
-            if (i < m_Keys.Count && m_Keys[i].time == key.time) return -1;
-            m_Keys.Insert(i, key);
-            return i;
-        }
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            int i = AddKey(key);
-            if (i < 0) { m_Keys.Insert(index, key); return index; }
-            return i;
-        }
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-        public void ClearKeys() => m_Keys.Clear();
-
-        /// <summary>Sets the key's tangents from its neighbours (Catmull-Rom slope), flattened by weight.</summary>
-        public void SmoothTangents(int index, float weight)
-        {
-            Keyframe k = m_Keys[index];
-            float slope = 0f;
-            if (index > 0 && index < m_Keys.Count - 1)
-            {
-                Keyframe a = m_Keys[index - 1], b = m_Keys[index + 1];
-                slope = (b.value - a.value) / (b.time - a.time);
-            }
-            else if (m_Keys.Count > 1)
-            {
-                Keyframe a = m_Keys[index == 0 ? 0 : index - 1], b = m_Keys[index == 0 ? 1 : index];
-                slope = (b.value - a.value) / (b.time - a.time);
-            }
-            k.inTangent = k.outTangent = slope * (1f - weight);
-            m_Keys[index] = k;
-        }
 
         public float Evaluate(float time)
         {

@@ -125,36 +125,25 @@ namespace UnityEngine
         public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; } = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
 
         public void SetColor(string name, Color value) => store.colors[name] = value;
-        public void SetColor(int nameID, Color value) => SetColor(Shader.IdToName(nameID), value);
         Vector4 Default(string name) => _shader != null ? _shader.Default(name) : Vector4.zero;
         public Color GetColor(string name) { var v = store.colors.TryGetValue(name, out var c) ? (Vector4)c : store.vectors.TryGetValue(name, out var w) ? w : Default(name); return new Color(v.x, v.y, v.z, v.w); }
-        public Color GetColor(int nameID) => GetColor(Shader.IdToName(nameID));
         public void SetFloat(string name, float value) => store.floats[name] = value;
-        public void SetFloat(int nameID, float value) => SetFloat(Shader.IdToName(nameID), value);
         public float GetFloat(string name) => store.floats.TryGetValue(name, out var f) ? f : (store.ints.TryGetValue(name, out var i) ? i : Default(name).x);
-        public float GetFloat(int nameID) => GetFloat(Shader.IdToName(nameID));
         public void SetInt(string name, int value) { store.ints[name] = value; store.floats[name] = value; }
         public int GetInt(string name) => store.ints.TryGetValue(name, out var i) ? i : (int)GetFloat(name);
         public void SetVector(string name, Vector4 value) => store.vectors[name] = value;
-        public void SetVector(int nameID, Vector4 value) => SetVector(Shader.IdToName(nameID), value);
-        public Vector4 GetVector(string name) => store.vectors.TryGetValue(name, out var v) ? v : (store.colors.TryGetValue(name, out var c) ? new Vector4(c.r, c.g, c.b, c.a) : Default(name));
-        public Vector4 GetVector(int nameID) => GetVector(Shader.IdToName(nameID));
         public void SetTexture(string name, Texture value) => store.textures[name] = value;
-        public void SetTexture(int nameID, Texture value) => SetTexture(Shader.IdToName(nameID), value);
         public Texture GetTexture(string name) => store.textures.TryGetValue(name, out var t) ? t : null;
-        public Texture GetTexture(int nameID) => GetTexture(Shader.IdToName(nameID));
         public void SetTextureScale(string name, Vector2 value) => store.scales[name] = value;
         public Vector2 GetTextureScale(string name) => store.scales.TryGetValue(name, out var v) ? v : Vector2.one;
         public void SetTextureOffset(string name, Vector2 value) => store.offsets[name] = value;
         public Vector2 GetTextureOffset(string name) => store.offsets.TryGetValue(name, out var v) ? v : Vector2.zero;
         /// <summary>True when the shader declares the property or a value was set on this material.</summary>
         public bool HasProperty(string name) => store.Has(name) || (_shader != null && _shader.Declares(name));
-        public bool HasProperty(int nameID) => HasProperty(Shader.IdToName(nameID));
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
         public void SetOverrideTag(string tag, string val) => tags[tag] = val;
-        public void CopyPropertiesFromMaterial(Material mat) { store.CopyFrom(mat.store); foreach (var k in mat.keywords) keywords.Add(k); }
     }
 
     public sealed class MaterialPropertyBlock
@@ -165,20 +154,15 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => store.colors[name] = value;
         public void SetColor(int nameID, Color value) => SetColor(Shader.IdToName(nameID), value);
         public Color GetColor(string name) => store.colors.TryGetValue(name, out var c) ? c : default;
-        public Color GetColor(int nameID) => GetColor(Shader.IdToName(nameID));
         public void SetFloat(string name, float value) => store.floats[name] = value;
         public void SetFloat(int nameID, float value) => SetFloat(Shader.IdToName(nameID), value);
         public float GetFloat(string name) => store.floats.TryGetValue(name, out var f) ? f : 0f;
-        public float GetFloat(int nameID) => GetFloat(Shader.IdToName(nameID));
         public void SetInt(string name, int value) => store.floats[name] = value;
         public void SetVector(string name, Vector4 value) => store.vectors[name] = value;
         public void SetVector(int nameID, Vector4 value) => SetVector(Shader.IdToName(nameID), value);
-        public Vector4 GetVector(string name) => store.vectors.TryGetValue(name, out var v) ? v : default;
-        public Vector4 GetVector(int nameID) => GetVector(Shader.IdToName(nameID));
         public void SetTexture(string name, Texture value) => store.textures[name] = value;
         public void SetTexture(int nameID, Texture value) => SetTexture(Shader.IdToName(nameID), value);
         public Texture GetTexture(string name) => store.textures.TryGetValue(name, out var t) ? t : null;
-        public Texture GetTexture(int nameID) => GetTexture(Shader.IdToName(nameID));
         internal void CopyFrom(MaterialPropertyBlock o) { store.ClearAll(); store.CopyFrom(o.store); }
     }
 
@@ -198,7 +182,7 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         Color[] pixels;
-        static Texture2D white, black;
+        static Texture2D white;
         readonly bool mips;
 
         public TextureFormat format { get; private set; }
@@ -221,7 +205,6 @@ namespace UnityEngine
         public override int height { get => _h; set => throw new NotSupportedException("Texture2D height is read-only"); }
 
         public static Texture2D whiteTexture { get { if (white == null) { white = new Texture2D(4, 4) { name = "UnityWhite" }; white.Fill(Color.white); } return white; } }
-        public static Texture2D blackTexture { get { if (black == null) { black = new Texture2D(4, 4) { name = "UnityBlack" }; black.Fill(new Color(0, 0, 0, 0)); } return black; } }
         void Fill(Color c) { for (int i = 0; i < pixels.Length; i++) pixels[i] = c; }
 
         int Index(int x, int y)
@@ -260,9 +243,7 @@ namespace UnityEngine
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
         public bool Resize(int width, int height) { Alloc(width, height); return true; }
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; Alloc(width, height); return true; }
         public bool Reinitialize(int width, int height) => Resize(width, height);
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) => Resize(width, height, format, hasMipMap);
         /// <summary>Nothing is rendered, so the read area becomes black.</summary>
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
@@ -307,7 +288,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        static readonly List<RenderTexture> pool = new List<RenderTexture>();
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
@@ -320,19 +300,6 @@ namespace UnityEngine
         public bool Create() { created = true; return true; }
         public void Release() { created = false; }
         public bool IsCreated() => created;
-
-        public static RenderTexture GetTemporary(int width, int height) => GetTemporary(width, height, 0, RenderTextureFormat.Default);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
-        {
-            for (int i = 0; i < pool.Count; i++)
-            {
-                var p = pool[i];
-                if (p != null && p.width == width && p.height == height && p.depth == depthBuffer && p.format == format) { pool.RemoveAt(i); return p; }
-            }
-            return new RenderTexture(width, height, depthBuffer, format);
-        }
-        public static void ReleaseTemporary(RenderTexture temp) { if (temp != null && !pool.Contains(temp)) pool.Add(temp); }
     }
 
     public enum SpriteMeshType { FullRect, Tight }

@@ -40,8 +40,6 @@ namespace UnityEngine
             public float constantMax { get => m_Max; set => m_Max = value; }
             public float curveMultiplier { get => m_Multiplier; set => m_Multiplier = value; }
             public AnimationCurve curve { get => m_CurveMax; set => m_CurveMax = value; }
-            public AnimationCurve curveMin { get => m_CurveMin; set => m_CurveMin = value; }
-            public AnimationCurve curveMax { get => m_CurveMax; set => m_CurveMax = value; }
             public float Evaluate(float time) => Evaluate(time, 1f);
             public float Evaluate(float time, float lerpFactor)
             {
@@ -72,7 +70,6 @@ namespace UnityEngine
             public Gradient gradient { get => m_GradientMax; set => m_GradientMax = value; }
             public Gradient gradientMin { get => m_GradientMin; set => m_GradientMin = value; }
             public Gradient gradientMax { get => m_GradientMax; set => m_GradientMax = value; }
-            public Color Evaluate(float time) => Evaluate(time, 1f);
             public Color Evaluate(float time, float lerpFactor)
             {
                 switch (m_Mode)
@@ -172,9 +169,9 @@ namespace UnityEngine
             public ShapeData() { enabled = true; }
         }
         internal sealed class ColorData : Data { public MinMaxGradient color = Color.white; public Vector2 range = new Vector2(0f, 1f); }
-        internal sealed class CurveData : Data { public MinMaxCurve x = 1f, y = 1f, z = 1f; public bool separate; }
+        internal sealed class CurveData : Data { public MinMaxCurve x = 1f, y = 1f, z = 1f; }
         internal sealed class VelocityData : Data { public MinMaxCurve x = 0f, y = 0f, z = 0f, radial = 0f, orbitalY = 0f; public ParticleSystemSimulationSpace space; }
-        internal sealed class LimitData : Data { public MinMaxCurve limit = 1f, drag = 0f; public float dampen; public bool separate; }
+        internal sealed class LimitData : Data { public MinMaxCurve limit = 1f, drag = 0f; public float dampen; }
         internal sealed class NoiseData : Data { public MinMaxCurve strength = 1f, scroll = 0f; public float frequency = 0.5f; }
         internal sealed class TrailData : Data
         {
@@ -247,7 +244,6 @@ namespace UnityEngine
         IEnumerable<ParticleSystem> Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 
         public bool isPlaying { get { Step(); return m_Playing && !m_Paused; } }
-        public bool isEmitting { get { Step(); return m_Playing && m_Emitting && !m_Paused; } }
         public int particleCount { get { Step(); return m_Particles.Count; } }
         public float time { get { Step(); return m_Playing ? (Now - m_PlayStart) * m.main.simSpeed : 0f; } set => m_PlayStart = Now - value; }
 
@@ -280,8 +276,6 @@ namespace UnityEngine
         public void Clear() => Clear(true);
         public void Clear(bool withChildren) { foreach (var s in Systems(withChildren)) s.m_Particles.Clear(); }
 
-        /// <summary>Emits count particles with the main module's start values at the emitter.</summary>
-        public void Emit(int count) { Step(); EmitNow(count); }
         void EmitNow(int count) { for (int i = 0; i < count && m_Particles.Count < m.main.max; i++) Add(default); }
         public void Emit(EmitParams emitParams, int count)
         {
@@ -308,13 +302,6 @@ namespace UnityEngine
             });
         }
         public int GetParticles(Particle[] particles) { Step(); int n = Math.Min(particles.Length, m_Particles.Count); m_Particles.CopyTo(0, particles, 0, n); return n; }
-        public int GetParticles(Particle[] particles, int size) { Step(); int n = Math.Min(Math.Min(size, particles.Length), m_Particles.Count); m_Particles.CopyTo(0, particles, 0, n); return n; }
-        public void SetParticles(Particle[] particles) => SetParticles(particles, particles.Length);
-        public void SetParticles(Particle[] particles, int size)
-        {
-            m_Particles.Clear();
-            for (int i = 0; i < size && i < particles.Length && i < m.main.max; i++) if (particles[i].remainingLifetime > 0f) m_Particles.Add(particles[i]);
-        }
 
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
@@ -406,7 +393,6 @@ namespace UnityEngine
             public MinMaxCurve x { get => d.x; set => d.x = value; }
             public MinMaxCurve y { get => d.y; set => d.y = value; }
             public MinMaxCurve z { get => d.z; set => d.z = value; }
-            public bool separateAxes { get => d.separate; set => d.separate = value; }
         }
         public struct RotationOverLifetimeModule
         {
@@ -416,7 +402,6 @@ namespace UnityEngine
             public MinMaxCurve x { get => d.x; set => d.x = value; }
             public MinMaxCurve y { get => d.y; set => d.y = value; }
             public MinMaxCurve z { get => d.z; set => d.z = value; }
-            public bool separateAxes { get => d.separate; set => d.separate = value; }
         }
         public struct VelocityOverLifetimeModule
         {
@@ -438,7 +423,6 @@ namespace UnityEngine
             public MinMaxCurve limit { get => d.limit; set => d.limit = value; }
             public float dampen { get => d.dampen; set => d.dampen = value; }
             public MinMaxCurve drag { get => d.drag; set => d.drag = value; }
-            public bool separateAxes { get => d.separate; set => d.separate = value; }
         }
         public struct NoiseModule
         {

@@ -18,23 +18,12 @@ namespace UnityEngine
         Bounds m_Bounds;
 
         public Mesh() { }
-        public int vertexCount => m_Vertices.Length;
-        public int subMeshCount
-        {
-            get => m_SubMeshes.Count;
-            set { while (m_SubMeshes.Count < value) m_SubMeshes.Add(new int[0]); if (value >= 0 && value < m_SubMeshes.Count) m_SubMeshes.RemoveRange(value, m_SubMeshes.Count - value); }
-        }
         public bool isReadable => true;
         /// <summary>Setting vertices recomputes the bounds, as Unity does.</summary>
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set { m_Vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; RecalculateBounds(); } }
         public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
         public Vector2[] uv { get => (Vector2[])m_Uv.Clone(); set => m_Uv = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
         public Color[] colors { get => (Color[])m_Colors.Clone(); set => m_Colors = value != null ? (Color[])value.Clone() : new Color[0]; }
-        public Color32[] colors32
-        {
-            get { var r = new Color32[m_Colors.Length]; for (int i = 0; i < r.Length; i++) r[i] = m_Colors[i]; return r; }
-            set { m_Colors = new Color[value != null ? value.Length : 0]; for (int i = 0; i < m_Colors.Length; i++) m_Colors[i] = value[i]; }
-        }
         /// <summary>All submeshes' indices together, as Unity gives them.</summary>
         public int[] triangles
         {
@@ -55,15 +44,8 @@ namespace UnityEngine
         }
         public void MarkDynamic() { }
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
-        public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
-        public void SetNormals(Vector3[] inNormals) => normals = inNormals;
         public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
-        public void SetColors(Color[] inColors) => colors = inColors;
-        public void SetColors(List<Color32> inColors) => colors32 = inColors.ToArray();
         public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); }
-        public void SetUVs(int channel, Vector2[] uvs) { if (channel == 0) uv = uvs; }
-        public void SetTriangles(int[] triangles, int submesh) => SetTriangles(triangles, submesh, true);
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds)
         {
             if (submesh < 0 || submesh >= m_SubMeshes.Count) throw new IndexOutOfRangeException("Failed setting triangles. Submesh index is out of bounds.");
@@ -71,9 +53,6 @@ namespace UnityEngine
             if (calculateBounds) RecalculateBounds();
         }
         public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh, true);
-        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds) => SetTriangles(triangles.ToArray(), submesh, calculateBounds);
-        public int[] GetTriangles(int submesh) => (int[])m_SubMeshes[submesh].Clone();
-        public void GetVertices(List<Vector3> vertices) { vertices.Clear(); vertices.AddRange(m_Vertices); }
         public void RecalculateBounds()
         {
             if (m_Vertices.Length == 0) { m_Bounds = default; return; }
@@ -146,11 +125,9 @@ namespace UnityEngine
         }
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
         public bool isPartOfStaticBatch => false;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
 
         public Material sharedMaterial
         {
@@ -227,7 +204,6 @@ namespace UnityEngine
         protected override Bounds LocalBounds() => sharedMesh != null ? sharedMesh.bounds : default;
         /// <summary>No skinning runs here, so the baked mesh is the shared mesh in its bind pose.</summary>
         public void BakeMesh(Mesh mesh) { if (sharedMesh != null) sharedMesh.CopyInto(mesh); else mesh.Clear(); }
-        public void BakeMesh(Mesh mesh, bool useScale) => BakeMesh(mesh);
     }
 
     public sealed class SpriteRenderer : Renderer
@@ -321,7 +297,6 @@ namespace UnityEngine
         public bool generateLightingData { get; set; }
         public float time { get; set; } = 5f;
         public float minVertexDistance { get; set; } = 0.1f;
-        public bool autodestruct { get; set; }
         public bool emitting { get; set; } = true;
         public int positionCount => s.points.Count;
         public override Bounds bounds => s.Box(Mathf.Max(startWidth, endWidth));
@@ -342,7 +317,6 @@ namespace UnityEngine
         LOD[] m_LODs = new LOD[0];
         public bool enabled { get; set; } = true;
         public LOD[] GetLODs() => (LOD[])m_LODs.Clone();
-        public void SetLODs(LOD[] lods) => m_LODs = lods != null ? (LOD[])lods.Clone() : new LOD[0];
         public void RecalculateBounds() { }
         /// <summary>A copy's levels name the copied renderers (found by their place under the group), as Instantiate does.</summary>
         protected internal override void OnStandInClone(Component original)

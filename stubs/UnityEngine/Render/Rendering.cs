@@ -43,15 +43,6 @@ namespace UnityEngine.Rendering.PostProcessing
             foreach (var f in GetType().GetFields())
                 if (f.GetValue(this) is ParameterOverride p) f.SetValue(this, p.Copy());
         }
-        public void SetAllOverridesTo(bool state, bool excludeEnabled = true)
-        {
-            foreach (var f in GetType().GetFields())
-            {
-                if (excludeEnabled && f.Name == "enabled") continue;
-                var p = f.GetValue(this);
-                p?.GetType().GetField("overrideState")?.SetValue(p, state);
-            }
-        }
     }
     public sealed class Bloom : PostProcessEffectSettings
     {
@@ -84,12 +75,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public sealed class PostProcessProfile : ScriptableObject
     {
         public List<PostProcessEffectSettings> settings = new List<PostProcessEffectSettings>();
-        public T AddSettings<T>() where T : PostProcessEffectSettings
-        {
-            var s = ScriptableObject.CreateInstance<T>();
-            settings.Add(s);
-            return s;
-        }
         public PostProcessEffectSettings AddSettings(PostProcessEffectSettings effect) { settings.Add(effect); return effect; }
         public T GetSetting<T>() where T : PostProcessEffectSettings { foreach (var s in settings) if (s is T t) return t; return null; }
         public bool TryGetSettings<T>(out T outSetting) where T : PostProcessEffectSettings
@@ -151,12 +136,6 @@ namespace UnityEngine.Rendering.PostProcessing
             var profile = volume.profile;
             foreach (var s in settings) profile.AddSettings(s);
             return volume;
-        }
-        public void GetActiveVolumes(PostProcessLayer layer, List<PostProcessVolume> results, bool skipDisabled = true, bool skipZeroWeight = true)
-        {
-            int mask = layer != null ? layer.volumeLayer.value : ~0;
-            foreach (var v in m_Volumes)
-                if (v != null && (mask & (1 << v.gameObject.layer)) != 0 && (!skipDisabled || v.enabled) && (!skipZeroWeight || v.weight > 0f)) results.Add(v);
         }
     }
 

@@ -100,6 +100,4 @@ namespace UnityEngine.EventSystems
             }
         }
     }
-
-    public class StandaloneInputModule : BaseInputModule { }
 }

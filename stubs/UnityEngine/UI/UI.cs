@@ -332,7 +332,6 @@ namespace UnityEngine.UI
             if (notify) onValueChanged.Invoke(v);
         }
 
-        public void ActivateInputField() { if (IsActive() && IsInteractable()) { m_Focused = true; Select(); } }
         public void DeactivateInputField()
         {
             if (!m_Focused) return;
