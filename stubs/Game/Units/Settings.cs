@@ -286,11 +286,10 @@ namespace InControl
         public InputControl DPadRight { get; } = new InputControl();
     }
 
-    /// <summary>A button or trigger; the host sets WasPressed/IsPressed, and Value for a trigger.</summary>
+    /// <summary>A button or trigger; the host sets WasPressed, and Value for a trigger.</summary>
     public class InputControl
     {
         public float Value { get; set; }
-        public bool IsPressed { get; set; }
         public bool WasPressed { get; set; }
     }
 

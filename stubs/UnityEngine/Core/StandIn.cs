@@ -13,6 +13,10 @@ namespace UnityEngine
     {
         /// <summary>Scene builders by scene name: SceneManager.LoadScene runs the one of the scene it loads.</summary>
         public static Dictionary<string, Action> SceneBuilders { get; } = new Dictionary<string, Action>();
+        /// <summary>Mouse position in screen pixels (origin bottom left), as Input.mousePosition gives it.</summary>
+        public static Vector3 MousePosition { get => Input.s_MousePosition; set => Input.s_MousePosition = value; }
+        /// <summary>Scroll wheel delta that Input.GetAxis("Mouse ScrollWheel") gives during the next frame.</summary>
+        public static Vector2 MouseScrollDelta { get => Input.s_PendingScroll; set => Input.s_PendingScroll = value; }
         /// <summary>Called after CreatePrimitive built a primitive (the rendering stand-in may give it a mesh).</summary>
         public static Action<GameObject, PrimitiveType> PrimitiveCreated;
         /// <summary>Called after each fixed step's FixedUpdate (physics may step here).</summary>
