@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Landfall.TABS;
@@ -217,7 +218,7 @@ namespace GarneNo.Assets
                     string p = pstring.Substring(0, strindex1);
 
                     float pitch = 1;
-                    if (float.TryParse(p, out pitch))
+                    if (float.TryParse(p, NumberStyles.Float, CultureInfo.InvariantCulture, out pitch))
                         return pitch;
                 }
 
@@ -421,9 +422,9 @@ namespace GarneNo.Assets
                         {
                             GameObject oldAsset = rangeweapon.ObjectToSpawn;
                             GameObject t1 = (GameObject)newAsset;
-                            newAsset = Database.MC_DatabaseMaster._instance.CloneItemGameObject(t1, AssetType.PROJECTILE);
-                            // The transform is copied onto t1, and t1 itself is assigned. newAsset
-                            // now holds a fresh clone for the next matching weapon.
+                            t1 = (GameObject)Database.MC_DatabaseMaster._instance.CloneItemGameObject(t1, AssetType.PROJECTILE);
+                            // t1 is a fresh clone of newAsset. The transform is copied onto t1, and
+                            // t1 itself is assigned. newAsset stays as the database entry.
                             MC_AssetHandler_Weapon._instance.TransferWeaponTransform(rangeweapon.ObjectToSpawn, t1);
                             t1.AddComponent<Projectile>(); // Yellow light junk
                             rangeweapon.ObjectToSpawn = t1;
