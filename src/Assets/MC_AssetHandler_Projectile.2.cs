@@ -206,7 +206,7 @@ namespace GarneNo.Assets
                 MC_DatabaseMaster._instance.SetItemName(projectile, (string)value, AssetType.PROJECTILE);
             else if (paramName == "Scale")
                 projectile.transform.localScale = (Vector3)value;
-            else if (paramName == "SpawnObject:objectToSpawn")
+            else if (paramName == "SpawnObject:ObjectToSpawn")
                 projectile.GetComponentInChildren<SpawnObject>().objectToSpawn = (GameObject)value;
             else if (paramName == "SpawnObject:scale")
                 projectile.GetComponentInChildren<SpawnObject>().objectToSpawn.transform.localScale = (Vector3)value;
