@@ -511,7 +511,7 @@ namespace GarneNo.Assets
                 {
                     // The prop data entry is modified as a copy and then written back through the
                     // helper, which updates the slot or appends if the index is past the end.
-                    PropItemData tempPropData = unit.m_propData[parentListIndex];
+                    PropItemData tempPropData = (unit.m_propData != null && parentListIndex < unit.m_propData.Length) ? unit.m_propData[parentListIndex] : new PropItemData();
                     tempPropData.m_positionOffset = (UnityEngine.Vector3)value;
                     unit.m_propData = Helpers.MC_HelperFunctions._UpdateOrAppendArray(unit.m_propData, parentListIndex, tempPropData);
                 }
@@ -522,7 +522,7 @@ namespace GarneNo.Assets
                 else if (paramName.Contains(":RightWeapon")) MC_AssetHandler_Weapon._instance.SetWeaponScale(unit.RightWeapon, (UnityEngine.Vector3)value);
                 else if (paramName.Contains(":Prop"))
                 {
-                    PropItemData tempPropData = unit.m_propData[parentListIndex];
+                    PropItemData tempPropData = (unit.m_propData != null && parentListIndex < unit.m_propData.Length) ? unit.m_propData[parentListIndex] : new PropItemData();
                     tempPropData.m_scale = (UnityEngine.Vector3)value; 
                     unit.m_propData = Helpers.MC_HelperFunctions._UpdateOrAppendArray(unit.m_propData, parentListIndex, tempPropData);
                 }
@@ -639,8 +639,8 @@ namespace GarneNo.Assets
             // lists and written back together so their indices stay aligned.
             if (paramName.Contains("Prop"))
             {
-                List<UnityEngine.GameObject> unitProps = new List<UnityEngine.GameObject>(unit.m_props);
-                List<PropItemData> unitPropDatas = new List<PropItemData>(unit.m_propData);
+                List<UnityEngine.GameObject> unitProps = new List<UnityEngine.GameObject>(unit.m_props ?? new UnityEngine.GameObject[0]);
+                List<PropItemData> unitPropDatas = new List<PropItemData>(unit.m_propData ?? new PropItemData[0]);
 
                 if (value == null)
                 {
@@ -689,7 +689,7 @@ namespace GarneNo.Assets
             {
                 // Combat moves are stored as direct references to database items, not clones. For
                 // that reason, removing or replacing one destroys nothing.
-                List<UnityEngine.GameObject> combatMoves = new List<UnityEngine.GameObject>(unit.objectsToSpawnAsChildren);
+                List<UnityEngine.GameObject> combatMoves = new List<UnityEngine.GameObject>(unit.objectsToSpawnAsChildren ?? new UnityEngine.GameObject[0]);
                 if (value == null) combatMoves.RemoveAt(listIndex);
                 else
                 {
@@ -705,7 +705,7 @@ namespace GarneNo.Assets
             {
                 // Riders are likewise referenced, not cloned. A null value removes the entry at
                 // the index, and an index past the end appends.
-                List<UnitBlueprint> riders = new List<UnitBlueprint>(GetRiders(unit));
+                List<UnitBlueprint> riders = new List<UnitBlueprint>(GetRiders(unit) ?? new UnitBlueprint[0]);
                 if (value == null) riders.RemoveAt(listIndex);
                 else
                 {
