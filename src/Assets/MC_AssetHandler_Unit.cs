@@ -577,11 +577,10 @@ public class MC_AssetHandler_Unit
                     else if (paramName.Contains(":RightWeapon")) MC_AssetHandler_Weapon._instance.SetWeaponRelPos(unit.RightWeapon, (Vector3)value);
                     else if (paramName.Contains(":Prop"))
                     {
-                        // The entry is indexed directly, so it must already exist. UpdateList adds
-                        // one PropItemData for every prop it adds.
-                        PropItemData propData = unit.m_propData[parentListIndex];
+                        // A prop with no data entry gets a fresh one, as the read side reads it.
+                        PropItemData propData = (unit.m_propData != null && parentListIndex < unit.m_propData.Length) ? unit.m_propData[parentListIndex] : new PropItemData();
                         propData.m_positionOffset = (Vector3)value;
-                        unit.m_propData = unit.m_propData._UpdateOrAppendArray(parentListIndex, propData);
+                        unit.m_propData = (unit.m_propData ?? new PropItemData[0])._UpdateOrAppendArray(parentListIndex, propData);
                     }
                 }
                 //SCALE
@@ -592,9 +591,9 @@ public class MC_AssetHandler_Unit
                     else if (paramName.Contains(":RightWeapon")) MC_AssetHandler_Weapon._instance.SetWeaponScale(unit.RightWeapon, (Vector3)value);
                     else if (paramName.Contains(":Prop"))
                     {
-                        PropItemData propData = unit.m_propData[parentListIndex];
+                        PropItemData propData = (unit.m_propData != null && parentListIndex < unit.m_propData.Length) ? unit.m_propData[parentListIndex] : new PropItemData();
                         propData.m_scale = (Vector3)value;
-                        unit.m_propData = unit.m_propData._UpdateOrAppendArray(parentListIndex, propData);
+                        unit.m_propData = (unit.m_propData ?? new PropItemData[0])._UpdateOrAppendArray(parentListIndex, propData);
                     }
                 }
                 //ROTATION
@@ -715,9 +714,9 @@ public class MC_AssetHandler_Unit
         if (paramName.Contains("Prop"))
         {
             bool isNull = value == null;
-            // A null m_props or m_propData makes the List constructor throw ArgumentNullException.
-            var propsArray = new System.Collections.Generic.List<GameObject>(unit.m_props);
-            var propDataArray = new System.Collections.Generic.List<PropItemData>(unit.m_propData);
+            // A null m_props or m_propData counts as no props, as the read side counts it.
+            var propsArray = new System.Collections.Generic.List<GameObject>(unit.m_props ?? new GameObject[0]);
+            var propDataArray = new System.Collections.Generic.List<PropItemData>(unit.m_propData ?? new PropItemData[0]);
             
             //repair state if we had an entry
             if (isNull)
@@ -742,16 +741,20 @@ public class MC_AssetHandler_Unit
                 else propData.m_equip = UnitRig.EquipType.None;         //CLOTHES COME IN LAYERS
   
                 //UPDATE
-                if (listIndex < propDataArray.Count) 
+                if (listIndex < propsArray.Count) 
                 {
                     // Replacing an entry gives it a fresh PropItemData, so its offset and scale go
                     // back to defaults. The previous clone is destroyed.
                     var c = propsArray[listIndex];  //get the old GameObject
-                    propDataArray[listIndex] = propData;
                     MC_DatabaseMaster._instance.DestroyItem(c, AssetType.PROP);
                 }
+                if (listIndex < propDataArray.Count) propDataArray[listIndex] = propData;
                 //APPEND
-                else { propDataArray.Add(propData); }
+                else
+                {
+                    while (propDataArray.Count < listIndex) propDataArray.Add(new PropItemData());
+                    propDataArray.Add(propData);
+                }
                 
                 if (listIndex < propsArray.Count) propsArray[listIndex] = newObject;
                 else propsArray.Add(newObject);
@@ -765,7 +768,7 @@ public class MC_AssetHandler_Unit
         {
             // Combat moves are shared database items, not clones, so removing one only drops the
             // reference. An index at or past the count appends.
-            var cmArray = new System.Collections.Generic.List<GameObject>(unit.objectsToSpawnAsChildren);
+            var cmArray = new System.Collections.Generic.List<GameObject>(unit.objectsToSpawnAsChildren ?? new GameObject[0]);
 
             //ITEM REMOVED
             if (value == null) cmArray.RemoveAt(listIndex);
@@ -784,9 +787,9 @@ public class MC_AssetHandler_Unit
         //UNIT RIDERS
         else if (paramName == "Rider")
         {
-            // Riders are shared units looked up by GUID, not cloned. A null Riders array makes the
-            // List constructor throw.
-            var riderArray = new System.Collections.Generic.List<UnitBlueprint>(GetRiders(unit));
+            // Riders are shared units looked up by GUID, not cloned. A null Riders array counts as
+            // none.
+            var riderArray = new System.Collections.Generic.List<UnitBlueprint>(GetRiders(unit) ?? new UnitBlueprint[0]);
             //ITEM REMOVED
             if (value == null) riderArray.RemoveAt(listIndex);
             else

@@ -49,6 +49,14 @@ namespace GarneNo.Tests
             Assert.Equal(777f, unit.health);
             Assert.Equal(777f, Read("health"));
             Assert.Equal(halberd, Read("RightWeapon"));
+
+            // A unit with no prop arrays at all takes its first prop, then that prop's scale.
+            unit.m_props = null;
+            unit.m_propData = null;
+            Write("Prop", Db.GetItemGUID(Db.GetItemByName("Helmet", AssetType.PROP), AssetType.PROP));
+            Write("Scale:Prop", new Vector3(2f, 2f, 2f));
+            Assert.Single(unit.m_props);
+            Assert.Equal(new Vector3(2f, 2f, 2f), unit.m_propData[0].m_scale);
             Ctl.CancelEdit();
         }
 
