@@ -16,6 +16,7 @@ namespace GarneNo
             // The camera copies the main FOV settings so its projection matches the main camera's.
             TempCam = new GameObject("tempCam");
             Camera c = TempCam.AddComponent<Camera>();
+            c.enabled = false;
             c.usePhysicalProperties = Cam.usePhysicalProperties;
             c.fieldOfView = Cam.fieldOfView;
 
