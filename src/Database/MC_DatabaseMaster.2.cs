@@ -820,6 +820,30 @@ namespace GarneNo.Database
                 }
             }
 
+            if (assetType == AssetType.PROP)
+            {
+                foreach (GameObject item in this.db.CharacterPropList)
+                {
+                    if (GetDisplayNameFromItem(item, assetType) == name)
+                    {
+                        if (JustGetFirstInstance) return item;
+                        instances.Add(item);
+                    }
+                }
+            }
+
+            if (assetType == AssetType.COMBATMOVE)
+            {
+                foreach (GameObject item in this.CombatMoves.Values)
+                {
+                    if (GetDisplayNameFromItem(item, assetType) == name)
+                    {
+                        if (JustGetFirstInstance) return item;
+                        instances.Add(item);
+                    }
+                }
+            }
+
             if (assetType == AssetType.PROJECTILE)
             {
                 foreach (ProjectileEntity item in this.db.GetProjectiles())
