@@ -203,9 +203,9 @@ namespace GarneNo.Database
                 }
             }
 
-            // Pass two: for each recorded name, the first base in the list with that name gets its
-            // m_ID raised until the ID is not among those gathered in pass one. With IDs 7 and 8
-            // both taken, an ID of 7 becomes 9.
+            // Pass two: for each recorded name, the first base in the list with that name and that
+            // ID gets its m_ID raised until the ID is not among those gathered so far. With IDs 7
+            // and 8 both taken, an ID of 7 becomes 9.
             for (int i = 0; i < duplicates_names.Count; i++)
             {
                 string dup_name = duplicates_names[i];
@@ -215,7 +215,7 @@ namespace GarneNo.Database
                 {
                     var obj = db.UnitBaseList[j];
 
-                    if (obj.name == dup_name)
+                    if (obj.name == dup_name && obj.GetComponentInChildren<Unit>().Entity.GUID == dup_guid)
                     {
                         var obj_unit = obj.GetComponentInChildren<Unit>();
 
@@ -225,6 +225,7 @@ namespace GarneNo.Database
                             new_guid.m_ID++;
                         }
                         obj_unit.Entity.GUID = new_guid;
+                        guids.Add(new_guid);
                         break;
                     }
 
@@ -1284,6 +1285,23 @@ namespace GarneNo.Database
             if (assetType == AssetType.WEAPON)
             {
                 foreach (var item in db.WeaponList)
+                {
+                    if (GetDisplayNameFromItem(item, assetType) == name)
+                    {
+                        if (JustGetFirstInstance)
+                        {
+                            return item;
+                        }
+                        else
+                        {
+                            list.Add(item);
+                        }
+                    }
+                }
+            }
+            if (assetType == AssetType.PROP)
+            {
+                foreach (var item in db.CharacterPropList)
                 {
                     if (GetDisplayNameFromItem(item, assetType) == name)
                     {
