@@ -193,7 +193,7 @@ namespace GarneNo.Fields {
             if ( MC_HelperFunctions.IsEditMode(modeType) && RootField == null )
                 Build(MC_FieldMaster._instance.CurrentlySelectedAssetID);
 
-            RootField.SetVisible( visible );
+            RootField?.SetVisible( visible );
         }
 
         /// <summary>
