@@ -509,9 +509,9 @@ namespace GarneNo.Fields
                             {
                                 // The texts are written first so the per-axis edit handlers read
                                 // the swatch's values, then the vector is pushed once.
-                                vx.text = v.x.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                                vy.text = v.y.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                                vz.text = v.z.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                                vx.text = v.x.ToString();
+                                vy.text = v.y.ToString();
+                                vz.text = v.z.ToString();
                                 PushToAsset(v);
                             });
                         // Each axis checks only its own input and reads the other two from their
