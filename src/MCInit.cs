@@ -71,6 +71,9 @@ namespace GarneNo
             Path_SaveFiles = Path.Combine(Path_ContentRoot, "SavedFiles");
             Path_CustomIcons = Path.Combine(Path_ContentRoot, "CustomIcons");
             Path_BackupFiles = Path.Combine(Path_SaveFiles, "BackupFiles");
+            Path_DebugDir = Path.Combine(Path_ContentRoot, "Debug");
+            Path_DebugLogFile = Path.Combine(Path_DebugDir, "DebugLog.txt");
+            Path_DebugDumpFile = Path.Combine(Path_DebugDir, "DebugDump.txt");
 
             if (!Directory.Exists(Path_AssetBundlesDir)) Directory.CreateDirectory(Path_AssetBundlesDir);
             if (!Directory.Exists(Path_SaveFiles)) Directory.CreateDirectory(Path_SaveFiles);

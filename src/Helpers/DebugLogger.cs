@@ -87,6 +87,7 @@ namespace GarneNo.Helpers
         public void Init(bool enableDebugPrint)
         {
             GLOBAL_DEBUG = enableDebugPrint;
+            if (GLOBAL_DEBUG) SetupPaths();
             // Only the debug log is cleared. The dump file keeps appending across runs.
             if (GLOBAL_DEBUG && File.Exists(DebugPath)) File.Delete(DebugPath);
             

@@ -141,6 +141,7 @@ namespace GarneNo.Helpers
         public void Init(bool enableDebugPrint)
         {
             GLOBAL_DEBUG = enableDebugPrint;
+            if (GLOBAL_DEBUG) SetupPaths();
 
             if (GLOBAL_DEBUG && File.Exists(DebugPath))
                 File.Delete(DebugPath);
