@@ -767,9 +767,9 @@ namespace GarneNo{
 
         void ButtonClickDelete(GameObject btn) {
 
-            // Deletion is refused for m_modID -2 or higher. Only values below -2 reach the
+            // Deletion is refused for m_modID above -2. Only values of -2 or lower reach the
             // confirmation.
-            if (MC_FieldMaster._instance.CurrentlySelectedAssetID.m_modID >= -2) {
+            if (MC_FieldMaster._instance.CurrentlySelectedAssetID.m_modID > -2) {
 
                 GameObject cloneButn = null;
 
