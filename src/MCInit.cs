@@ -117,7 +117,7 @@ namespace GarneNo
                         string destFile = Path.Combine(Path_SaveFiles, name);
                         
                         int count = 1;
-                        string baseName = name.Substring(0, name.IndexOf(".") - 1);
+                        string baseName = name.IndexOf(".") > 0 ? name.Substring(0, name.IndexOf(".") - 1) : name;
                         // When the name is taken, a counter is appended to a shortened base name
                         // until a free name is found. The result always takes FileType as its
                         // extension.
