@@ -52,6 +52,7 @@ namespace GarneNo{
 		int CurrentListIndex;
 		object OriginalValue;
 		object CurrentValue;
+		bool ValuePicked;
 		Dictionary<int, string> CurrentDict;
 		List<GameObject> CurrentList;
 		String FindInputDefaultText;
@@ -421,7 +422,7 @@ namespace GarneNo{
 					}
 					string lowerName = sounds[i];
 					GameObject newField = CreateDataPickerField(i, "text", lowerName, null, null, rgb);
-					FieldDict_Sounds.Add(i, lowerName);
+					FieldDict_Sounds.Add(i, lowerName.ToLower());
 					FieldList_Sounds.Add(newField);
 				}
 			}
@@ -510,14 +511,15 @@ namespace GarneNo{
 		{
 			// Field clicks already pushed CurrentValue; pushing it again here keeps the asset on
 			// the last choice before the picker closes.
-			PushToAsset(CurrentValue);
+			if(ValuePicked)
+				PushToAsset(CurrentValue);
 			KillDataPicker();
 		}
 		void ClickCANCEL()
 		{
-			// The original is restored only when a choice was pushed and CurrentValue is still
-			// non-null; otherwise the asset is left as it is.
-			if(CurrentValue != null)
+			// The original is restored only when a choice was pushed; otherwise the asset is
+			// left as it is.
+			if(ValuePicked)
 				PushToAsset(OriginalValue);
 			KillDataPicker();
 		}
@@ -540,6 +542,7 @@ namespace GarneNo{
 			}
 
 			CurrentValue = valueFromAsset;
+			ValuePicked = true;
 			PushToAsset(CurrentValue);
 		}
 
@@ -613,6 +616,7 @@ namespace GarneNo{
 			// Adding has no prior value, so OriginalValue is null.
 			OriginalValue = null;
 			CurrentValue = null;
+			ValuePicked = false;
 
 			PopulatePicker();
 
@@ -633,6 +637,7 @@ namespace GarneNo{
 			// The current asset value is read here so that Cancel can write it back.
 			OriginalValue = MC_AssetHandler._instance.DataFromAsset(field.ParamName, field.ListIndex, field.ParentListIndex);
 			CurrentValue  = null;
+			ValuePicked = false;
 			
 			PopulatePicker();
 
