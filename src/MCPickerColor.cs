@@ -174,13 +174,13 @@ namespace GarneNo
         // Apply-to-all backup back too.
         internal void Cancel()
         {
-            // The hovered slot is reverted first. Earlier apply-to-all slots are then restored in
-            // the order they were painted, skipping holders that no longer exist.
+            // The hovered slot is reverted first. Earlier apply-to-all slots are then restored
+            // newest first, skipping holders that no longer exist.
             PushToAsset(OriginalMaterial);
             if (appliedBackup.Count > 0)
             {
-                foreach (KeyValuePair<MC_MatHolder, Material> kv in appliedBackup)
-                    if (kv.Key != null) kv.Key.SetMaterial(kv.Value);
+                for (int i = appliedBackup.Count - 1; i >= 0; i--)
+                    if (appliedBackup[i].Key != null) appliedBackup[i].Key.SetMaterial(appliedBackup[i].Value);
                 appliedBackup.Clear();
                 MCModelViewer._instance.RefreshDisplay();
                 MC_EditorTools.RequestPanelRedraw();
