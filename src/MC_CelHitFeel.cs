@@ -87,7 +87,7 @@ namespace GarneNo
                     // V is the disc radius (UV.y of the mesh), so each ray is empty inside its
                     // start radius (0.12-0.34) and reaches full strength by 0.42-0.64. SmoothStep
                     // returns 0 below fall, so those rows are skipped.
-                    fade = Mathf.SmoothStep(fall, fall + 0.3f, t);
+                    fade = Mathf.SmoothStep(0f, 1f, (t - fall) / 0.3f);
                     if (fade <= 0f) continue;
                     falloff = half * fade;
                     // The extra pixel on each side takes in the partly covered edge pixels.
