@@ -195,7 +195,15 @@ namespace GarneNo
             GameObject go = d.unit.gameObject;
             // refresh an existing one of the same kind instead of stacking
             foreach (MC_StatusRunner r in go.GetComponents<MC_StatusRunner>())
-                if (r.kind == kind && !r.ended) { r.until = Mathf.Max(r.until, Time.time + duration); return; }
+                if (r.kind == kind && !r.ended)
+                {
+                    r.until = Mathf.Max(r.until, Time.time + duration);
+                    float left = r.until - Time.time;
+                    if (kind == Kind.Freeze) MC_TimedBuff.For(d)?.Set("mc_freeze", 0.02f, -0.95f, 0f, left);
+                    else if (kind == Kind.Fear) MC_TimedBuff.For(d)?.Set("mc_fear", 1.25f, -0.9f, 0f, left);
+                    if (MC_CombatHooks.StatusLooks) MC_StatusFx.Show(d, r.LookName(), left);
+                    return;
+                }
             if (kind == Kind.Shrink) MC_ScaleSync.Ensure(d.unit);
             MC_StatusRunner c = go.AddComponent<MC_StatusRunner>();
             c.kind = kind; c.data = d; c.unit = d.unit;
