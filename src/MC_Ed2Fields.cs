@@ -464,7 +464,7 @@ namespace GarneNo
                 if (alt == null)
                 {
                     // one mesh only: copy it onto the other bone, mirrored
-                    alt = UnityEngine.Object.Instantiate(mesh);
+                    alt = UnityEngine.Object.Instantiate(mesh, mesh.transform.parent, false);
                     alt.name = mesh.name + " (mirror)";
                     Place(alt, bone2, true);
                 }
