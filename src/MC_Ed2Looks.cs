@@ -47,7 +47,7 @@ namespace GarneNo
             {
                 if (entries == null)
                     Load();
-                return entries;
+                return entries ?? new List<KeyValuePair<string, Dictionary<string, string>>>();
             }
         }
 
@@ -86,14 +86,16 @@ namespace GarneNo
             }
             catch (Exception ex)
             {
-                // If reading fails, entries keeps what was read so far and is not reloaded, since
-                // it is no longer null.
+                // If reading fails, entries is reset to null so the file is read again on next use.
+                entries = null;
                 MC_Debug.Caught("look presets load", ex);
             }
         }
 
         private static void SaveFile()
         {
+            if (entries == null)
+                return;
             try
             {
                 StringBuilder sb = new StringBuilder();
