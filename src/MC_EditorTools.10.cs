@@ -197,8 +197,10 @@ namespace GarneNo
                 }
                 else if (Time.time >= tryFireAt + 3f)
                 {
-                    testResult = "TRY " + tryingSlot + ": the unit didn't load its abilities (see F11)";
+                    string failed = "TRY " + tryingSlot + ": the unit didn't load its abilities (see F11)";
                     tryEndAt = Time.time; tryFiredAt = Time.time;
+                    StopTest(true);
+                    testResult = failed;
                 }
                 return;
             }
@@ -578,8 +580,8 @@ namespace GarneNo
             {
                 GUI.Label(new Rect(r.x + 16f, y, ArenaRealLimit, 34f), "Slot", uiLabel);
                 for (int n = 1; n <= 32; n++)
-                    if (MC_Pad.Button(new Rect(r.x + 120f + (n - 1) * 46f, y, 40f, 34f), bulkSlot == n ? "[" + n + "]" : "" + n, uiButton)) bulkSlot = n;
-                y += 44f;
+                    if (MC_Pad.Button(new Rect(r.x + 120f + (n - 1) % 16 * 30f, y + (n - 1) / 16 * 34f, 28f, 30f), bulkSlot == n ? "[" + n + "]" : "" + n, uiButton)) bulkSlot = n;
+                y += 78f;
             }
 
             GUI.Label(new Rect(r.x + 16f, y, w - 32f, 40f), "Only custom (UC++) units are changed and saved. Vanilla and other mods' units in the faction are left alone.", uiSmallLabel());
