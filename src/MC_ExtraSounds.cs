@@ -215,6 +215,9 @@ namespace GarneNo
             // gone.
             RestoreMelee();
             RestoreRange();
+            if (melee != null) melee.swingAction -= OnSwing;
+            // The range handlers stay registered, but do nothing once the weapon is let go.
+            range = null;
         }
     }
 
