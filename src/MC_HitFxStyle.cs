@@ -465,7 +465,7 @@ namespace GarneNo
             // Lights take the colour and have their intensity scaled by the brightness.
             foreach (Light l in fx.GetComponentsInChildren<Light>(true))
             {
-                Color c = st.Full(l.color); c.a = 1f;   // a coloured light rather than a see-through one
+                Color c = st.Hue(l.color); c.a = 1f;   // a coloured light rather than a see-through one
                 l.color = c;
                 // A brightness of 0 turns the light off.
                 l.intensity *= st.bright;
