@@ -404,6 +404,7 @@ namespace GarneNo
         public bool trail;
         Vector3 lastVel;
         float nextHit;
+        float nextBreak;
         float nextPuff;
         /// <summary>
         /// Each unit is bowled at most once per watch. The Count &gt; 8 test still allows a ninth.
@@ -448,10 +449,14 @@ namespace GarneNo
             }
             // walls ahead at full speed: props in the path break
             if (trail && s > 14f && MC_FrameCfg.ImpactPropsOn && Time.time >= nextHit &&
+                Time.time >= nextBreak &&
                 Physics.SphereCast(pos, 0.5f, v / s, out var wh, s * Time.fixedDeltaTime * 2f + 0.5f,
                     MC_UnitOps.MapMask, QueryTriggerInteraction.Ignore) &&
                 Mathf.Abs(wh.normal.y) < 0.55f)
+            {
+                nextBreak = Time.time + 0.25f;
                 MC_Impact.Break(wh.point, v / s, s, d);
+            }
             // a sudden stop against the map is an impact
             if (ls > 9f && s < ls * 0.55f && Time.time >= nextHit)
             {
