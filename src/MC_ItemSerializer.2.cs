@@ -136,21 +136,23 @@ namespace GarneNo
 
             if (MCCreatorController._instance.DebugMode) Debug.Log("SERIALIZING UNIT PARAMS..");
 
-            // This runs outside the UnitBase null check above, so a blueprint with no UnitBase
-            // throws here.
-            var dh = source.UnitBase.GetComponentInChildren<DataHandler>();
+            // Body scales are only read when the blueprint has a UnitBase.
+            if (source.UnitBase != null)
+            {
+                var dh = source.UnitBase.GetComponentInChildren<DataHandler>();
 
-            // A missing bone is stored as Vector3.zero. On load, values are only applied to bones
-            // that exist.
-            serializedBlueprint.m_chubby_head = dh.head == null ? Vector3.zero : dh.head.localScale;
-            serializedBlueprint.m_chubby_chest = dh.torso == null ? Vector3.zero : dh.torso.localScale;
-            serializedBlueprint.m_chubby_hips = dh.hip == null ? Vector3.zero : dh.hip.transform.localScale;
-            // Only the left side is sampled for legs, feet, arms and hands. On load, that one
-            // value is mirrored onto both sides.
-            serializedBlueprint.m_chubby_upperLeg = dh.legLeft == null ? Vector3.zero : dh.legLeft.localScale;
-            serializedBlueprint.m_chubby_lowerLeg = dh.footLeft == null ? Vector3.zero : dh.footLeft.localScale;
-            serializedBlueprint.m_chubby_upperArm = dh.leftArm == null ? Vector3.zero :  dh.leftArm.localScale;
-            serializedBlueprint.m_chubby_foreArm = dh.leftHand == null ? Vector3.zero : dh.leftHand.localScale;
+                // A missing bone is stored as Vector3.zero. On load, values are only applied to bones
+                // that exist.
+                serializedBlueprint.m_chubby_head = dh.head == null ? Vector3.zero : dh.head.localScale;
+                serializedBlueprint.m_chubby_chest = dh.torso == null ? Vector3.zero : dh.torso.localScale;
+                serializedBlueprint.m_chubby_hips = dh.hip == null ? Vector3.zero : dh.hip.transform.localScale;
+                // Only the left side is sampled for legs, feet, arms and hands. On load, that one
+                // value is mirrored onto both sides.
+                serializedBlueprint.m_chubby_upperLeg = dh.legLeft == null ? Vector3.zero : dh.legLeft.localScale;
+                serializedBlueprint.m_chubby_lowerLeg = dh.footLeft == null ? Vector3.zero : dh.footLeft.localScale;
+                serializedBlueprint.m_chubby_upperArm = dh.leftArm == null ? Vector3.zero :  dh.leftArm.localScale;
+                serializedBlueprint.m_chubby_foreArm = dh.leftHand == null ? Vector3.zero : dh.leftHand.localScale;
+            }
 
             serializedBlueprint.m_sizeMultiplier = source.sizeMultiplier;
             serializedBlueprint.m_minSizeRandom= source.minSizeRandom;
@@ -485,10 +487,11 @@ namespace GarneNo
             // GetComponent on the root only, not on children. The loader also only looks at the
             // root.
             SpawnObject spawnObjectComponent = source.GetComponent<SpawnObject>();
-            // SPAWNOBJ_EXISTS is never set here, and the loader gates the whole spawn-object block
+            // SPAWNOBJ_EXISTS is set here, and the loader gates the whole spawn-object block
             // on it.
             if(spawnObjectComponent != null && spawnObjectComponent.objectToSpawn != null)
             {
+                serializedProjectile.SPAWNOBJ_EXISTS = true;
                 serializedProjectile.SPAWNOBJ_ObjectToSpawn = spawnObjectComponent.objectToSpawn.name;
                 serializedProjectile.SPAWNOBJ_matList = MC_AssetHandler._instance.GetMaterialNamesList(spawnObjectComponent.objectToSpawn, AssetType.FX);
                 serializedProjectile.SPAWNOBJ_numberToSpawn = spawnObjectComponent.numberToSpawn; 
@@ -1024,8 +1027,8 @@ namespace GarneNo
                 moveTransComponent.randomVelocitySpread = source.MOVETRANS_randomVelocitySpread;
             }
             
-            // The serializer never sets SPAWNOBJ_EXISTS, so this block is reached only if the
-            // record got the flag some other way.
+            // The serializer sets SPAWNOBJ_EXISTS only when the root has a SpawnObject with an
+            // object to spawn.
             if(source.SPAWNOBJ_EXISTS)
             {
                 SpawnObject spawnObjComponent = projectile.GetComponent<SpawnObject>();
