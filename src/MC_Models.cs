@@ -8,8 +8,8 @@ namespace GarneNo
 public static class MC_Models
 {
     /// <summary>
-    /// Names match without regard to case. A miss is stored as null too, so each name is looked up
-    /// at most once.
+    /// Names match without regard to case. A miss once the shader is available is stored as null too,
+    /// so each name is looked up at most once.
     /// </summary>
     private static readonly Dictionary<string, GameObject> prefabs =
         new Dictionary<string, GameObject>(System.StringComparer.OrdinalIgnoreCase);
@@ -21,11 +21,12 @@ public static class MC_Models
         GameObject g;
         if (prefabs.TryGetValue(name, out g)) return g;
         g = null;
+        bool ready = false;
         // "sword" is looked up as bundle asset "ucpp_m_sword". Nothing is looked up unless the
         // UCPP/Toon shader is found.
-        try { if (MC_FxMat.Bundled("UCPP/Toon") != null) g = MC_Bundles.Find<GameObject>("ucpp_m_" + name); }
+        try { if (MC_FxMat.Bundled("UCPP/Toon") != null) { ready = true; g = MC_Bundles.Find<GameObject>("ucpp_m_" + name); } }
         catch (System.Exception e) { Debug.LogWarning("UC++ : model " + name + ": " + e.Message); }
-        prefabs[name] = g;
+        if (ready) prefabs[name] = g;
         return g;
     }
 
