@@ -54,6 +54,7 @@ namespace GarneNo
             public Rect View;
             public Rect Content;
             public int Layer;
+            public Vector2 Off; // added to content coordinates to get absolute ones
         }
         /// <summary>
         /// When Act is set it runs directly and Ctl is -1. Otherwise Ctl indexes the control list
@@ -239,6 +240,7 @@ namespace GarneNo
             // exactly one entry per frame.
             if (e == null || e.type != EventType.Repaint || !GUI.enabled)
             {
+                nextBack = false;
                 return false;
             }
             Touch();
@@ -447,7 +449,8 @@ namespace GarneNo
                 {
                     View = Intersect(abs, scope.Clip),
                     Content = content,
-                    Layer = layer
+                    Layer = layer,
+                    Off = abs.position - r - content.position
                 });
                 // Outside Repaint the area stays 0. That is harmless because Track records nothing
                 // there.
@@ -582,7 +585,7 @@ namespace GarneNo
                 revPending = true;
                 revFrame = Time.frameCount;
                 revView = a[c.Area - 1].View;
-                revLocal = c.Local;
+                revLocal = new Rect(c.Rect.position - a[c.Area - 1].Off, c.Rect.size);
             }
         }
 
