@@ -352,6 +352,7 @@ namespace GarneNo
         public float startDelay = 0f;    // walls off from this long after firing, until +duration
         public float duration = 0f;
         int savedMask = -1;
+        bool hasSaved;
         RaycastTrail trail;
 
         protected override void OnEnable()
@@ -365,8 +366,9 @@ namespace GarneNo
 
         void Restore()
         {
-            if (trail != null && savedMask != -1) trail.mask = savedMask;
+            if (trail != null && hasSaved) trail.mask = savedMask;
             savedMask = -1;
+            hasSaved = false;
         }
 
         protected override void Fly(float dt)
@@ -382,13 +384,14 @@ namespace GarneNo
             if (inWindow)
             {
                 // The mask is saved and stripped only once, so Restore puts back the original.
-                if (savedMask == -1)
+                if (!hasSaved)
                 {
+                    hasSaved = true;
                     savedMask = trail.mask;
                     trail.mask = trail.mask & ~LayerMask.GetMask("Map");
                 }
             }
-            else if (savedMask != -1)
+            else if (hasSaved)
             {
                 Restore();
             }
