@@ -116,12 +116,13 @@ namespace GarneNo
 					list.Add(weaponHandler.leftWeapon.transform);
 				}
 			}
-			// Anything outside the unit root is remembered with its scale at factor 1.
+			// Anything outside the unit root and not under another listed part is remembered with
+			// its scale at factor 1.
 			foreach (Transform transform in list) {
 				// IsChildOf is also true for the root itself. Parts under the root already scale
 				// with it and are left alone, since scaling them again would compound the size
 				// change.
-				if (!(transform == null) && !transform.IsChildOf(base.transform) && !this.outside.ContainsKey(transform)) {
+				if (!(transform == null) && !transform.IsChildOf(base.transform) && !this.outside.ContainsKey(transform) && !this.UnderOther(transform, list)) {
 					// The scale is stored as it would be at factor 1, on first sighting only. A
 					// part seen at 0.3 with factor 1.5 stores 0.2, and at factor 2 it becomes 0.4.
 					// The floor avoids dividing by zero at root scale 0.
@@ -132,6 +133,17 @@ namespace GarneNo
 				logged = true;
 				MC_Log.Info("UC++ : scale sync - " + list.Count.ToString() + " attached object(s), " + this.outside.Count.ToString() + " outside the unit root");
 			}
+		}
+
+		// True when t sits below another listed part that is itself outside the unit root.
+		private bool UnderOther(Transform t, List<Transform> list)
+		{
+			foreach (Transform o in list) {
+				if (o != null && o != t && t.IsChildOf(o) && !o.IsChildOf(base.transform)) {
+					return true;
+				}
+			}
+			return false;
 		}
 
 		private float Factor()
