@@ -255,8 +255,12 @@ namespace GarneNo
                 var problems = new List<string>();
                 foreach (string code in codes)
                 {
-                    Bundle b = Parse(code, problems);
-                    if (b != null) bundles.Add(b);
+                    try
+                    {
+                        Bundle b = Parse(code, problems);
+                        if (b != null) bundles.Add(b);
+                    }
+                    catch (Exception ex) { problems.Add("Skipped a share code that could not be read: " + ex.Message); }
                 }
                 if (bundles.Count == 0)
                 {

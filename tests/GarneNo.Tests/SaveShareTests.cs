@@ -192,6 +192,13 @@ namespace GarneNo.Tests
             try { MC_Share.Import(); }
             finally { File.Delete(bad); }
             Assert.Equal("Nothing could be read.\nSkipped something that is not a UC++ share code.", message.text);
+
+            // A damaged share code is skipped with a note rather than ending the whole import.
+            message = Dialog();
+            File.WriteAllText(bad, MC_Share.CodePrefix + "H4sIAAAAAAA");
+            try { MC_Share.Import(); }
+            finally { File.Delete(bad); }
+            Assert.StartsWith("Nothing could be read.\nSkipped a share code that could not be read: ", message.text);
         }
 
         [Fact]
