@@ -362,7 +362,13 @@ namespace GarneNo
                 Vector3 dir = new Vector3(hit.x - dummyPos.x, 0f, hit.z - dummyPos.z);
                 // Points within 1 m of the dummy are ignored. The distance is clamped to 3..80, so
                 // the post can lag behind the cursor.
-                if (dir.magnitude > 1f) { shooterDir = dir.normalized; distance = Mathf.Clamp(dir.magnitude, 3f, 80f); }
+                if (dir.magnitude > 1f)
+                {
+                    Vector3 newDir = dir.normalized;
+                    if (newDir != shooterDir) rebuild = true; // walls, lines and facing follow the shooter direction
+                    shooterDir = newDir;
+                    distance = Mathf.Clamp(dir.magnitude, 3f, 80f);
+                }
             }
         }
 
@@ -442,7 +448,7 @@ namespace GarneNo
         // ---- reporting ----------------------------------------------------------------
 
         /// <summary>True while a damage number applied to this dummy should be counted as shot damage.</summary>
-        public static bool IsTarget(DataHandler d) => Open && d != null && d.unit != null && d.unit.GetComponent<MC_RangeTarget>() != null;
+        public static bool IsTarget(DataHandler d) => Open && d != null && d.unit != null && d.unit.GetComponent<MC_RangeTarget>() != null && d.unit.GetComponent<MC_RangeTarget>().isTarget;
 
         public static void Damage(DataHandler d, float amount, string ability)
         {
