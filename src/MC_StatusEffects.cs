@@ -38,13 +38,14 @@ namespace GarneNo
             {
                 spread = true;
                 int spreads = 0;
-                // Searches with the shooter's team, or with the burning unit's own team once the
-                // shooter is gone.
-                foreach (DataHandler d in MC_PQ.Within(pos, spreadRadius, true, by != null ? by.Team : unit.data.team, false))
+                // Searches foes of the shooter's team, or all units once the shooter is gone,
+                // keeping only the burning unit's teammates.
+                foreach (DataHandler d in MC_PQ.Within(pos, spreadRadius, by != null, by != null ? by.Team : unit.data.team, false))
                 {
                     // Units already burning are skipped, so spreading never refreshes an existing
                     // burn. After two spreads, the rest of the loop is skipped.
                     if (d.unit == null || d.unit == unit || d.unit.GetComponent<MC_Burning>() != null || spreads >= 2) continue;
+                    if (by == null && d.team != unit.data.team) continue;
                     spreads++;
                     // Passes the remaining time, so spread fire ends together with its source
                     // instead of running a full duration.
