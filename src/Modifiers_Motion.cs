@@ -12,6 +12,12 @@ namespace GarneNo
         private Vector3 heldAt;
         private bool    paused;
 
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            paused = false;
+        }
+
         protected override void Fly(float dt)
         {
             // Position inside the move-then-pause cycle. With the defaults the cycle is 0.42 s,
