@@ -8,8 +8,10 @@ using UnityEngine.UI;
 public class ColorChangedEvent : UnityEngine.Events.UnityEvent<Color>
 { }
 
+[System.Serializable]
 public class HSVChangedEvent : UnityEngine.Events.UnityEvent<float, float, float>
 { }
 
+[System.Serializable]
 public class SliderOnChangeEndEvent : UnityEngine.Events.UnityEvent<float>
 { }
