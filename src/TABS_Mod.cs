@@ -388,6 +388,8 @@ namespace GarneNo
             // added on it.
             if (instance == null || instance.gameObject != cam.gameObject)
                 instance = cam.GetComponent<MC_CamShake>() ?? cam.gameObject.AddComponent<MC_CamShake>();
+            // A call with no amount and no length only finds the instance and changes nothing.
+            if (amount <= 0f && seconds <= 0f) return;
             // A shake keeps its old strength only while the previous one is still running, and
             // then the larger wins; the end time is always reset to this call's length. E.g. with
             // 0.5 running, Shake(0.2, 1) keeps 0.5 for one more second.
