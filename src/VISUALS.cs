@@ -497,6 +497,7 @@ namespace GarneNo
         {
             // the camera was replaced (a scene change) and the parented quad went with it
             if (quad == null) { Destroy(gameObject); return; }
+            if (!shattering && Time.time >= until) shattering = true;
             float a;
             if (shattering)
             {
