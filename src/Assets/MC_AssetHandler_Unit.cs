@@ -580,7 +580,7 @@ public class MC_AssetHandler_Unit
                         // A prop with no data entry gets a fresh one, as the read side reads it.
                         PropItemData propData = (unit.m_propData != null && parentListIndex < unit.m_propData.Length) ? unit.m_propData[parentListIndex] : new PropItemData();
                         propData.m_positionOffset = (Vector3)value;
-                        unit.m_propData = (unit.m_propData ?? new PropItemData[0])._UpdateOrAppendArray(parentListIndex, propData);
+                        unit.m_propData = unit.m_propData._UpdateOrAppendArray(parentListIndex, propData);
                     }
                 }
                 //SCALE
@@ -593,7 +593,7 @@ public class MC_AssetHandler_Unit
                     {
                         PropItemData propData = (unit.m_propData != null && parentListIndex < unit.m_propData.Length) ? unit.m_propData[parentListIndex] : new PropItemData();
                         propData.m_scale = (Vector3)value;
-                        unit.m_propData = (unit.m_propData ?? new PropItemData[0])._UpdateOrAppendArray(parentListIndex, propData);
+                        unit.m_propData = unit.m_propData._UpdateOrAppendArray(parentListIndex, propData);
                     }
                 }
                 //ROTATION

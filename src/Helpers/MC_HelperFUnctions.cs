@@ -48,12 +48,12 @@ namespace GarneNo.Helpers {
 
         /// <summary>
         /// Replaces the element at index, or appends when index is past the end, e.g. index 5 on 3
-        /// elements gives 4 elements; a null asset leaves the array as it is.
+        /// elements gives 4 elements; a null asset leaves the array as it is, and a null array counts as empty.
         /// </summary>
         public static T[] _UpdateOrAppendArray<T>(this T[] array, int index, T asset) {
 
             if (asset == null) { return array; }
-            List<T> tempList = new List<T>(array);
+            List<T> tempList = new List<T>(array ?? new T[0]);
             if (index < tempList.Count) {
                 tempList[index] = asset;
             } else {
