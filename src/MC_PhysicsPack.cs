@@ -351,7 +351,7 @@ namespace GarneNo
     {
         public float startDelay = 0f;    // walls off from this long after firing, until +duration
         public float duration = 0f;
-        int savedMask = -1;
+        int savedMask;
         bool hasSaved;
         RaycastTrail trail;
 
@@ -367,7 +367,6 @@ namespace GarneNo
         void Restore()
         {
             if (trail != null && hasSaved) trail.mask = savedMask;
-            savedMask = -1;
             hasSaved = false;
         }
 
