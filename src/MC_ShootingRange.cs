@@ -448,7 +448,7 @@ namespace GarneNo
         // ---- reporting ----------------------------------------------------------------
 
         /// <summary>True while a damage number applied to this dummy should be counted as shot damage.</summary>
-        public static bool IsTarget(DataHandler d) => Open && d != null && d.unit != null && d.unit.GetComponent<MC_RangeTarget>() != null && d.unit.GetComponent<MC_RangeTarget>().isTarget;
+        public static bool IsTarget(DataHandler d) => Open && d != null && d.unit != null && d.unit.GetComponent<MC_RangeTarget>() is MC_RangeTarget tag && tag.isTarget;
 
         public static void Damage(DataHandler d, float amount, string ability)
         {
