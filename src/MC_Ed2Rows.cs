@@ -672,8 +672,7 @@ namespace GarneNo
                     if (axis < 0)
                     {
                         // All axes shift together; a locked scale grows in proportion.
-                        bool body;
-                        bool locked = MC_Ed2Rows.IsLockRow(data, out body) && !body && MC_Ed2Rows.UniformScale;
+                        bool locked = MC_Ed2Rows.LockOn(data);
                         // Every axis shifts by the same amount. Only scale rows with the lock on
                         // replace this with a proportional change.
                         for (int i = 0; i < 3; i++) v[i] = MC_Ed2Rows.Round(startVec[i] + delta);
