@@ -81,9 +81,11 @@ namespace GarneNo
                 List<DatabaseID> unitOrder = new List<DatabaseID>();
                 for (int i = 0; i < source.Units.Length; i++) {
                     DatabaseID id = source.Units[i].Entity.GUID;
-                    // m_units is keyed by display name. If two units share a name, they collapse
-                    // into one entry and the later GUID wins. m_unitOrder still lists both GUIDs.
-                    unitsDict[MC_DatabaseMaster._instance.GetDisplayNameFromGUID(id, AssetType.UNIT)] = id;
+                    // m_units is keyed by display name. If two units share a name, the entry goes
+                    // to a non-vanilla unit, which load can only find by name. A vanilla unit left
+                    // out is found on load by its GUID in m_unitOrder.
+                    string unitName = MC_DatabaseMaster._instance.GetDisplayNameFromGUID(id, AssetType.UNIT);
+                    if (!unitsDict.ContainsKey(unitName) || !MC_DatabaseMaster._instance.IsVanilla(id)) unitsDict[unitName] = id;
                     unitOrder.Add(id);
                 }
                 sFaction.m_units = unitsDict;
@@ -608,6 +610,14 @@ namespace GarneNo
                 foreach (KeyValuePair<string, DatabaseID> kvp in sBP.m_units) {
                     UnitBlueprint bp = (UnitBlueprint)GetAsset(kvp.Value, kvp.Key, AssetType.UNIT);
                     if (bp != null) loadedUnits.Add(bp);
+                }
+                // Vanilla units that share a name with another unit have no m_units entry.
+                if (sBP.m_unitOrder != null) {
+                    foreach (DatabaseID id in sBP.m_unitOrder) {
+                        if (!MC_DatabaseMaster._instance.IsVanilla(id) || loadedUnits.Exists(u => u.Entity.GUID == id)) continue;
+                        UnitBlueprint bp = (UnitBlueprint)GetAsset(id, "", AssetType.UNIT, false);
+                        if (bp != null) loadedUnits.Add(bp);
+                    }
                 }
 
                 if (sBP.m_unitOrder != null) {

@@ -296,7 +296,7 @@ namespace GarneNo.Assets
                 case "Scale": projectile.transform.localScale = (Vector3)value; return true;
 
                 case "SpawnObject:ObjectToSpawn": projectile.GetComponentInChildren<SpawnObject>().objectToSpawn = (GameObject)value; return true;
-                case "SpawnObject:scale": projectile.GetComponentInChildren<SpawnObject>().objectToSpawn.transform.localScale = (Vector3)value; return true;
+                case "SpawnObject:scale": if (projectile.GetComponentInChildren<SpawnObject>().objectToSpawn != null) projectile.GetComponentInChildren<SpawnObject>().objectToSpawn.transform.localScale = (Vector3)value; return true;
                 case "SpawnObject:NumberToSpawn": projectile.GetComponentInChildren<SpawnObject>().numberToSpawn = (int)value; return true;
                 default:
                     if (paramName.Contains("SpawnObject:Material"))

@@ -131,6 +131,11 @@ namespace GarneNo.Tests
             Write("MCB:xbuild:radius", 7f);
             Assert.Equal(7f, projectile.GetComponent<MC_ExplosionBuilder>().radius);
             Assert.Equal(7f, Read("MCB:xbuild:radius"));
+
+            // A Spawn Object section with no effect picked yet takes a scale edit without failing.
+            projectile.AddComponent<SpawnObject>();
+            Write("SpawnObject:scale", new Vector3(2f, 2f, 2f));
+            Assert.Equal(Vector3.one, Read("SpawnObject:scale"));
             Ctl.CancelEdit();
         }
 

@@ -156,6 +156,21 @@ namespace GarneNo.Tests
         }
 
         [Fact]
+        public void AFactionKeepsTwoUnitsThatShareAName()
+        {
+            TestGame.Menu();
+            string name = "Archers " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var stock = (UnitBlueprint)Db.GetItemByName("Archer", AssetType.UNIT);
+            var renamed = Clone<UnitBlueprint>("Archer", "Archer", AssetType.UNIT);
+            var faction = Clone<Faction>("Farmer", name, AssetType.FACTION);
+            faction.Units = new[] { renamed, stock };
+            Save(faction, AssetType.FACTION);
+            MC_AssetHandler._instance.DestroyAsset(Db.GetItemGUID(faction, AssetType.FACTION), AssetType.FACTION);
+            MC_SaveLoad._instance.LoadOne(AssetType.FACTION, Saved(AssetType.FACTION, name));
+            Assert.Equal(new[] { renamed, stock }, ((Faction)Db.GetOwnItemByName(name, AssetType.FACTION)).Units);
+        }
+
+        [Fact]
         public void AnOldInstallsUnitsArriveWithTheirPhotoIcons()
         {
             TestGame.Menu();
