@@ -611,17 +611,15 @@ namespace GarneNo
                     UnitBlueprint bp = (UnitBlueprint)GetAsset(kvp.Value, kvp.Key, AssetType.UNIT);
                     if (bp != null) loadedUnits.Add(bp);
                 }
-                // Vanilla units that share a name with another unit have no m_units entry.
+
                 if (sBP.m_unitOrder != null) {
-                    foreach (DatabaseID id in sBP.m_unitOrder) {
+                    List<DatabaseID> order = sBP.m_unitOrder;
+                    // Vanilla units that share a name with another unit have no m_units entry.
+                    foreach (DatabaseID id in order) {
                         if (!MC_DatabaseMaster._instance.IsVanilla(id) || loadedUnits.Exists(u => u.Entity.GUID == id)) continue;
                         UnitBlueprint bp = (UnitBlueprint)GetAsset(id, "", AssetType.UNIT, false);
                         if (bp != null) loadedUnits.Add(bp);
                     }
-                }
-
-                if (sBP.m_unitOrder != null) {
-                    List<DatabaseID> order = sBP.m_unitOrder;
                     // OrderBy is stable, so units missing from the stored order all get
                     // int.MaxValue and keep their relative order. For example, with order [C, A]
                     // and loaded [A, B, C], the result is C, A, B.
